@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Action;
+
+public class ActionDelete
+{
+    public long VersionId
+    {
+        get;
+        set;
+    }
+}

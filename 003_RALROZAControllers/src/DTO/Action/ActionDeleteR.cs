@@ -1,0 +1,5 @@
+namespace RALROZA.Controllers.DTO.Action;
+
+public class ActionDeleteR
+{
+}

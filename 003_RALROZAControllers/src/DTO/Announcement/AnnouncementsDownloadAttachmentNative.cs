@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Announcement;
+
+public class AnnouncementsDownloadAttachmentNative
+{
+    public string AnnouncementAttachmentRef
+    {
+        get;
+        set;
+    }
+}

@@ -1,0 +1,5 @@
+namespace RALROZA.Controllers.DTO.Announcement;
+
+public class AnnouncementsDownloadAttachmentNativeR
+{
+}

@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Announcement;
+
+public class GetAnnouncementAttachments
+{
+    public string AnnouncementRef
+    {
+        get;
+        set;
+    }
+}

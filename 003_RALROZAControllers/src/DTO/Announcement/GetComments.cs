@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Announcement;
+
+public class GetComments
+{
+    public long AnnouncementId
+    {
+        get;
+        set;
+    }
+}

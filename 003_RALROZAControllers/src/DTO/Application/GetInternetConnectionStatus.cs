@@ -1,0 +1,5 @@
+namespace RALROZA.Controllers.DTO.Application;
+
+public class GetInternetConnectionStatus
+{
+}

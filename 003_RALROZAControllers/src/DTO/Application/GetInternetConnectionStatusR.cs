@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Application;
+
+public class GetInternetConnectionStatusR
+{
+    public bool Online
+    {
+        get;
+        set;
+    }
+}

@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Application;
+
+public class TriggerNativeFileSelectR
+{
+    public string SelectedFilePath
+    {
+        get;
+        set;
+    }
+}

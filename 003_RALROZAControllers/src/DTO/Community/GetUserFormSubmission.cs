@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Community;
+
+public class GetUserFormSubmission
+{
+    public long UserFormSubmissionId
+    {
+        get;
+        set;
+    }
+}

@@ -1,0 +1,5 @@
+namespace RALROZA.Controllers.DTO.Community;
+
+public class UpdateGlobalNoteR
+{
+}

@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Community;
+
+public class UserFormDefinitionGet
+{
+    public int FormType
+    {
+        get;
+        set;
+    }
+}

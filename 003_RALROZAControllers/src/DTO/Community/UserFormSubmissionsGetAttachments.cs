@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Community;
+
+public class UserFormSubmissionsGetAttachments
+{
+    public string UserFormSubmissionRef
+    {
+        get;
+        set;
+    }
+}

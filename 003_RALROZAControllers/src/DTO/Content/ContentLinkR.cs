@@ -1,0 +1,7 @@
+namespace RALROZA.Controllers.DTO.Content;
+
+using Newtonsoft.Json;
+
+public class ContentLinkR
+{
+}

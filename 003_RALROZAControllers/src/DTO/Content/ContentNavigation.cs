@@ -1,0 +1,7 @@
+namespace RALROZA.Controllers.DTO.Content;
+
+using RALROZA.Utility;
+
+public class ContentNavigation : NavigationRequest
+{
+}

@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Content;
+
+public class ConvertPersistentDocR
+{
+    public int HeadId
+    {
+        get;
+        set;
+    }
+}

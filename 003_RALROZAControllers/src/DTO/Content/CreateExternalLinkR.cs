@@ -1,0 +1,10 @@
+namespace RALROZA.Controllers.DTO.Content;
+
+public class CreateExternalLinkR
+{
+    public string Url
+    {
+        get;
+        set;
+    }
+}

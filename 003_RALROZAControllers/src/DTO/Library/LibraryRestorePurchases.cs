@@ -1,0 +1,6 @@
+namespace RALROZA.Controllers.DTO.Library
+{
+    public class LibraryRestorePurchases { }
+
+    public class LibraryRestorePurchasesR { }
+}

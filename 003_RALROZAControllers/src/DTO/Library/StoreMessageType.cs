@@ -1,0 +1,9 @@
+namespace RALROZA.Controllers.DTO.Library;
+
+public enum StoreMessageType
+{
+    ProductsLoaded,
+    PurchaseCompleted,
+    PurchaseError,
+    PurchasesRestored
+}

@@ -1,0 +1,7 @@
+namespace RALROZA.Controllers.DTO.Library
+{
+	public class TitleInfoRequest
+	{
+		public int Id { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace RALROZA.Controllers.DTO.Professor;
+
+public enum ProfessorCommType
+{
+    GetTitles,
+    GetModels,
+    ProcessResponse,
+    GetTitleProcessingState
+}

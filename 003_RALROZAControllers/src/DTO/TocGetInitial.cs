@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using RALROZA.Common;
+using RALROZA.Controllers.Adapter;
+using RALROZA.Model.sqlitenet.MetaContent;
+
+namespace RALROZA.Controllers.DTO
+{
+    public class TocGetInitial
+    {
+       
+    }
+
+    public class TocGetInitialR
+    {
+        public IEnumerable<TocNode> rootNodes;
+    }
+}

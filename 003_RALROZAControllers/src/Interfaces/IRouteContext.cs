@@ -1,0 +1,8 @@
+namespace RALROZA.Controllers.Interfaces;
+
+public interface IRouteContext
+{
+    ApplicationSession Session { get; }
+
+    void Commit();
+}

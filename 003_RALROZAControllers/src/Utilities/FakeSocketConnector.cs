@@ -1,0 +1,9 @@
+using RALROZA.Interfaces;
+
+namespace RALROZA.Controllers.Utilities {
+	public class FakeSocketConnector : ISocketConnector {
+		public bool Send(ISocketResponse response) {
+			return false;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace RALROZA.Utility
+{
+    public class OfflinePackageInstallationPayload
+    {
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace RALROZA.Presenters.Default
+{
+    public class MediaPresenter
+    {
+    }
+}
