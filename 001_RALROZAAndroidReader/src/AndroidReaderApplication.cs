@@ -22,7 +22,7 @@ using RALROZA.Presenters.Default;
 using RALROZA.Controllers.Routing;
 using RALROZA.Communication;
 using RALROZA.Controllers.Interfaces;
-using RALROZA.AndroidReader.Utils;
+using RALROZA.AndroidReader.Src.Utils;
 using RALROZA.Controllers.Class;
 using RALROZA.Model.Interfaces.AppInfo;
 using static Localization.Application;

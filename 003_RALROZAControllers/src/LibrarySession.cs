@@ -7,20 +7,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using RALROZA.Common;
 using RALROZA.Controllers.Requests;
-using RALROZA.Controllers.Responses;
 using RALROZA.Controllers.Routing;
 using RALROZA.Interfaces;
-using RALROZA.Migration;
 using RALROZA.Model;
 using RALROZA.Model.Interfaces.Configuration;
-using RALROZA.ModuleControllers.Responses;
-using RALROZA.ModuleControllers.Routing;
 using RALROZA.Presenters;
 using RALROZA.Presenters.Default;
-using RALROZA.Presenters.Default.Periodicals;
 using RALROZA.Presenters.Interfaces;
 using RALROZA.Search;
-using RALROZA.Utility.Extensions;
 using Common.Communication;
 
 namespace RALROZA.Controllers
@@ -224,7 +218,7 @@ namespace RALROZA.Controllers
             return new Socket(socketGuid.ToString(), name, ReaderApplication.Current.PlatformFactory.CreateSocketConnector(), maxPending);
         }
 
-        public void SetUser(IUser actor, IEnumerable<IPermission> perms)
+        public void SetUser(IUser actor, IEnumerable<IPermission> perms = null)
         {
             User = actor;
 

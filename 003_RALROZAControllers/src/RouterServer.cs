@@ -20,8 +20,8 @@ namespace RALROZA.Controllers
         public static RouterServer Start(Router router, int port)
         {
             RouterServer server = new RouterServer(port);
-            server.Start();
             server.Router = router;
+            server.Start();
             return server;
         }
 

@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
 using System.Xml;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using System.Net;
 using RALROZA.Utility.Enums;
 using static RALROZA.Utility.Enums.NetworkStatus;
-using RALROZA.Interfaces.Logic;
 using RALROZA.Common;
 
 namespace RALROZA.Controllers

@@ -10,7 +10,6 @@
 using Model_sqlitenet;
 using RALROZA.Common;
 using RALROZA.Interfaces;
-using RALROZA.Model.Implementation;
 using RALROZA.Model.Interfaces.Community;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.Interfaces.Content;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using RALROZA.Utility.Enums;
-using RALROZA.Model.Community;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
 using RALROZA.Model.Interfaces.Configuration;
@@ -11,7 +10,7 @@ using RALROZA.Model.Interfaces.UserContent;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using RALROZA.Common;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using Model.Community;
 using Model;
 using RALROZA.Model.Interfaces.Community;
@@ -199,7 +198,7 @@ namespace RALROZA.Presenters.Default
                 if (attachmentResp.Status == StatusCode.OK)
                 {
                     // if we're uploading an attachment, we've probably got submissions to send as well
-                    var submissionsToUpload = book.Community.GetUnuploadedSubmissions(ref titleSubmissionMapping, ref submissionDefinitionMapping, ref versionSubmissionMapping, titleRef);
+                    var submissionsToUpload = book.Community.GetUnuploadedSubmissions(out titleSubmissionMapping, out submissionDefinitionMapping, out versionSubmissionMapping, titleRef);
                     if (submissionsToUpload != null && submissionsToUpload.Any())
                     {
                         titleSubmissionMappingTmp = new Dictionary<Guid, IEnumerable<Guid>>();

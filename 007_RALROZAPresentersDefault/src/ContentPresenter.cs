@@ -21,6 +21,7 @@ using RALROZA.Model.Interfaces.MetaContent;
 using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Views.Interfaces;
 using Interfaces.Model.Community;
+using RALROZA.Model.Interfaces.Community;
 
 
 namespace RALROZA.Presenters.Default
@@ -109,7 +110,7 @@ namespace RALROZA.Presenters.Default
         /// <param name="fave">The fake fave</param>
         /// <param name="newFaveData">The fake fave data</param>
         /// <returns>Output document</returns>
-        public IContentSegment CreateMockContentSegment(IReaderStat readerStat, IAnnotation anno, List<IAnnotationRange> newRanges, IFavourite fave, int[] newFaveData)
+        public IContentSegment CreateMockContentSegment(IReaderStat readerStat, IAnnotation anno, List<IAnnotationRange> newRanges, IFavourite fave = null, int[] newFaveData = null)
         {
             var cs = book.Content.CreateContentSegment(readerStat);
 

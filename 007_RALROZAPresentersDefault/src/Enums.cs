@@ -44,8 +44,10 @@ namespace RALROZA.Presenters.Default
     {
         NOT_LOADED,
         LOADED_EMPTY,
+        OpenButNotLoaded = LOADED_EMPTY,
         CONTENT_ONLY,
         USERCONTENT_ONLY,
-        FULLY_LOADED
+        FULLY_LOADED,
+        OpenAndLoaded = FULLY_LOADED
     }
 }

@@ -4,9 +4,7 @@ using RALROZA.Interfaces;
 using RALROZA.Utility;
 using RALROZA.Search.Implementation;
 using RALROZA.Search.Interfaces;
-using RALROZA.Search.Local;
 using RALROZA.Common;
-using IContent = RALROZA.Search.Interfaces.IContent;
 
 namespace RALROZA.Presenters.Default
 {

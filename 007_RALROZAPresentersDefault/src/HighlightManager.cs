@@ -1,6 +1,7 @@
 using RALROZA.Common;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using Interfaces.Model.Community;
+using RALROZA.Model.Interfaces.Community;
 using RALROZA.Presenters.Interfaces;
 using RALROZA.Search.Implementation;
 using System;

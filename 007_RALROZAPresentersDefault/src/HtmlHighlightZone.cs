@@ -17,6 +17,7 @@ using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Presenters.Interfaces;
 using RALROZA.Utility;
 using Interfaces.Model.Community;
+using RALROZA.Model.Interfaces.Community;
 
 namespace RALROZA.Presenters.Default
 {

@@ -12,8 +12,8 @@ namespace RALROZA.Presenters.Default
     using global::Common.Communication;
     using global::Common.Utility;
     using Communication;
-    using Interfaces;
-    using Interfaces.Service;
+    using RALROZA.Interfaces;
+    using static RALROZA.Interfaces.Service;
     using Model.Interfaces.ComPipeline;
     using Model.Interfaces.Configuration;
     using Model.Interfaces.Content;
@@ -21,6 +21,7 @@ namespace RALROZA.Presenters.Default
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Utility;
+    using Enums = RALROZA.Utility.Enums;
 
     /// <summary>
     /// LibraryPresenter used for mediation of Library Model and View interactions. 

@@ -1,7 +1,7 @@
 using RALROZA.Common;
 using RALROZA.Model.Interfaces.Configuration;
 using System;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using System.Linq;
 using RALROZA.Communication;
 

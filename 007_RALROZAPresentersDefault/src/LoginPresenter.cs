@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 
 namespace RALROZA.Presenters.Default
 {
@@ -196,8 +196,8 @@ namespace RALROZA.Presenters.Default
                     // find the loaded book and save
                     var book = pool.GetBook(id, configuration);
                     await book.Community.SaveSubmissions((IEnumerable<IUserFormSubmission>)item.Submissions.Submissions,
-                        item.Submissions.Definitions, (IEnumerable<ISubmissionDefinitionPair>)pairs,
-                        new DownloadState());
+                        item.Submissions.Definitions, pairs,
+                        new DownloadState(), null);
                     book.Community.SaveAttachments(item.AttachmentResponses,
                         item.Submissions.Submissions.Select(s => s.TableGuid).First());
                     book.DisposeBook();

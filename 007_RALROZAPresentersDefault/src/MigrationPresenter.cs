@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RALROZA.Common;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.Interfaces.Content;
 using RALROZA.Model.Interfaces.MetaContent;

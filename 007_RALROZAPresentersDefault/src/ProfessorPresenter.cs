@@ -4,7 +4,7 @@ using RALROZA.Common;
 using RALROZA.Common.Professor;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.Professor;
 using System;
@@ -36,7 +36,7 @@ namespace RALROZA.Presenters.Default
             var response = syncManager.GetChatTitles();
             if (response is not null && response.Status == StatusCode.OK && response.ChatTitles is not null)
             {
-                return response.ChatTitles;
+                return response.ChatTitles.Cast<ChatTitle>();
             }
             return new List<ChatTitle>();
         }
@@ -46,7 +46,7 @@ namespace RALROZA.Presenters.Default
             var response = syncManager.GetChatModels();
             if (response is not null && response.Status == StatusCode.OK && response.ChatModels is not null)
             {
-                return response.ChatModels;
+                return response.ChatModels.Cast<ChatModel>();
             }
             return new List<ChatModel>();
         }

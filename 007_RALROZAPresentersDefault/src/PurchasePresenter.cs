@@ -4,7 +4,7 @@ using System.Linq;
 using RALROZA.Common;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Utility;
 using RALROZA.Utility.Enums;

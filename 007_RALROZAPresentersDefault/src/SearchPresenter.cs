@@ -1,6 +1,5 @@
 namespace RALROZA.Presenters.Default
 {
-	using global::Interfaces.Search;
 	using global::Interfaces.Views;
 	using global::Localization;
 	using Newtonsoft.Json.Linq;
@@ -11,10 +10,10 @@ namespace RALROZA.Presenters.Default
 	using RALROZA.Model.Interfaces.MetaContent;
 	using RALROZA.Presenters.Interfaces;
 	using RALROZA.Search.Implementation;
+	using RALROZA.Model.sqlitenet.Search;
 	using RALROZA.Search.Interfaces;
 	using RALROZA.Utility;
 	using RALROZA.Utility.Enums;
-	using RALROZA.Utility.Helper;
 	using RALROZA.Utility.Interfaces;
 	using System;
 	using System.Collections.Generic;
@@ -414,7 +413,7 @@ namespace RALROZA.Presenters.Default
 				{
 					var hlRange = book.SearchResultsManager.GetHighlightRangeForPositionedTerms(headId, collection.Key, collection.Value);
 					ex = new HitRange(collection.Value.First().Id, 0, collection.Value.Last().Id, collection.Value.Last().Value.Length);
-					string excerpt = HighlightManager.ExtractHighlightContent(contentPresenter.GetNewDocument(headId).Content, ex, collection.Value.Count());
+					string excerpt = HighlightManager.ExtractHighlightContent(contentPresenter.GetNewDocument(headId, false, false).Content, ex, collection.Value.Count());
 					IEnumerable<IHighlightZone> hlZone = HighlightManager.GenerateHighlightZones(hlRange);
 					var excerptString = XmlCompatibilityString(excerpt);
 					excerpts.AddRange(HighlightManager.SearchExcerptHandler(excerptString, hlZone));
@@ -438,7 +437,7 @@ namespace RALROZA.Presenters.Default
 				}
 			}
 
-			excerpts[excerpts.Count - 1].Content += " ...";
+			if (excerpts.Count > 0) excerpts[excerpts.Count - 1].Content += " ...";
 			return excerpts.ToList().OfType<ContentExcerpt>();
 		}
 
@@ -757,11 +756,11 @@ namespace RALROZA.Presenters.Default
 					{
 						if (curItem["ListType"].ToString() == "multi")
 						{
-							input.ListType = global::Interfaces.Search.ListType.Multi;
+							input.ListType = ListType.Multi;
 						}
 						else
 						{
-							input.ListType = global::Interfaces.Search.ListType.Radio;
+							input.ListType = ListType.Radio;
 						}
 					}
 

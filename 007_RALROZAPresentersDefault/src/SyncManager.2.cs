@@ -3,7 +3,7 @@ using ProtoBuf;
 using RALROZA.Common;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces;
 using RALROZA.Model.Interfaces.ComPipeline;
 using RALROZA.Model.Interfaces.Configuration;

@@ -25,7 +25,7 @@ namespace RALROZA.Presenters.Default
 
                 StatCode statCode = default;
                 UserSessionStatusValues statusCode = default;
-                var response = ((ProtoCommunicationChannel)channel).SplashRequest(channel.ProtocolId, Session, titleRef, ref statCode, ref statusCode);
+                var response = ((ProtoCommunicationChannel)channel).SplashRequest(channel.ProtocolId, Session, titleRef, out statCode, out statusCode);
 
                 sw.Stop();
                 Service.Log.InfoFormat("Splash request for titleRef {0} took {1} ms", titleRef, sw.ElapsedMilliseconds);

@@ -70,7 +70,7 @@ namespace RALROZA.Presenters.Default
                 // Call Book Request to ensure book and RowRef
                 var chRequestBookSw = new Stopwatch();
                 chRequestBookSw.Start();
-                var response = channel.BookRequest(channel.ProtocolId, serverId, Session, ref statusCode, ref sc);
+                var response = channel.BookRequest(channel.ProtocolId, serverId, Session, out statusCode, out sc);
                 chRequestBookSw.Stop();
                 logger.Info($"Call to command BookRequest took {chRequestBookSw.ElapsedMilliseconds}");
                 logger.Info($"Book request for version {serverId} complete.");
@@ -163,7 +163,7 @@ namespace RALROZA.Presenters.Default
                                 do
                                 {
                                     chReqRowsSw.Start();
-                                    rows = channel.RequestRows(channel.ProtocolId, serverId, Session, allItemCollectionsToSend, requestedTable, ref statusCode, ref sc);
+                                    rows = channel.RequestRows(channel.ProtocolId, serverId, Session, allItemCollectionsToSend, requestedTable, out statusCode, out sc);
                                     chReqRowsSw.Stop();
                                     logger.Info($"Call to command RequestRows took {chReqRowsSw.ElapsedMilliseconds}");
                                     checkSum = PasswordHash.GetHashMD5(rows.Rows.ToList().SelectMany(x => x[requestedTable]).ToArray());
@@ -254,7 +254,7 @@ namespace RALROZA.Presenters.Default
                                 do
                                 {
                                     chRequestRowsSw.Start();
-                                    rows = channel.RequestRows(channel.ProtocolId, serverId, Session, allItemCollectionsToSend, requestedTable, ref statusCode, ref sc);
+                                    rows = channel.RequestRows(channel.ProtocolId, serverId, Session, allItemCollectionsToSend, requestedTable, out statusCode, out sc);
                                     chRequestRowsSw.Stop();
                                     logger.Info($"Call to command RequestRows took {chRequestRowsSw.ElapsedMilliseconds}");
                                     checkSum = PasswordHash.GetHashMD5(rows.Rows.ToList().SelectMany(x => x[requestedTable]).ToArray());
@@ -323,7 +323,7 @@ namespace RALROZA.Presenters.Default
                     logger.Info($"Beggining Spine refresh. Total rows: {bookShell.TableMax}");
                     Stopwatch chReqSpineSw = new Stopwatch();
                     chReqSpineSw.Start();
-                    var spineResponse = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, bookShell.TableMax, 1, bookShell.TableId, ref statusCode, ref sc);
+                    var spineResponse = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, bookShell.TableMax, 1, bookShell.TableId, out statusCode, out sc);
                     chReqSpineSw.Stop();
                     logger.Info($"Call to command ChunkRequest took {chReqSpineSw.ElapsedMilliseconds}");
                     com.ClearTable(TableRef.BOOK_TABLE);
@@ -385,7 +385,7 @@ namespace RALROZA.Presenters.Default
                     logger.Info($"Beggining Header refresh. Total rows: {bookShell.TableMax}");
                     Stopwatch chReqHeaderSw = new Stopwatch();
                     chReqHeaderSw.Start();
-                    var spineResponse = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, bookShell.TableMax, 1, bookShell.TableId, ref statusCode, ref sc);
+                    var spineResponse = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, bookShell.TableMax, 1, bookShell.TableId, out statusCode, out sc);
                     chReqHeaderSw.Stop();
                     logger.Info($"Call to command ChunkRequest took {chReqHeaderSw.ElapsedMilliseconds}");
                     com.ClearTable(TableRef.TITLE_TABLE);
@@ -463,7 +463,7 @@ namespace RALROZA.Presenters.Default
             {
                 Stopwatch transactionReferenceRequestSw = new Stopwatch();
                 transactionReferenceRequestSw.Start();
-                var transactionReferenceResponse = channel.TransactionReferenceRequest(channel.ProtocolId, Session, storeId, publsherRef, productCode, ref statusCode, ref sessionStatus);
+                var transactionReferenceResponse = channel.TransactionReferenceRequest(channel.ProtocolId, Session, storeId, publsherRef, productCode, out statusCode, out sessionStatus);
                 transactionReferenceRequestSw.Stop();
                 logger.Info($"Call to command TransactionReferenceRequest took {transactionReferenceRequestSw.ElapsedMilliseconds}");
                 status = transactionReferenceResponse.Status;

@@ -1,11 +1,9 @@
-using Common.Communication.Commands;
 using RALROZA.Common;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.Interfaces.MetaUserContent;
 using RALROZA.Model.Interfaces.UserContent;
-using RALROZA.Model.UserContent;
 using RALROZA.Utility;
 using System.Collections.Concurrent;
 using System.Diagnostics;

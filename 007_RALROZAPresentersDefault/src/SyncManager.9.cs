@@ -11,11 +11,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RALROZA.Common;
 using RALROZA.Communication;
-using RALROZA.Communication.Channel;
-using RALROZA.Communication.Types.Configuration;
-using RALROZA.Communication.Types.Packet;
-using RALROZA.Communication.Types.Packet.Types;
-using RALROZA.Data.Common.Interfaces;
 using RALROZA.Interfaces;
 using RALROZA.Model;
 using RALROZA.Model.Interfaces.Configuration;
@@ -55,7 +50,7 @@ namespace RALROZA.Presenters.Default
 
                 Stopwatch booksStopWatch = new Stopwatch();
                 booksStopWatch.Start();
-                var response = (IBookRequestResponse)channel.BookRequest(channel.ProtocolId, newBookRef, Session, out errCode, out status);
+                var response = (IRequestBookResponse)channel.BookRequest(channel.ProtocolId, newBookRef, Session, out errCode, out status);
                 booksStopWatch.Stop();
                 logger.Info($"Call to command BookRequest took {booksStopWatch.ElapsedMilliseconds}");
                 logger.Info($"Book request for version {newBookRef.ToString()} complete.");
@@ -148,12 +143,12 @@ namespace RALROZA.Presenters.Default
                                         //Fetch
                                         Stopwatch chunkStopwatch = new Stopwatch();
                                         chunkStopwatch.Start();
-                                        var pieceShell = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, (uint)pieces.Count, tablework.Key, tablework.Min() + (uint)pieces.First(), out errCode, out status);
+                                        var pieceShell = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, pieces.First() + pieces.Count - 1, pieces.First(), tablework.Key, out errCode, out status);
                                         chunkStopwatch.Stop();
                                         logger.Info($"Call to command ChunkRequest took {chunkStopwatch.ElapsedMilliseconds}");
                                         if (errCode != StatCode.SUCCESS)
                                         {
-                                            logger.Error($"Failed to get data for work piece {tablework.Min() + (uint)pieces.First()} with a max count of {pieces.Count}.");
+                                            logger.Error($"Failed to get data for work piece {pieces.First()} with a max count of {pieces.Count}.");
                                             throw new Exception("Fail to get data.");
                                         }
 
@@ -162,7 +157,7 @@ namespace RALROZA.Presenters.Default
                                             com.ExecuteLazyUpdate(tablework.Key,
                                             pieceShell.Rows,
                                             pieces.Count(),
-                                            insertWork[tablework.Key].First(x => x.rowSourceId == pieces.First()).TableShell));
+                                            ts.Infos.FirstOrDefault(x => x.TableId == tablework.Key)));
                                         USED.Add(ident);
                                         pieces.Clear();
                                         while (pieces.Count < PIECES_PER_PASS && pieceBag.TryTake(out int piece))
@@ -224,10 +219,10 @@ namespace RALROZA.Presenters.Default
                                     while (pieces.Count > 0)
                                     {
                                         //Fetch
-                                        var pieceShell = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, (uint)pieces.Count, tablework.Key, tablework.Min() + (uint)pieces.First(), out errCode, out status);
+                                        var pieceShell = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, pieces.First() + pieces.Count - 1, pieces.First(), tablework.Key, out errCode, out status);
                                         if (errCode != StatCode.SUCCESS)
                                         {
-                                            logger.Error($"Failed to get data for work piece {tablework.Min() + (uint)pieces.First()} with a max count of {pieces.Count}.");
+                                            logger.Error($"Failed to get data for work piece {pieces.First()} with a max count of {pieces.Count}.");
                                             throw new Exception("Fail to get data.");
                                         }
 
@@ -236,7 +231,7 @@ namespace RALROZA.Presenters.Default
                                             com.ExecuteLazyUpdate(tablework.Key,
                                             pieceShell.Rows,
                                             pieces.Count(),
-                                            updateWork[tablework.Key].First(x => x.rowSourceId == pieces.First()).TableShell));
+                                            ts.Infos.FirstOrDefault(x => x.TableId == tablework.Key)));
                                         USED.Add(ident);
                                         pieces.Clear();
                                         while (pieces.Count < PIECES_PER_PASS && pieceBag.TryTake(out int piece))

@@ -17,6 +17,8 @@ using RALROZA.Utility.Enums;
 
 namespace RALROZA.Presenters.Default
 {
+    using Interfaces = RALROZA.Interfaces;
+
     public partial class SyncManager : ISyncManager
     {
         private readonly string application;
@@ -48,7 +50,7 @@ namespace RALROZA.Presenters.Default
             {
                 Stopwatch spawn = new Stopwatch();
                 spawn.Start();
-                IRequestAccessCheckResponse response = channel.PutCheckAccessRequest(channel.ProtocolId, titleRef, Session, ref serverStatus, ref userSessionStatusValues);
+                IRequestAccessCheckResponse response = channel.PutCheckAccessRequest(channel.ProtocolId, titleRef, Session, out serverStatus, out userSessionStatusValues);
                 spawn.Stop();
                 Interfaces.Service.Log.InfoFormat("CheckAccess request for versionRef {0} took {1} ms", titleRef, spawn.ElapsedMilliseconds);
                 return response.Status;
@@ -68,8 +70,8 @@ namespace RALROZA.Presenters.Default
                     channel.ProtocolId,
                     Session,
                     targetUserId,
-                    ref serverError,
-                    ref userSessionStatusValues);
+                    out serverError,
+                    out userSessionStatusValues);
         }
 
         public IRedeemOfflinePackageRegistrationResponse RedeemOfflinePackage(Guid license)
@@ -79,8 +81,8 @@ namespace RALROZA.Presenters.Default
             return channel.PutOfflinePackageRedemptionRequest(
                 channel.ProtocolId,
                 license,
-                ref dUnused,
-                ref uUnused);
+                out dUnused,
+                out uUnused);
         }
 
         public StatusCode UploadUserFormSubmissions(IEnumerable<IUserFormSubmission> submissions,
@@ -96,7 +98,7 @@ namespace RALROZA.Presenters.Default
                 spawn.Start();
 
 
-                var uploadResponse = channel.PutUserFormSubmissionsRequest(channel.ProtocolId, submissions, submissionToTitles, submissionToVersionRef, Session, userFormDefinitionRef, ref serverError, ref userSessionStatusValues);
+                var uploadResponse = channel.PutUserFormSubmissionsRequest(channel.ProtocolId, submissions, submissionToTitles, submissionToVersionRef, Session, userFormDefinitionRef, out serverError, out userSessionStatusValues);
                 spawn.Stop();
                 Interfaces.Service.Log.InfoFormat("UploadUserFormSubmissions request took {0} ms", spawn.ElapsedMilliseconds);
                 return uploadResponse.Status;
@@ -116,7 +118,7 @@ namespace RALROZA.Presenters.Default
             {
                 Stopwatch spawn = new Stopwatch();
                 spawn.Start();
-                var downloadResponse = channel.PutUserFormSubmissionsDownloadRequest(channel.ProtocolId, titleRef, lastCommunitySync, Session, ref serverError, ref userSessionStatusValues);
+                var downloadResponse = channel.PutUserFormSubmissionsDownloadRequest(channel.ProtocolId, titleRef, lastCommunitySync, Session, out serverError, out userSessionStatusValues);
 
                 spawn.Stop();
                 Interfaces.Service.Log.InfoFormat("UploadUserFormSubmissions request took {0} ms", spawn.ElapsedMilliseconds);
@@ -137,7 +139,7 @@ namespace RALROZA.Presenters.Default
             {
                 Stopwatch spawn = new Stopwatch();
                 spawn.Start();
-                var downloadResponse = channel.GetChatTitleProcessingState(channel.ProtocolId, Session, versionRef, ref serverError, ref userSessionStatusValues);
+                var downloadResponse = channel.GetChatTitleProcessingState(channel.ProtocolId, Session, versionRef, out serverError, out userSessionStatusValues);
 
                 spawn.Stop();
                 Interfaces.Service.Log.InfoFormat("GetChatTitleState request took {0} ms", spawn.ElapsedMilliseconds);
@@ -159,7 +161,7 @@ namespace RALROZA.Presenters.Default
             {
                 Stopwatch spawn = new Stopwatch();
                 spawn.Start();
-                var downloadResponse = channel.PutUserFormAttachmentDownloadRequest(channel.ProtocolId, Session, userFormSubmissionRef, titleRef, ref serverError, ref userSessionStatusValues);
+                var downloadResponse = channel.PutUserFormAttachmentDownloadRequest(channel.ProtocolId, Session, userFormSubmissionRef, titleRef, out serverError, out userSessionStatusValues);
 
                 spawn.Stop();
                 return downloadResponse;
@@ -179,7 +181,7 @@ namespace RALROZA.Presenters.Default
             {
                 Stopwatch spawn = new Stopwatch();
                 spawn.Start();
-                var uploadResponse = channel.PutUserFormAttachmentUploadRequest(channel.ProtocolId, Session, userFormSubmissionRef, titleRef, attachments, ref serverError, ref userSessionStatusValues);
+                var uploadResponse = channel.PutUserFormAttachmentUploadRequest(channel.ProtocolId, Session, userFormSubmissionRef, titleRef, attachments, out serverError, out userSessionStatusValues);
 
                 spawn.Stop();
                 Interfaces.Service.Log.InfoFormat("PutUserFormAttachmentUploadRequest request took {0} ms", spawn.ElapsedMilliseconds);
@@ -202,7 +204,7 @@ namespace RALROZA.Presenters.Default
                 spawn.Start();
 
 
-                var uploadResponse = channel.PutUserReadReceiptUploadRequest(channel.ProtocolId, Session, userFormSubmissionRef, titleRef, ref serverError, ref userSessionStatusValues);
+                var uploadResponse = channel.PutUserReadReceiptUploadRequest(channel.ProtocolId, Session, userFormSubmissionRef, titleRef, out serverError, out userSessionStatusValues);
                 spawn.Stop();
                 Interfaces.Service.Log.InfoFormat("UploadUserReadReceipts request took {0} ms", spawn.ElapsedMilliseconds);
                 return uploadResponse.Status;

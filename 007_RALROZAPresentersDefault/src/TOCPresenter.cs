@@ -27,7 +27,7 @@ namespace RALROZA.Presenters.Default
         public IEnumerable<RALROZA.Model.sqlitenet.MetaContent.TocNode> GetInitialTOC(int maxDepth = -1, HashSet<int> hitDocs = null, List<IExtendedHeader> hitHeads = null)
         {
             List<RALROZA.Model.sqlitenet.MetaContent.TocNode> bookChildren = new List<RALROZA.Model.sqlitenet.MetaContent.TocNode>();
-            foreach (IExtendedHeader head in book.MetaContent.GetChildrenHeadersForParent(0, includeDocuments: false)) {
+            foreach (IExtendedHeader head in book.MetaContent.GetChildrenHeadersForParent(0, withTitleOnly: true)) {
                 // hitHeads must hold a header for every id in hitDocs; First throws when none
                 // matches, and a null hitHeads fails here too.
                 if(hitDocs != null && hitDocs.Contains(head.Id)) {
@@ -58,7 +58,7 @@ namespace RALROZA.Presenters.Default
                 throw new ArgumentException("This title is corrupt. ToC depth surpassed 500 levels deep.");
             }
             // Unlike the top level, children include document headers.
-            foreach (IExtendedHeader head in book.MetaContent.GetChildrenHeadersForParent(parentNode.Current.Id, includeDocuments: true))
+            foreach (IExtendedHeader head in book.MetaContent.GetChildrenHeadersForParent(parentNode.Current.Id, withTitleOnly: false))
             {
                 if (hitDocs != null && hitDocs.Contains(head.Id)) {
                     var hit = hitHeads.First(x => x.Id == head.Id);

@@ -40,6 +40,16 @@ namespace RALROZA.Model
       }
 
       /// <summary>
+      /// Writes the id and the ordered term ids as a readable dump.
+      /// </summary>
+      public void AppendToStringBuilder( System.Text.StringBuilder sb )
+      {
+         sb.Append( "{" );
+         sb.AppendFormat( "\n\t Id:{0},\n\tContent:[{1}]", Id, Content == null ? "" : string.Join( ",", Content ) );
+         sb.Append( "}" );
+      }
+
+      /// <summary>
       /// Assigns the backing field directly, so no term rows are built and the row list stays null
       /// until the Id setter runs; reading TermToDocs before then throws.
       /// </summary>

@@ -37,6 +37,16 @@ namespace RALROZA.Model
       }
 
       /// <summary>
+      /// Writes the id and the ordered term ids as a readable dump.
+      /// </summary>
+      public void AppendToStringBuilder( System.Text.StringBuilder sb )
+      {
+         sb.Append( "{" );
+         sb.AppendFormat( "\n\t Id:{0},\n\tContent:[{1}]", Id, Content == null ? "" : string.Join( ",", Content ) );
+         sb.Append( "}" );
+      }
+
+      /// <summary>
       /// Sets the backing field directly, so the row list stays null; reading TermToTitles, or
       /// setting it to null, throws until Id is assigned.
       /// </summary>

@@ -22,7 +22,7 @@ namespace RALROZA.Model
    /// and depends on the TitleId list to represent them.
    /// </summary>
    [ProtoContract]
-   public class PanCollection : Common.IPanCollection
+   public class PanCollection : Common.IPanCollection, Common.IModel
    {
       [ProtoMember(1)]
       private string[] compressed;
@@ -128,6 +128,11 @@ namespace RALROZA.Model
          // Hands out the internal dictionary itself, so changes made through it alter this
          // collection.
          return this.stringLookup;
+      }
+
+      public void AppendToStringBuilder( System.Text.StringBuilder sb )
+      {
+         sb.AppendFormat( "{{ Count:{0}, Values:[{1}] }}", indexedValue.Count, string.Join( ", ", indexedValue ) );
       }
    }
 }

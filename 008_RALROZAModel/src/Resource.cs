@@ -13,7 +13,7 @@ namespace RALROZA.Model
    /// The resource Table contains BLOB data.
    /// </summary>
    [ProtoContract]
-   public class Resource : IResource
+   public class Resource : IResource, ICommonResource
    {
       public void Dispose()
       {
@@ -46,5 +46,10 @@ namespace RALROZA.Model
       public int Id { get; set; }
       [Preserve, ProtoMember( 1 )]
       public byte[] Value { get; set; }
+
+      public void AppendToStringBuilder( System.Text.StringBuilder sb )
+      {
+         sb.AppendFormat( "{{ Id:{0}, Value:{1} bytes }}", Id, Value?.Length ?? 0 );
+      }
    }
 }

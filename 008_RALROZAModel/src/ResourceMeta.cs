@@ -12,7 +12,7 @@ using SQLite;
 namespace RALROZA.Model
 {
    [ProtoContract]
-   public class ResourceMeta : IResourceMeta
+   public class ResourceMeta : IResourceMeta, Interfaces.Content.ICommonResourceMeta
    {
       public void Dispose()
       {
@@ -67,6 +67,11 @@ namespace RALROZA.Model
          set {
             Type = (ResourceType)value;
          }
+      }
+
+      public void AppendToStringBuilder( System.Text.StringBuilder sb )
+      {
+         sb.AppendFormat( "{{ Id:{0}, Title:'{1}', Description:'{2}', Type:{3} }}", Id, Title, Description, Type );
       }
    }
 }

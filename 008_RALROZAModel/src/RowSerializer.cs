@@ -9,7 +9,6 @@
 using ProtoBuf;
 using System.IO;
 using RALROZA.Common;
-using RALROZA.Model.Announcement;
 using RALROZA.Model.Interfaces.MetaContent;
 
 namespace RALROZA.Model

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using Common.Professor;
 using ProtoBuf;
 using RALROZA.Model.Professor;
 using RALROZA.Utility.JsonConverters;

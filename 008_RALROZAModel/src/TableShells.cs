@@ -12,7 +12,7 @@ using RALROZA.Common;
 namespace RALROZA.Model
 {
     [ProtoContract]
-    public class TableShells : ITableShells
+    public class TableShells : ITableShells, IModel
     {
         /// <summary>
         /// The list is created here so that Add and the Infos getter work on a new instance.

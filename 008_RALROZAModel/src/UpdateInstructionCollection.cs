@@ -68,6 +68,14 @@ namespace RALROZA.Model
             }
         }
 
+        /// <summary>
+        /// Writes how many insertions, deletions and modifications the collection holds.
+        /// </summary>
+        public void AppendToStringBuilder(System.Text.StringBuilder sb)
+        {
+            sb.AppendFormat("{{ Insertions:{0}, Deletions:{1}, Modifications:{2} }}", _insertions.Count, _deletions.Count, _modifications.Count);
+        }
+
         public IEnumerable<IUpdateInstruction> Fetch(UpdateAction action, TableRef table)
         {
             return this[action].Where(ui => (ulong)(((ICommonUpdateInstruction)ui).TableId & table) > 0).Select(ui => ui).ToArray();

@@ -6,7 +6,7 @@ using System.Reflection.Metadata;
 namespace RALROZA.Model
 {
     [ProtoContract]
-    public class VersionMeta : IVersionMeta
+    public class VersionMeta : IVersionMeta, IModel
     {
         private byte[] _CoverImage;
         private byte[] _BackgroundImage;
@@ -101,5 +101,10 @@ namespace RALROZA.Model
         [Preserve]
         [ProtoMember(18)]
         public string URL { get; set; }
+
+        public void AppendToStringBuilder(System.Text.StringBuilder sb)
+        {
+            sb.AppendFormat("{{ Title:'{0}', Creator:'{1}', Publisher:'{2}', Date:'{3}', Identifier:'{4}' }}", Title, Creator, Publisher, Date, Identifier);
+        }
     }
 }

@@ -455,7 +455,7 @@ public class MainActivity : Activity
 
     internal void BuildLayout(Bundle bundle)
     {
-        if (OperatingSystem.IsAndroidVersionAtLeast(31))
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
         {
             SetContentView(Resource.Layout.main_activity);
 

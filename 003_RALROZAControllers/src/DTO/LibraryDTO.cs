@@ -7,7 +7,6 @@ using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Model.sqlitenet.UserContent;
 using RALROZA.Presenters.Default;
 using RALROZA.Search.Interfaces;
-using RALROZA.Search.sqlitenet;
 
 namespace RALROZA.Controllers.DTO
 {

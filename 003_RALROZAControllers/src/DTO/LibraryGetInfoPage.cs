@@ -1,4 +1,3 @@
-using RALROZA.Model.Configuration;
 using RALROZA.Model.Interfaces.Configuration;
 
 namespace RALROZA.Controllers.DTO

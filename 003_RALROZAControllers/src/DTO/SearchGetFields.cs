@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Interfaces.Common;
 using RALROZA.Common;
 using RALROZA.Presenters.Default;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using RALROZA.Common;
-using RALROZA.Controllers.Adapter;
 using RALROZA.Model.sqlitenet.MetaContent;
 
 namespace RALROZA.Controllers.DTO

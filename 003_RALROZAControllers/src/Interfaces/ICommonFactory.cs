@@ -1,6 +1,5 @@
 namespace RALROZA.Controllers.Interfaces;
 
-using RALROZA.Common.Auth;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
 using RALROZA.Model.Interfaces.Configuration;

@@ -19,7 +19,7 @@ namespace RALROZA.Controllers.Routing {
 		}
 		public virtual void Initialize(Interfaces.IRequest request) {
 			if(request.Extras.ContainsKey(BRAND_KEY)) {
-				ActiveBrand = App.InstalledLibraryConfigurations.FirstOrDefault(m => m.Key == request.Extras[BRAND_KEY]);
+				ActiveBrand = App.InstalledLibraryConfigurations?.FirstOrDefault(m => m.BrandKey == (string)request.Extras[BRAND_KEY]);
 			}
 			if(request.Session != Guid.Empty) {
 				AuthorizedSession = AppSession.GetLibrarySession(request.Session);

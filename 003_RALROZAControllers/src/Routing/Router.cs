@@ -8,30 +8,20 @@
  */
 using Common;
 using Common.Communication;
-using Common.Support;
-using Common.Support.JSBridge;
 using RALROZA.Common;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Utilities;
 using RALROZA.Controllers.ViewHandlers;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.BackgroundWorkers;
-using RALROZA.Interfaces.Logging;
-using RALROZA.Localization;
 using RALROZA.Model.Interfaces;
 using RALROZA.Model.Interfaces.Content;
 using RALROZA.Model.Interfaces.MetaContent;
 using RALROZA.Model.Interfaces.UserContent;
-using RALROZA.Model.Interfaces.Utilities;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility;
-using RALROZA.Utility.BackgroundWorkers;
 using RALROZA.Utility.Constants;
 using RALROZA.Utility.Enums;
-using RALROZA.Utility.Extensions;
-using RALROZA.Utility.Logger;
-using RALROZA.Utility.Sys;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -138,13 +128,204 @@ switch (route.MinimumAuthorization)
 case AuthorizationLevel.NONE:
 return true;
 case AuthorizationLevel.ANONYMOUS_OR_ABOVE:
-return librarySession.User != null;
+return librarySession?.User != null;
 case AuthorizationLevel.AUTHENTICATED:
-return librarySession.User != null && !librarySession.User.IsAnonymous;
+return librarySession?.User != null && !librarySession.User.IsAnonymous;
 case AuthorizationLevel.OWNER:
-return librarySession.User != null && ReaderApplication.Current.GetIsContentManipulationAllowed(librarySession.User);
+return librarySession?.User != null && ReaderApplication.Current.GetIsContentManipulationAllowed(librarySession.User);
 }
 throw new ArgumentOutOfRangeException();
+}
+
+/// <summary>
+/// The finished answer, serialized; the caller only needs its ToString().
+/// </summary>
+public object Execute(object serializedRequest, IRouteContext context)
+{
+Guid sessionId;
+return Execute(serializedRequest, context, out sessionId, true, false).Result;
+}
+
+/// <summary>
+/// Reads the request, sets sessionId to its session and returns the task that runs it. The task
+/// never fails: a request that cannot be read or run gets an error answer echoing its Sequence and
+/// Url. logResponse also logs the answer, unless the route's data is kept out of the log.
+/// </summary>
+public Task<object> Execute(object serializedRequest, IRouteContext context, out Guid sessionId, bool shouldSerialize, bool logResponse)
+{
+sessionId = Guid.Empty;
+Request request;
+try
+{
+request = Serializer.DeserializeRequest(serializedRequest);
+}
+catch (Exception e)
+{
+Service.Log?.Error("The request could not be read.", e);
+return Task.FromResult(ErrorAnswer(ReadEnvelope(serializedRequest), Status.BadRequest, e.Message, shouldSerialize));
+}
+if (request?.Url == null)
+return Task.FromResult(ErrorAnswer(request, Status.BadRequest, "The request has no url.", shouldSerialize));
+
+sessionId = request.Session;
+return ExecuteAsync(serializedRequest, request, context, shouldSerialize, logResponse);
+}
+
+private async Task<object> ExecuteAsync(object serializedRequest, Request request, IRouteContext context, bool shouldSerialize, bool logResponse)
+{
+try
+{
+LogRequest(request);
+// Polled by clients whose sockets cannot push; no handler registers it.
+if (request.Url.Equals("socket/refresh", StringComparison.OrdinalIgnoreCase))
+return Answer(RefreshSocket(request, context), shouldSerialize);
+
+Route route;
+if (!routes.TryGetValue(request.Url.ToLower(), out route))
+return ErrorAnswer(request, Status.NotFound, $"No route for {request.Url}.", shouldSerialize);
+if (!AuthorizeRoute(route, context, request))
+return ErrorAnswer(request, Status.NotAuthorized, $"Not authorized for {request.Url}.", shouldSerialize);
+
+Request typedRequest;
+try
+{
+typedRequest = Serializer.DeserializeRequest(serializedRequest, route.RequestType);
+}
+catch (Exception e)
+{
+return ErrorAnswer(request, Status.BadRequest, e.Message, shouldSerialize);
+}
+
+object result = await Invoke(route, context, typedRequest);
+// A route that answers with something other than a response (an HTTP reply) is passed on as it is.
+object answer = result == null || result is IResponse ? Answer((IResponse)result ?? typedRequest.StatusResponse(Status.OK), shouldSerialize) : result;
+if (logResponse && !IsForbidden(request.Url))
+Service.Log?.Debug(answer);
+return answer;
+}
+catch (Exception e)
+{
+e = Unwrap(e);
+Service.Log?.Error($"Request {request.Url} ({request.Sequence}) failed.", e);
+return ErrorAnswer(request, Status.INTERNAL_SERVER_ERROR, e.Message, shouldSerialize);
+}
+}
+
+/// <summary>
+/// A fresh handler per attempt. Only a busy or locked database is retried, after a second's wait,
+/// up to INVOCATION_RETRIES attempts in all; the handler is terminated after every attempt.
+/// </summary>
+private async Task<object> Invoke(Route route, IRouteContext context, Request request)
+{
+for (int attempt = 1; ; attempt++)
+{
+RouteHandler handler = (RouteHandler)Activator.CreateInstance(route.Handler);
+handler.Contextualize(context);
+try
+{
+handler.Initialize(request);
+object result = route.Action.Invoke(handler, new object[] { request });
+if (result is Task task)
+{
+await task;
+result = route.Action.ReturnType.GetProperty("Result")?.GetValue(task);
+}
+return result;
+}
+catch (Exception e) when (attempt < INVOCATION_RETRIES && IsTransient(e))
+{
+Service.Log?.Warn($"Request {request.Url} ({request.Sequence}) met a busy database, attempt {attempt}.");
+await Task.Delay(1000);
+}
+finally
+{
+handler.Terminate();
+}
+}
+}
+
+private static Exception Unwrap(Exception e)
+{
+return e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+}
+
+private static bool IsTransient(Exception e)
+{
+return Unwrap(e) is global::SQLite.SQLiteException sqlite && (sqlite.Result == global::SQLite.SQLite3.Result.Busy || sqlite.Result == global::SQLite.SQLite3.Result.Locked);
+}
+
+/// <summary>
+/// Entries are prefixes of the lower-cased url, so 'favourite' covers 'favourites/create'.
+/// </summary>
+private bool IsForbidden(string url)
+{
+return FORBIDDEN_DATA.Any(f => url.ToLower().StartsWith(f));
+}
+
+private void LogRequest(Request request)
+{
+if (UNLOGGED_REQUESTS.Any(u => u.Equals(request.Url, StringComparison.OrdinalIgnoreCase)))
+return;
+Request logged = (Request)request.Clone();
+if (IsForbidden(request.Url))
+logged.Extras.Remove("data");
+Service.Log?.Info("Request: " + Serializer.SerializeRequest(logged));
+}
+
+/// <summary>
+/// The socket id is data.socketId, or else the Sequence (pushes carry the socket id as Sequence).
+/// Sockets of the request's session are searched, then the application's external linking socket.
+/// An empty queue answers OK with no data.
+/// </summary>
+private IResponse RefreshSocket(Request request, IRouteContext context)
+{
+string socketId = (string)(request.Extras.GetValueOrDefault("data") as Newtonsoft.Json.Linq.JObject)?.GetValue("socketId", StringComparison.OrdinalIgnoreCase) ?? request.Sequence ?? "";
+Socket socket = null;
+context.Session.GetLibrarySession(request.Session)?.Sockets.TryGetValue(socketId, out socket);
+if (socket == null && ReaderApplication.Current.ExternalLinkingSocket?.SocketId == socketId)
+socket = ReaderApplication.Current.ExternalLinkingSocket;
+if (socket == null)
+return ErrorResponse(request, Status.NotFound, $"No socket {socketId}.");
+return socket.Pending() ?? (IResponse)request.StatusResponse(Status.OK);
+}
+
+/// <summary>
+/// Stamps responses that have no server time yet; socket messages keep the time they were sent.
+/// </summary>
+private object Answer(IResponse response, bool shouldSerialize)
+{
+if (response is Response stamped && stamped.Timestamp == 0)
+stamped.Timestamp = GetTimestamp();
+return Serializer.SerializeResponse(response, shouldSerialize);
+}
+
+private object ErrorAnswer(Request request, Status status, string message, bool shouldSerialize)
+{
+return Answer(ErrorResponse(request, status, message), shouldSerialize);
+}
+
+private static Response ErrorResponse(Request request, Status status, string message)
+{
+Response response = (request ?? new Request()).StatusResponse(status);
+response.Error = new Error("", message, status);
+return response;
+}
+
+/// <summary>
+/// For a request the serializer refused (e.g. a session that is no Guid): what Sequence and Url can
+/// still be read, so the error answer echoes them.
+/// </summary>
+private static Request ReadEnvelope(object serializedRequest)
+{
+try
+{
+var json = Newtonsoft.Json.Linq.JObject.Parse((string)serializedRequest);
+return new Request(json.GetValue("sequence", StringComparison.OrdinalIgnoreCase)?.ToString(), json.GetValue("url", StringComparison.OrdinalIgnoreCase)?.ToString());
+}
+catch (Exception)
+{
+return new Request();
+}
 }
 
 /// <summary>

@@ -1,7 +1,7 @@
 using RALROZA.Common;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.MetaUserContent;
 using RALROZA.Model.sqlitenet.Configuration;
 using RALROZA.Model.sqlitenet.MetaUserContent;

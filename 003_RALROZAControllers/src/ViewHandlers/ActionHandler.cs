@@ -6,21 +6,15 @@ using RALROZA.Controllers.Requests;
 using RALROZA.Presenters.Default;
 using RALROZA.Controllers.Routing;
 using RALROZA.Utility.Enums;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Controllers.DTO;
 using RALROZA.Common;
-using RALROZA.DependencyInjection;
 using RALROZA.Communication;
-using RALROZA.Interfaces.Logic;
 using RALROZA.Interfaces.Views;
 using Newtonsoft.Json.Linq;
 using RALROZA.Model.Interfaces.Configuration;
-using RALROZA.Model.Interfaces.ModelProvider;
-using RALROZA.Model.Interfaces.SearchContent;
 using RALROZA.Model.Interfaces.UserContent;
-using RALROZA.Core;
 using RALROZA.Controllers.DTO.Action;
-using static RALROZA.Controllers.DTO.Action.ActionInit;
 
 namespace RALROZA.Controllers.ViewHandlers
 {

@@ -1,10 +1,7 @@
 using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Core;
 using RALROZA.Model.Interfaces;
-using RALROZA.Model.Interfaces.ModelProvider;
-using RALROZA.Model.Interfaces.SearchContent;
 using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Presenters.Default;
 using System;

@@ -1,10 +1,9 @@
 using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Presenters.Default;
-using RALROZA.Tower;
 using RALROZA.Utility.Enums;
 
 using System.Text.RegularExpressions;

@@ -3,7 +3,7 @@ using RALROZA.Communication;
 using RALROZA.Controllers.DTO.Announcement;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility.Enums;
 using RALROZA.Views.Interfaces;

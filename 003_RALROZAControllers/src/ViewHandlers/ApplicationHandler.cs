@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using RALROZA.Communication;
-using RALROZA.Controllers.Communication;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
 using RALROZA.Presenters.Default;
@@ -16,17 +15,14 @@ using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.DTO.Application;
 using RALROZA.Controllers.DTO.OfflinePackage;
 using RALROZA.Model.Interfaces.Configuration;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Common;
-using RALROZA.Interfaces.Util;
 using Common.Communication;
 using RALROZA.Utility.Exceptions;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Model;
-using RALROZA.Model.LibraryConfigWrap;
 using RALROZA.Model.sqlitenet.Configuration;
 using System.IO;
-using Version = RALROZA.Utility.Version;
 using static Localization.Application;
 using System.IO.Compression;
 using RALROZA.Utility;
@@ -107,7 +103,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 Message = OFFLINE_PACKAGE_INSTALLATION_INSTALL
             });
 
-            Presenter.InstallOfflinePackage(offlinePackage, encZipPath, AuthorizedSession.User, bookPool, !(ReaderApplication.Current.Platform == Platform.IOS), ref result);
+            Presenter.InstallOfflinePackage(offlinePackage, encZipPath, AuthorizedSession.User, bookPool, !(ReaderApplication.Current.Platform == Platform.IOS), out result);
             progress.Report(new OfflinePackageInstallationPayload()
             {
                 Message = OFFLINE_PACKAGE_INSTALLATION_CLEANUP
@@ -699,7 +695,7 @@ namespace RALROZA.Controllers.ViewHandlers
             var response = new DeleteLibraryConfigR();
             var data = request.Data;
 
-            var found = App.InstalledLibraryConfigurations.FirstOrDefault(x => x.BrandKey.ToLower() == data.BrandKey);
+            var found = App.InstalledLibraryConfigurations.FirstOrDefault(x => x.BrandKey.ToLower() == data.BrandKey.ToLower());
 
             if (found == null)
             {

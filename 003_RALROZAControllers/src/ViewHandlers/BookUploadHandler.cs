@@ -1,8 +1,7 @@
+using RALROZA.Common;
 using RALROZA.Controllers.DTO.UserBookUpload;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Model;
-using RALROZA.Interfaces.Utility;
 using RALROZA.Model;
 using RALROZA.Model.Interfaces;
 using RALROZA.Presenters.Default;

@@ -5,8 +5,6 @@ using RALROZA.Common;
 using RALROZA.Controllers.DTO.Community;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Model;
-using RALROZA.Interfaces.Utility;
 using RALROZA.Model;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility.Enums;
@@ -239,9 +237,9 @@ namespace RALROZA.Controllers.ViewHandlers
             var d = request.Data;
             try
             {
-                data.IsBulletinsAvailable = Presenter.GetActiveUserFormDefinition((int)UserFormType.Bulletin) != null;
-                data.IsFeedbackAvailable = Presenter.GetActiveUserFormDefinition((int)UserFormType.Feedback) != null;
-                data.IsTipsAvailable = Presenter.GetActiveUserFormDefinition((int)UserFormType.Tip) != null;
+                data.IsBulletinsAvailable = Presenter.GetActiveUserFormDefinition((int)FormType.PublisherBulletin) != null;
+                data.IsFeedbackAvailable = Presenter.GetActiveUserFormDefinition((int)FormType.Feedback) != null;
+                data.IsTipsAvailable = Presenter.GetActiveUserFormDefinition((int)FormType.AnnotationTip) != null;
             }
             catch (Exception ex)
             {

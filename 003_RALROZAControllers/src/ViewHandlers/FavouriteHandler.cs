@@ -8,7 +8,7 @@ using RALROZA.Controllers.Routing;
 using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility.Enums;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 
 namespace RALROZA.Controllers.ViewHandlers;
 

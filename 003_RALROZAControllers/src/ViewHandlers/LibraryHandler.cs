@@ -8,19 +8,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using Common.Announcement;
-using Common.Cognifeed;
-using Common.Extensions;
-using Common.FlowAction;
 using Common.Utility;
-using Common.Web;
 using Communication;
 using Interfaces.Views;
 using Microsoft.VisualBasic;
-using Model.Interfaces;
-using Model.Interfaces.Configuration;
 using Newtonsoft.Json.Linq;
 using Presenter;
-using Presenters.Default;
 using RALROZA;
 using RALROZA.Common;
 using RALROZA.Communication;
@@ -33,7 +26,6 @@ using RALROZA.Controllers.Routing;
 using RALROZA.Interfaces;
 using RALROZA.Model;
 using RALROZA.Model.Interfaces.Configuration;
-using RALROZA.Model.sqlitenet.Account;
 using RALROZA.Model.sqlitenet.Configuration;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility.Enums;
@@ -101,7 +93,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 {
                     Interfaces.Service.Log.Info("Submitting token.");
                 }
-                Presenter.UpdateLibrary(AuthorizedSession.DefaultPublisher, "en", data.Token, ref statusCode, AuthorizedSession.User, ReaderApplication.Current.Platform != Platform.WebReader);
+                Presenter.UpdateLibrary(AuthorizedSession.DefaultPublisher, "en", data.Token, out statusCode, AuthorizedSession.User, ReaderApplication.Current.Platform != Platform.WebReader);
                 LicensePresenter.UploadActivities();
             }
             r.LibraryCells = Presenter.GetLibraryCells();
@@ -244,7 +236,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 }
             }
             ReaderApplication.Current.BookPool.RemoveBook(data.VersionId, Configuration, true);
-            Presenter.Delete(data.VersionId, ref deletionStatus);
+            Presenter.Delete(data.VersionId, out deletionStatus);
             if (deletionStatus == StatusCode.Success)
             {
                 r.Result = Status.OK;

@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using Models;
 using Common.Communication;
 using RALROZA.Common;
-using RALROZA.Common.Helpers;
 using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility;
@@ -63,8 +61,8 @@ namespace RALROZA.Controllers.ViewHandlers
                                         ActiveBrand.BrandKey,
                                         ActiveBrand.GetPublisherRef(),
                                         AppSession.DeviceId,
-                                        (int)ActiveBrand.AuthorizationMethod,
-                                        (int)ActiveBrand.AuthorizationId,
+                                        (AuthMethodType)ActiveBrand.AuthorizationMethod,
+                                        (AuthProviderType)ActiveBrand.AuthorizationId,
                                         data.Token,
                                         ReaderApplication.Current.Platform.ToString(),
                                         ReaderApplication.Current.AppBranding.ShortAppVersion,
@@ -86,8 +84,8 @@ namespace RALROZA.Controllers.ViewHandlers
                                                     isOffline,
                                                     false,
                                                     ActiveBrand.BrandKey,
-                                                    (int)ActiveBrand.AuthorizationId,
-                                                    (int)ActiveBrand.AuthorizationMethod,
+                                                    (AuthProviderType)ActiveBrand.AuthorizationId,
+                                                    (AuthMethodType)ActiveBrand.AuthorizationMethod,
                                                     AppSession.DeviceId,
                                                     data.Token,
                                                     ReaderApplication.Current.Platform.ToString(),
@@ -183,7 +181,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 switch (App.Platform)
                 {
                     case Platform.Windows:
-                        var nativeSso_wpf = App.PlatformFactory.CreateNativeSsoHandler(ReaderApplication.Current.MicrosoftSSOProLibroClientId);
+                        var nativeSso_wpf = App.PlatformFactory.CreateNativeSsoHandler(ReaderApplication.Current.MicrosoftSSODalveRoClientId);
                         if(nativeSso_wpf == null)
                         {
                             throw new ArgumentException("This platform can't handle SSO logins");
@@ -203,7 +201,7 @@ namespace RALROZA.Controllers.ViewHandlers
                     case Platform.Apple:
                     case Platform.Android:
                     case Platform.Xamarin:
-                        var nativeSso_xamarin = App.PlatformFactory.CreateNativeSsoHandler(ReaderApplication.Current.MicrosoftSSOProLibroClientId);
+                        var nativeSso_xamarin = App.PlatformFactory.CreateNativeSsoHandler(ReaderApplication.Current.MicrosoftSSODalveRoClientId);
                         if(nativeSso_xamarin == null)
                         {
                             throw new ArgumentException("This platform can't handle SSO logins");

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Models;
 using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.sqlitenet.Configuration;

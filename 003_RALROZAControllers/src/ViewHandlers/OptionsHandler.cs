@@ -1,7 +1,7 @@
 using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Utility.Enums;
 using System;
 using System.Text.Json;

@@ -7,8 +7,7 @@ using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Routing;
 using RALROZA.Controllers.Requests;
 
-using RALROZA.Interfaces.Service;
-using RALROZA.Model.Interfaces.Annotation;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.Content;
 using RALROZA.Presenters.Default;
 using System.Linq.Expressions;
@@ -16,8 +15,9 @@ using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.Interfaces.UserContent;
 using RALROZA.Common;
 using RALROZA.Controllers.DTO;
-using RALROZA.Model.Interfaces.UserContent.Xml;
 using RALROZA.Utility.Enums;
+using PrintCopy = RALROZA.Controllers.DTO.PrintCopy;
+using ContentPermissions = RALROZA.Utility.Enums.SubscriptionContentPermissions;
 
 namespace RALROZA.Controllers.ViewHandlers
 {

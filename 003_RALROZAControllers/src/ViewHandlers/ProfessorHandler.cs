@@ -6,15 +6,13 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using RALROZA.Common;
-using RALROZA.Common.Communication;
 using RALROZA.Common.Professor;
 using RALROZA.Controllers.DTO;
 using RALROZA.Controllers.DTO.Professor;
-using RALROZA.Controllers.DTO.Search;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Professor;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility;
@@ -105,7 +103,7 @@ namespace RALROZA.Controllers.ViewHandlers
                     models = Presenter.GetChatModels();
                     AuthorizedSession.ProfessorSockets[Book.VersionId].GetProgress().Report(new ProfessorComm()
                     {
-                        CommType = ProfessorCommType.GetTitles,
+                        CommType = ProfessorCommType.GetModels,
                         ProfessorPayload = new GetChatModelsR()
                         {
                             ChatModels = models

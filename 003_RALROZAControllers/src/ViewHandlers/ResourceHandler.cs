@@ -1,12 +1,11 @@
 using System;
 using System.Text;
 using RALROZA.Common;
-using RALROZA.Common.Log;
 using RALROZA.Controllers.DTO.Resource;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Presenters.Default;
 using RALROZA.Utility;
 using RALROZA.Utility.Enums;

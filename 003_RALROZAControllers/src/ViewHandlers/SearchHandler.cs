@@ -1,11 +1,10 @@
 using Interfaces.Views;
 using RALROZA.Common;
 using RALROZA.Controllers.DTO;
-using RALROZA.Controllers.Exceptions;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.Content;
 using RALROZA.Presenters.Default;
 using RALROZA.Presenters.Interfaces;
@@ -16,7 +15,6 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
-using RALROZA.Presenters.Exceptions;
 
 namespace RALROZA.Controllers.ViewHandlers {
 	public class SearchHandler : BookRouteHandler {
@@ -128,7 +126,7 @@ namespace RALROZA.Controllers.ViewHandlers {
 			try {
 				var data = request.Data;
 				if(data.IncludeCommunity && !data.Query.Contains("[")) {
-					response.IsValid = Presenter.CheckQuery("[CMT:0:" + data.Query) || Presenter.CheckQuery(data.Query);
+					response.IsValid = Presenter.CheckQuery("[CMT:0:" + data.Query + "]") || Presenter.CheckQuery(data.Query);
 				} else {
 					response.IsValid = Presenter.CheckQuery(data.Query);
 				}

@@ -1,11 +1,9 @@
 using RALROZA.Controllers.DTO;
-using RALROZA.Controllers.Exceptions;
 using RALROZA.Controllers.Requests;
 using RALROZA.Controllers.Routing;
-using RALROZA.Interfaces.Service;
+using static RALROZA.Interfaces.Service;
 using RALROZA.Model.Interfaces.MetaContent;
 using RALROZA.Presenters.Default;
-using RALROZA.Presenters.Exceptions;
 using RALROZA.Presenters.Interfaces;
 using RALROZA.Utility.Enums;
 using System;

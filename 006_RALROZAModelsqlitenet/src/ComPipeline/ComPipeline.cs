@@ -206,7 +206,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
         {
             // COUNT(ID) is compared with zero, so a table holding only rows with a NULL ID counts
             // as empty.
-            return (db.CreateCommand(string.Format(HasRowsCommand, table.ToString())).ExecuteScalar<int>() > 0);
+            return (db.CreateCommand(string.Format(HasRowsCommand, table == TableRef.PanFromDoc ? nameof(TitleDocIdRef) : table.ToString())).ExecuteScalar<int>() > 0);
         }
         public IEnumerable<IResource> GetResourcesByType(ResourceType resourceType)
         {
@@ -361,7 +361,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                 // Splits a combined flags value into the enum members that it contains. For
                 // example, Resource | ResourceMeta visits Resource and then ResourceMeta in enum
                 // order.
-                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Where(X => table.HasFlag(X)))
+                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && table.HasFlag(X)))
                 {
                     foreach (var row in rowDatas)
                     {
@@ -423,7 +423,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
             {
                
                 db.BeginTransaction();
-                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Where(X => table.HasFlag(X)))
+                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && table.HasFlag(X)))
                 {
                     if (term == TableRef.Document)
                     {
@@ -463,7 +463,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
             try
             {
                 db.BeginTransaction();
-                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Where(X => table.HasFlag(X)))
+                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && table.HasFlag(X)))
                 {
                     foreach (var row in rowDatas)
                     {
@@ -503,7 +503,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                 foreach(var row in rowDatas)
                     {
                    
-                    foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Where(X => row.TableId.HasFlag(X)))
+                    foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && row.TableId.HasFlag(X)))
                         {
                            
                             this.DeleteRow(term, row);
@@ -802,6 +802,35 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                 }
             }
             db.InsertAll(list, true);
+        }
+
+        /// <summary>
+        /// Inserts one row: the payload's own id is overwritten by the row id, which is returned.
+        /// Failures come back as InvalidCastException with the cause nested inside, as in BasicUpdate.
+        /// </summary>
+        int BasicInsertion<T>(TableRef table, ICorrelatedIds rowData) where T : IBasicModel, new()
+        {
+            T result;
+            try
+            {
+                result = (T)rowSerilizer.Deserialize(table, rowData[table]);
+            }
+            catch (Exception exc)
+            {
+                throw new InvalidCastException("ComPipeline.BasicInsertion: " + typeof(T).FullName + "; unable to deserialize row data id " + rowData.Id.ToString(), exc);
+            }
+            if (result == null)
+                throw new InvalidCastException("ComPipeline.BasicInsertion: " + typeof(T).FullName + "; unable to deserialize row data id " + rowData.Id.ToString());
+            try
+            {
+                result.Id = rowData.Id;
+                this.db.Insert(result);
+                return result.Id;
+            }
+            catch (Exception exc)
+            {
+                throw new InvalidCastException("ComPipeline.BasicInsertion: " + typeof(T).FullName + "; unable to insert record id " + result.Id.ToString(), exc);
+            }
         }
 
         /// <summary>

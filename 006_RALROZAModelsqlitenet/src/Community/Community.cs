@@ -152,7 +152,7 @@ namespace RALROZA.Model.sqlitenet.Community
         /// submission and that submission's definition, and keeps the distinct term ids whose
         /// definition has that form type.
         /// </summary>
-        public const string GetTermsforNoteTypeID = @"SELECT DISTINCT SubmissionTerm.TermId FROM SubmissionTerm JOIN UserFormSubmission ON UserFormSubmission.TableId = SubmissionTerm.SubmissionId JOIN UserFormDefinition ON UserFormSubmission.UserFormDefinitionId = UserFormDefinition.TableId WHERE UserFormDefinition.FormType = {0};";
+        public const string GetTermsforNoteTypeID = @"SELECT DISTINCT SubmissionTerm.TermId FROM SubmissionTerm JOIN UserFormSubmission ON UserFormSubmission.TableId = SubmissionTerm.HeadId JOIN UserFormDefinition ON UserFormSubmission.UserFormDefinitionId = UserFormDefinition.TableId WHERE UserFormDefinition.FormType = {0};";
 
         /// <summary>
         /// Unfiltered variant used when the form type is 0; it returns every distinct term id.
@@ -350,7 +350,7 @@ namespace RALROZA.Model.sqlitenet.Community
         {
             var userFormSubmission = sub as UserFormSubmission;
             // Setting the state before Insert stores the submission already marked Failed.
-            userFormSubmission.SubmissionState = (short)UserFormSubmission.SubmissionStateValue.Failed;
+            userFormSubmission.SubmissionState = (short)SubmissionState.Failed;
             var unuploaded = new
                     UnuploadedSubmission
             {
@@ -394,7 +394,7 @@ namespace RALROZA.Model.sqlitenet.Community
             var command = $"DELETE FROM {nameof(UnuploadedAttachment)} WHERE [{nameof(UnuploadedAttachment.SubmissionRef)}] = @subRef";
             var requery = new SQLiteCommand(db)
             { CommandText = command };
-            requery.Bind("subRef", userFormSubmissionRef.ToString());
+            requery.Bind("@subRef", userFormSubmissionRef.ToString());
             requery.ExecuteNonQuery();
         }
 
@@ -720,7 +720,7 @@ namespace RALROZA.Model.sqlitenet.Community
 
             commandString = $"SELECT * FROM {nameof(SubmissionAttachmentPair)} WHERE [{nameof(SubmissionAttachmentPair.UserFormSubmissionRef)}] = @subRef";
             command = new SQLiteCommand(db);
-            command.Bind("subRef", submissionRef.ToString());
+            command.Bind("@subRef", submissionRef.ToString());
             command.CommandText = commandString;
 
             var allAssoc = new HashSet<Guid>(command.ExecuteQuery<SubmissionAttachmentPair>().Select(x => x.AttachmentRef));

@@ -18,11 +18,9 @@ using Common.Utility;
 using IFileManager = RALROZA.Interfaces.IFileManager;
 using System.Reflection;
 using Model.Announcement;
-using RALROZA.Common.Exceptions;
 using Common.Communication;
 using Common.Announcement;
 using Interfaces.Model.Announcement;
-using Utils = Common.Utility.Utils;
 
 namespace RALROZA.Model.sqlitenet.Configuration
 {
@@ -2199,7 +2197,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
 
         public void DeleteLibraryConfig(string brandKey)
         {
-            var config = db.Table<LibraryConfigComm>().ToList().FirstOrDefault(x => x.BrandKey == brandKey);
+            var config = db.Table<LibraryConfigComm>().ToList().FirstOrDefault(x => x.BrandKey.ToLower() == brandKey.ToLower());
             if (config != null)
             {
                 int deletedPosition = config.Position;

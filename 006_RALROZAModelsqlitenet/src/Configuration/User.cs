@@ -12,7 +12,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
     /// Contains the user account informaiton, effectively a Utility.PairedString with ID and Value fields,
     /// with its UserUID field serving as the value based linking to UserValue
     /// </summary>
-    public class User : PairedString, IUser
+    public class User : PairedString, IUser, IUserData
     {
         /// <summary>
         /// an empty default constructor for passing around a uniform variable... 

@@ -1,4 +1,3 @@
-using RALROZA.Model.Interfaces.QueryPerformance;
 using RALROZA.Utility;
 using RALROZA.Model.Interfaces;
 

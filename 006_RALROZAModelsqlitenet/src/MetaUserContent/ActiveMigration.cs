@@ -9,7 +9,6 @@
  */
 using RALROZA.Common;
 using RALROZA.Interfaces;
-using RALROZA.Model.Enums;
 using RALROZA.Model.Interfaces;
 using RALROZA.Model.Interfaces.Configuration;
 using RALROZA.Model.Interfaces.Content;

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Diagnostics;
 using RALROZA.Indexer.Interfaces;
 using RALROZA.Indexer.Implementation;
-using RALROZA.Indexer.Builders;
 
 using RALROZA.Common;
 using RALROZA.Utility.Interfaces;

@@ -33,7 +33,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
     /// headers and document terms, and content supplies spine entries. metaUserContent keeps meta
     /// actions and meta notes, and resolves rows by Guid.
     /// </summary>
-    public sealed class UserContent : IUserContent, IDisposable
+    public sealed partial class UserContent : IUserContent, IDisposable
     {
         private IMetaContent metaContent;
         private IMetaUserContent metaUserContent;

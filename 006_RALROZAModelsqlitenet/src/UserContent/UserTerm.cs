@@ -5,7 +5,6 @@
  * terms.
  */
 using RALROZA.Common;
-using RALROZA.Model.Enums;
 using RALROZA.Model.Interfaces.Content;
 using RALROZA.Utility;
 using SQLite;

@@ -2,12 +2,10 @@ using ProtoBuf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using RALROZA.Common.Execption;
 using RALROZA.Common;
 using System.Dynamic;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
-using RALROZA.Common.Objects.Interfaces;
 
 namespace RALROZA.Communication;
 

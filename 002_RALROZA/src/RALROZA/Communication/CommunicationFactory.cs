@@ -1360,7 +1360,7 @@ namespace RALROZA.Communication
                 WireResponse outer = new WireResponse()
                 {
                     StatID = StatCode.NoError,
-                    ResponseType = WireCommunicationType.GetGlobalNotesResponse,
+                    ResponseType = WireCommunicationType.PutGlobalNoteRequest,
                     ReturnPackage = ms.ToArray(),
                     SessionStatus = sessionInfo
                 };

@@ -4,13 +4,12 @@ using System.Data.Common;
 using System.Dynamic;
 using System.IO.Compression;
 using ProtoBuf;
-using RALROZA.Common.Execption;
 using RALROZA.Common;
-using RALROZA.Common.Objects;
 
 
 namespace RALROZA.Communication;
 
+[ProtoContract]
 public class Req_UCSyncDownRows
 {
 	public Req_UCSyncDownRows() { }

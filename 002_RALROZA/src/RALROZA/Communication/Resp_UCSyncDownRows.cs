@@ -2,14 +2,13 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Dynamic;
 using ProtoBuf;
-using RALROZA.Common.Execption;
 using RALROZA.Common;
 using static System.Collections.Specialized.BitVector32;
-using RALROZA.Common.Objects;
 
 
 namespace RALROZA.Communication;
 
+[ProtoContract]
 public class Resp_UCSyncDownRows
 {
 	public Resp_UCSyncDownRows() { }

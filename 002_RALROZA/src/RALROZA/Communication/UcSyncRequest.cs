@@ -7,6 +7,7 @@ namespace RALROZA.Communication
 {
 	#region   Request
 	
+	[ProtoContract]
 	public class Req_UCSyncUp
 	{
 		public Req_UCSyncUp() { }
@@ -25,6 +26,7 @@ namespace RALROZA.Communication
 	#endregion
 	#region Response
 	
+	[ProtoContract]
 	public class Resp_UCSyncUp
 	{
 		public Resp_UCSyncUp() { }
@@ -47,6 +49,7 @@ namespace RALROZA.Communication
 
 	#region   Request
 	
+	[ProtoContract]
 	public class Req_UCSyncDownInfo
 	{
 		public Req_UCSyncDownInfo() { }
@@ -63,6 +66,7 @@ namespace RALROZA.Communication
 	#endregion
 	#region Response
 	
+	[ProtoContract]
 	public class Resp_UCSyncDownInfo
 	{
 		public Resp_UCSyncDownInfo() { }

@@ -2,14 +2,11 @@ using ProtoBuf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using RALROZA.Common.Execption;
 using RALROZA.Common;
-using RALROZA.Common.Objects;
 using System.Dynamic;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System;
-using RALROZA.Common.Objects.Interfaces;
 
 
 namespace RALROZA.Communication

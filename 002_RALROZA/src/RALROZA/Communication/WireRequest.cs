@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Dynamic;
 using System.IO.Compression;
 using ProtoBuf;
-using RALROZA.Common.Execption;
 using RALROZA.Common;
 
 namespace RALROZA.Communication

@@ -3,9 +3,7 @@ using System.Data.Common;
 using System.Dynamic;
 using System.IO.Compression;
 using ProtoBuf;
-using RALROZA.Common.Execption;
 using RALROZA.Common;
-using RALROZA.Common.Objects;
 
 namespace RALROZA.Communication
 {

@@ -98,7 +98,7 @@ namespace RALROZA.Controllers.DTO.PrintCopy
 
         public Model.Interfaces.UserContent.IAnnotationType AnnotationType { get; set; }
 
-        public IEnumerable<Interfaces.Views.IContentExcerpt> Excerpts { get; set; }
+        public IEnumerable<global::Interfaces.Views.IContentExcerpt> Excerpts { get; set; }
 
         public string BreadCrumbs { get; set; }
     }
@@ -117,7 +117,7 @@ namespace RALROZA.Controllers.DTO.PrintCopy
 	{
 		public Model.Interfaces.UserContent.IFavourite Favourite { get; set; }
 
-		public IEnumerable<Interfaces.Views.IContentExcerpt> Excerpts { get; set; }
+		public IEnumerable<global::Interfaces.Views.IContentExcerpt> Excerpts { get; set; }
 
 		public string BreadCrumbs { get; set; }
 	}
@@ -133,14 +133,14 @@ namespace RALROZA.Controllers.DTO.PrintCopy
 
 	public class RequestSearchPrintPreviewsR
 	{
-		public IEnumerable<Interfaces.Views.ISearchHeader> FormattedSearch { get; set; }
+		public IEnumerable<global::Interfaces.Views.ISearchHeader> FormattedSearch { get; set; }
 
 		public bool IsCollapsed { get; set; }
 	}
 
-	public class SearchPrintModel: Interfaces.Views.ISearchHeader
+	public class SearchPrintModel: global::Interfaces.Views.ISearchHeader
 	{
-		public IEnumerable<Interfaces.Views.IContentExcerpt> Excerpts { get; set; }
+		public IEnumerable<global::Interfaces.Views.IContentExcerpt> Excerpts { get; set; }
 
 		public int Index { get; set; }
 

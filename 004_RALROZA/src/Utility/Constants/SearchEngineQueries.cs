@@ -20,13 +20,13 @@ namespace Utility.Constants
         {
             switch (searchEngineEnum)
             {
-                case (int)WebLogger.Constants.SearchEngines.Google:
+                case (int)RALROZA.Utility.Enums.SearchEngines.Google:
                     return "www.google.com/search?q=" + query;
-                case (int)WebLogger.Constants.SearchEngines.Bing:
+                case (int)RALROZA.Utility.Enums.SearchEngines.Bing:
                     return "www.bing.com/search?q=" + query;
-                case (int)WebLogger.Constants.SearchEngines.Yahoo:
+                case (int)RALROZA.Utility.Enums.SearchEngines.Yahoo:
                     return "search.yahoo.com/search?p=" + query;
-                case (int)WebLogger.Constants.SearchEngines.Wikipedia:
+                case (int)RALROZA.Utility.Enums.SearchEngines.Wikipedia:
                     return "wikipedia.org/wiki/" + query;
                 default:
                     return query;

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using RALROZA.IAP.Interfaces;
 using RALROZA.Utility.Enums;
 
-namespace RALROZA.AndroidReader
+namespace RALROZA.Controllers
 {
    public class UnifiedProduct : IUnifiedProduct
     {

@@ -1,0 +1,9 @@
+namespace Common.Communication
+{
+	/// <summary>
+	/// An about page of a library in one language.
+	/// </summary>
+	public interface IAboutInfo
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using RALROZA.Common;
+
+namespace Common.Communication
+{
+	/// <summary>
+	/// Answer to IRegisterOfflinePackageReq.
+	/// </summary>
+	public interface IRegisterOfflinePackageResponse
+	{
+	}
+}

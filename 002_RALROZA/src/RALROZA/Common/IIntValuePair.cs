@@ -1,0 +1,13 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// A row that is an int id with a string value (a term, a field, a user term, a favourite),
+	/// as the term lookups and the search ranking read it.
+	/// </summary>
+	public interface IIntValuePair
+	{
+		int Id { get; set; }
+
+		string Value { get; set; }
+	}
+}

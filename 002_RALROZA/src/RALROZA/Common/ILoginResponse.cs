@@ -1,0 +1,13 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// Answer to a login: status, the new session and the user.
+	/// </summary>
+	public interface ILoginResponse
+	{
+		StatusCode Status { get; }
+		Guid SessionRef { get; }
+		Guid UserRef { get; }
+		long Notification { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// Answer to IPutCancelIntent, sent back as PutCancelIntentR.
+	/// </summary>
+	public interface IPutCancelIntentResponse
+	{
+		StatusCode Status { get; }
+	}
+}

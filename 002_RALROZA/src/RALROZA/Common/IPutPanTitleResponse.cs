@@ -1,0 +1,9 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// Answer to IPutPanTitle, sent back as PutPanR.
+	/// </summary>
+	public interface IPutPanTitleResponse
+	{
+	}
+}

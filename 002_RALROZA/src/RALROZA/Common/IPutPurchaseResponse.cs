@@ -1,0 +1,10 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// Answer to IPutPurchase, sent back as PutPurchaseR.
+	/// </summary>
+	public interface IPutPurchaseResponse
+	{
+		StatusCode Status { get; }
+	}
+}

@@ -1,0 +1,15 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// Request sent to the publisher's server as RequCh.
+	/// </summary>
+	public interface IRequestChunk : ITerminalRequest
+	{
+		int ProtocolId { get; }
+		Guid VersionRef { get; }
+		Guid SessionRef { get; }
+		int StartRange { get; }
+		int EndRange { get; }
+		TableRef TableIds { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace RALROZA.Common
+{
+	/// <summary>
+	/// Answer to IRequestTest, sent back as RequTestR.
+	/// </summary>
+	public interface IRequestTestResponse
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace RALROZA.Common.Professor
+{
+	/// <summary>
+	/// A title the server has prepared for the professor chat.
+	/// </summary>
+	public interface IChatTitle
+	{
+	}
+}

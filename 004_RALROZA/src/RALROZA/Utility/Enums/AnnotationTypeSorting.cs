@@ -1,0 +1,10 @@
+namespace RALROZA.Utility.Enums
+{
+    /// <summary>
+    /// Order of the annotation type list.
+    /// </summary>
+    public enum AnnotationTypeSorting
+    {
+        Alphabetical = 0
+    }
+}

@@ -1,0 +1,9 @@
+namespace Interfaces.Views
+{
+	/// <summary>
+	/// One search result header as the search views list it.
+	/// </summary>
+	public interface ISearchHeader
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RALROZA.Model.Interfaces.ComPipeline
+{
+    public interface ILastPositionForDoc
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace RALROZA.Model.Interfaces.Content
+{
+    public interface ITitleResource
+    {
+    }
+}

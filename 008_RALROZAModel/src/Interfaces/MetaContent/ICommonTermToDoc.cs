@@ -1,0 +1,10 @@
+namespace RALROZA.Model.Interfaces.MetaContent
+{
+    public interface ICommonTermToDoc
+    {
+        int Id { get; set; }
+        int HeadId { get; set; }
+        int TermId { get; set; }
+        int Position { get; set; }
+    }
+}

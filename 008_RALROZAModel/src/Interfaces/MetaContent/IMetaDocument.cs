@@ -1,0 +1,6 @@
+namespace RALROZA.Model.Interfaces.MetaContent
+{
+    public interface IMetaDocument : ICommonMetaDocument, IDisposable
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Interfaces.Model.Configuration
+{
+    /// <summary>
+    /// The branding texts of one language.
+    /// </summary>
+    public interface IAppBrandingConfigInternationalization
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace RALROZA.Model.Interfaces.UserContent
+{
+    public interface ICommonAnnotation
+    {
+        int Id { get; set; }
+    }
+}

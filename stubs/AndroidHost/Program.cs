@@ -1,0 +1,355 @@
+// The Android host's part for the app in 001, and no more: it creates the application and the activities with
+// their lifecycle calls (SplashActivity -> MainActivity, as the launcher starts the app), then plays the web page
+// that the tree lacks: each line of standard input is one JSON message, posted through the page's JavaScript
+// interface AndroidPostInterface.Post; every receiveData('…') the app evaluates in its web view (answers and
+// socket pushes) is printed on standard output, one a line. Everything else goes to standard error.
+//
+// Usage: AndroidHost [--data DIR] [--wait SECONDS] [SERVER_URL [LINK_URL]]
+//   --data DIR      the device's storage (default ./android-data); the app's files live under it
+//   --wait SECONDS  after the input ends, how long to wait at most for the answers (default 30)
+//   SERVER_URL      the publisher's server: written as the app's configOverride file before the start
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
+using System.Text;
+using System.Text.Json;
+using Android.Runtime;
+using Android.StandIn;
+using RALROZA.AndroidReader;
+using RALROZA.AndroidReader.Activities;
+
+namespace AndroidHost;
+
+internal static class Program
+{
+    private static int Main(string[] args)
+    {
+        string dataDirectory = "android-data";
+        double waitSeconds = 30;
+        var urls = new List<string>();
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--data" when i + 1 < args.Length:
+                    dataDirectory = args[++i];
+                    break;
+                case "--wait" when i + 1 < args.Length:
+                    waitSeconds = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                default:
+                    if (args[i].StartsWith("--", StringComparison.Ordinal))
+                    {
+                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [SERVER_URL [LINK_URL]]");
+                        return 2;
+                    }
+
+                    urls.Add(args[i]);
+                    break;
+            }
+        }
+
+        var looper = new Looper();
+        SynchronizationContext.SetSynchronizationContext(looper);
+        Device.UiContext = looper;
+        Device.Install(AppContext.BaseDirectory, dataDirectory, typeof(Resource));
+
+        var answers = new Answers();
+        Device.ScriptEvaluated += (view, script) => answers.Evaluated(script);
+        Device.PageLoaded += (view, url, mimeType, content) => Console.Error.WriteLine(content == null
+            ? $"page {url}: not in the app's assets"
+            : $"page {url}: {mimeType}, {content.Length} bytes");
+        Device.Notice += text => Console.Error.WriteLine(text);
+
+        try
+        {
+            // Android creates the application object, calls OnCreate, then starts the launcher activity.
+            var application = new AndroidReaderApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            if (urls.Count > 0)
+            {
+                WriteConfigOverride(application, urls[0], urls.Count > 1 ? urls[1] : urls[0]);
+            }
+
+            application.OnCreate();
+            Device.Launch(typeof(SplashActivity));
+        }
+        catch (Exception ex)
+        {
+            Device.RaiseUnhandledException(ex);
+            Console.Error.WriteLine($"start failed: {ex}");
+            return 1;
+        }
+
+        if (MainActivity.Instance?.MainBrowser == null)
+        {
+            Console.Error.WriteLine("start failed: MainActivity did not build its web view");
+            return 1;
+        }
+
+        Console.Error.WriteLine("started");
+        var page = new Thread(() =>
+        {
+            // The page: post each message through the JavaScript interface, as the web view's bridge thread does.
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                if (string.IsNullOrWhiteSpace(line))
+                {
+                    continue;
+                }
+
+                answers.Posted(line);
+                try
+                {
+                    Device.CallJavascriptInterface(MainActivity.Instance.MainBrowser, "AndroidPostInterface", "Post", line);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine($"post failed: {(ex.InnerException ?? ex).Message}");
+                }
+            }
+
+            if (!answers.WaitAll(TimeSpan.FromSeconds(waitSeconds)))
+            {
+                Console.Error.WriteLine("some messages got no answer in time");
+            }
+
+            // The user leaves the app and the system ends it.
+            looper.Post(_ =>
+            {
+                Device.CloseAll();
+                looper.Quit();
+            }, null);
+        })
+        { IsBackground = true, Name = "page" };
+        page.Start();
+
+        // The app's process lives while it has an activity (application/shutdown finishes MainActivity).
+        looper.Run(() => Device.Activities.Count == 0);
+        Console.Out.Flush();
+        return 0;
+    }
+
+    /// <summary>
+    /// The configOverride file (target,serverUrl,linkUrl) in the data folder that MainActivity.Initialize gives the
+    /// core (MainActivity.cs:259-266); ReaderApplication reads it when it starts. The target stays the built-in one.
+    /// </summary>
+    private static void WriteConfigOverride(AndroidReaderApplication application, string serverUrl, string linkUrl)
+    {
+        string folder = Path.Combine(application.GetExternalFilesDir(null).AbsolutePath, "VelsaVik", "proLibro");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "configOverride"), string.Join(",", LiveTarget, serverUrl, linkUrl));
+    }
+
+    private const string LiveTarget = "0";
+}
+
+/// <summary>
+/// Prints what the app sends to the page and tells when every posted message has had its answer: an answer
+/// echoes its request's Url and Sequence (003 Requests/Response.cs); anything else is a socket push.
+/// </summary>
+internal sealed class Answers
+{
+    private const string Prefix = "receiveData('";
+    private const string Suffix = "')";
+    private readonly object gate = new object();
+    private readonly Dictionary<string, int> waiting = new Dictionary<string, int>();
+
+    public void Posted(string message)
+    {
+        string key = Key(message);
+        if (key != null)
+        {
+            lock (gate)
+            {
+                waiting[key] = waiting.GetValueOrDefault(key) + 1;
+            }
+        }
+    }
+
+    public void Evaluated(string script)
+    {
+        lock (gate)
+        {
+            Console.Out.WriteLine(script);
+            Console.Out.Flush();
+            if (script.StartsWith(Prefix, StringComparison.Ordinal) && script.EndsWith(Suffix, StringComparison.Ordinal))
+            {
+                string key = Key(Unescape(script[Prefix.Length..^Suffix.Length]));
+                if (key != null && waiting.TryGetValue(key, out int count))
+                {
+                    if (count > 1)
+                    {
+                        waiting[key] = count - 1;
+                    }
+                    else
+                    {
+                        waiting.Remove(key);
+                    }
+
+                    Monitor.PulseAll(gate);
+                }
+            }
+        }
+    }
+
+    public bool WaitAll(TimeSpan timeout)
+    {
+        DateTime end = DateTime.UtcNow + timeout;
+        lock (gate)
+        {
+            while (waiting.Count > 0)
+            {
+                TimeSpan left = end - DateTime.UtcNow;
+                if (left <= TimeSpan.Zero)
+                {
+                    return false;
+                }
+
+                Monitor.Wait(gate, left);
+            }
+        }
+
+        // Pushes that an answer sets off follow it closely.
+        Thread.Sleep(500);
+        return true;
+    }
+
+    private static string Key(string json)
+    {
+        try
+        {
+            using JsonDocument document = JsonDocument.Parse(json);
+            if (document.RootElement.ValueKind != JsonValueKind.Object)
+            {
+                return null;
+            }
+
+            string url = null;
+            string sequence = string.Empty;
+            foreach (JsonProperty property in document.RootElement.EnumerateObject())
+            {
+                if (property.Name.Equals("Url", StringComparison.OrdinalIgnoreCase))
+                {
+                    url = property.Value.ValueKind == JsonValueKind.String ? property.Value.GetString() : property.Value.GetRawText();
+                }
+                else if (property.Name.Equals("Sequence", StringComparison.OrdinalIgnoreCase))
+                {
+                    sequence = property.Value.ValueKind == JsonValueKind.String ? property.Value.GetString() : property.Value.GetRawText();
+                }
+            }
+
+            return url == null ? null : url + "\n" + sequence;
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>Undoes WebAbstractionLayer.EscapeJavaScriptFunctionParameter.</summary>
+    private static string Unescape(string text)
+    {
+        var sb = new StringBuilder(text.Length);
+        for (int i = 0; i < text.Length; i++)
+        {
+            if (text[i] == '\\' && i + 1 < text.Length)
+            {
+                char c = text[++i];
+                sb.Append(c switch { 'n' => '\n', 'r' => '\r', 'b' => '\b', 'f' => '\f', 't' => '\t', _ => c });
+            }
+            else
+            {
+                sb.Append(text[i]);
+            }
+        }
+
+        return sb.ToString();
+    }
+}
+
+/// <summary>The UI thread's message loop (Android's main looper): Post queues, Send queues and waits.</summary>
+internal sealed class Looper : SynchronizationContext
+{
+    private readonly BlockingCollection<Work> queue = new BlockingCollection<Work>();
+    private readonly int threadId = Environment.CurrentManagedThreadId;
+
+    public override void Post(SendOrPostCallback d, object state)
+    {
+        if (!TryAdd(new Work(d, state, null)))
+        {
+            d(state);
+        }
+    }
+
+    public override void Send(SendOrPostCallback d, object state)
+    {
+        var work = new Work(d, state, new ManualResetEventSlim());
+        if (Environment.CurrentManagedThreadId == threadId || !TryAdd(work))
+        {
+            d(state);
+            return;
+        }
+
+        work.Done.Wait();
+        if (work.Error != null)
+        {
+            ExceptionDispatchInfo.Throw(work.Error);
+        }
+    }
+
+    public override SynchronizationContext CreateCopy() => this;
+
+    public void Quit() => queue.CompleteAdding();
+
+    public void Run(Func<bool> done)
+    {
+        foreach (Work work in queue.GetConsumingEnumerable())
+        {
+            try
+            {
+                work.Callback(work.State);
+            }
+            catch (Exception ex) when (work.Done != null)
+            {
+                work.Error = ex;
+            }
+            catch (Exception ex)
+            {
+                Device.RaiseUnhandledException(ex);
+                Console.Error.WriteLine($"unhandled on the UI thread: {ex}");
+            }
+            finally
+            {
+                work.Done?.Set();
+            }
+
+            if (done())
+            {
+                Quit();
+            }
+        }
+    }
+
+    private bool TryAdd(Work work)
+    {
+        try
+        {
+            return !queue.IsAddingCompleted && queue.TryAdd(work);
+        }
+        catch (InvalidOperationException)
+        {
+            return false;
+        }
+    }
+
+    private sealed class Work(SendOrPostCallback callback, object state, ManualResetEventSlim done)
+    {
+        public SendOrPostCallback Callback { get; } = callback;
+
+        public object State { get; } = state;
+
+        public ManualResetEventSlim Done { get; } = done;
+
+        public Exception Error { get; set; }
+    }
+}
