@@ -4,10 +4,12 @@
 // interface AndroidPostInterface.Post; every receiveData('…') the app evaluates in its web view (answers and
 // socket pushes) is printed on standard output, one a line. Everything else goes to standard error.
 //
-// Usage: AndroidHost [--data DIR] [--wait SECONDS] [SERVER_URL [LINK_URL]]
+// Usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [SERVER_URL [LINK_URL]]
 //   --data DIR      the device's storage (default ./android-data); the app's files live under it
 //   --wait SECONDS  after the input ends, how long to wait at most for the answers (default 30)
+//   --port PORT     the localhost port of the app's debug server (route JSON POSTed over HTTP): the configOverride's 4th field
 //   SERVER_URL      the publisher's server: written as the app's configOverride file before the start
+// Program.Run does the same with any input and output (tests use it).
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using System.Text;
@@ -19,11 +21,21 @@ using RALROZA.AndroidReader.Activities;
 
 namespace AndroidHost;
 
-internal static class Program
+public static class Program
 {
     private static int Main(string[] args)
     {
+        // What the app writes on its console goes to the device log (standard error), not to the page's output.
+        TextWriter page = Console.Out;
+        Console.SetOut(Console.Error);
+        return Run(args, Console.In, page);
+    }
+
+    /// <summary>Starts the app, posts each line of input as a page message, writes each receiveData to output.</summary>
+    public static int Run(string[] args, TextReader input, TextWriter output)
+    {
         string dataDirectory = "android-data";
+        string port = null;
         double waitSeconds = 30;
         var urls = new List<string>();
         for (int i = 0; i < args.Length; i++)
@@ -36,10 +48,13 @@ internal static class Program
                 case "--wait" when i + 1 < args.Length:
                     waitSeconds = double.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture);
                     break;
+                case "--port" when i + 1 < args.Length:
+                    port = args[++i];
+                    break;
                 default:
                     if (args[i].StartsWith("--", StringComparison.Ordinal))
                     {
-                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [SERVER_URL [LINK_URL]]");
+                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [SERVER_URL [LINK_URL]]");
                         return 2;
                     }
 
@@ -53,7 +68,7 @@ internal static class Program
         Device.UiContext = looper;
         Device.Install(AppContext.BaseDirectory, dataDirectory, typeof(Resource));
 
-        var answers = new Answers();
+        var answers = new Answers(output);
         Device.ScriptEvaluated += (view, script) => answers.Evaluated(script);
         Device.PageLoaded += (view, url, mimeType, content) => Console.Error.WriteLine(content == null
             ? $"page {url}: not in the app's assets"
@@ -64,9 +79,9 @@ internal static class Program
         {
             // Android creates the application object, calls OnCreate, then starts the launcher activity.
             var application = new AndroidReaderApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-            if (urls.Count > 0)
+            if (urls.Count > 0 || port != null)
             {
-                WriteConfigOverride(application, urls[0], urls.Count > 1 ? urls[1] : urls[0]);
+                WriteConfigOverride(application, urls.FirstOrDefault(), urls.Count > 1 ? urls[1] : urls.FirstOrDefault(), port);
             }
 
             application.OnCreate();
@@ -90,7 +105,7 @@ internal static class Program
         {
             // The page: post each message through the JavaScript interface, as the web view's bridge thread does.
             string line;
-            while ((line = Console.In.ReadLine()) != null)
+            while ((line = input.ReadLine()) != null)
             {
                 if (string.IsNullOrWhiteSpace(line))
                 {
@@ -125,19 +140,19 @@ internal static class Program
 
         // The app's process lives while it has an activity (application/shutdown finishes MainActivity).
         looper.Run(() => Device.Activities.Count == 0);
-        Console.Out.Flush();
+        output.Flush();
         return 0;
     }
 
     /// <summary>
-    /// The configOverride file (target,serverUrl,linkUrl) in the data folder that MainActivity.Initialize gives the
-    /// core (MainActivity.cs:259-266); ReaderApplication reads it when it starts. The target stays the built-in one.
+    /// The configOverride file (target,serverUrl,linkUrl[,debugPort]) in the data folder that MainActivity.Initialize
+    /// gives the core; ReaderApplication reads it when it starts, MainActivity its debug port. The target stays the built-in one.
     /// </summary>
-    private static void WriteConfigOverride(AndroidReaderApplication application, string serverUrl, string linkUrl)
+    private static void WriteConfigOverride(AndroidReaderApplication application, string serverUrl, string linkUrl, string port)
     {
         string folder = Path.Combine(application.GetExternalFilesDir(null).AbsolutePath, "VelsaVik", "proLibro");
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "configOverride"), string.Join(",", LiveTarget, serverUrl, linkUrl));
+        File.WriteAllText(Path.Combine(folder, "configOverride"), string.Join(",", LiveTarget, serverUrl, linkUrl) + (port == null ? "" : "," + port));
     }
 
     private const string LiveTarget = "0";
@@ -153,6 +168,12 @@ internal sealed class Answers
     private const string Suffix = "')";
     private readonly object gate = new object();
     private readonly Dictionary<string, int> waiting = new Dictionary<string, int>();
+    private readonly TextWriter output;
+
+    public Answers(TextWriter output)
+    {
+        this.output = output;
+    }
 
     public void Posted(string message)
     {
@@ -170,8 +191,8 @@ internal sealed class Answers
     {
         lock (gate)
         {
-            Console.Out.WriteLine(script);
-            Console.Out.Flush();
+            output.WriteLine(script);
+            output.Flush();
             if (script.StartsWith(Prefix, StringComparison.Ordinal) && script.EndsWith(Suffix, StringComparison.Ordinal))
             {
                 string key = Key(Unescape(script[Prefix.Length..^Suffix.Length]));

@@ -93,6 +93,23 @@ namespace PublisherServer
         public static IEnumerable<string> Tokens(Chapter chapter) =>
             chapter.TextNodes().SelectMany(node => Words.Matches(node).Select(m => m.Value.ToLowerInvariant()));
 
+        /// <summary>
+        /// Term ids: one per distinct word (lower case), numbered in order of first appearance through the title's
+        /// versions up to this one, so a word keeps its id from one version to the next.
+        /// </summary>
+        static Dictionary<string, int> TermIds(Store store, VersionRec version)
+        {
+            var (title, _) = store.Version(version.Ref);
+            var versions = title == null ? new List<VersionRec> { version } : title.Versions.TakeWhile(v => v != version).Append(version).ToList();
+            var termIds = new Dictionary<string, int>();
+            foreach (var v in versions)
+                foreach (var chapter in Chapters(store, v))
+                    foreach (var token in Tokens(chapter))
+                        if (!termIds.ContainsKey(token))
+                            termIds[token] = termIds.Count + 1;
+            return termIds;
+        }
+
         /// <summary>Path of the version's book file, (re)built when missing or older than its text.</summary>
         public static string FileOf(Store store, VersionRec version)
         {
@@ -116,12 +133,7 @@ namespace PublisherServer
 
             using (var gen = new ContentGen(temp))
             {
-                // Terms: one row per distinct word (lower case), numbered in order of first appearance.
-                var termIds = new Dictionary<string, int>();
-                foreach (var chapter in chapters)
-                    foreach (var token in Tokens(chapter))
-                        if (!termIds.ContainsKey(token))
-                            termIds[token] = termIds.Count + 1;
+                var termIds = TermIds(store, version);
                 gen.AddTerms(termIds.Select(kv => new KeyValuePair<int, string>(kv.Value, kv.Key)).ToList());
 
                 foreach (var chapter in chapters)
@@ -155,7 +167,7 @@ namespace PublisherServer
             shells.Add(TableRef.Document, chapters.Count);
             shells.Add(TableRef.Spine, chapters.Count);
             shells.Add(TableRef.Header, chapters.Count);
-            shells.Add(TableRef.Term, chapters.SelectMany(Tokens).Distinct().Count());
+            shells.Add(TableRef.Term, TermIds(store, version).Count);
             return Rows.Serialize(TableRef.TableShells, shells);
         }
 

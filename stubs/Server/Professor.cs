@@ -13,6 +13,7 @@ namespace PublisherServer
     public static class Professor
     {
         public const string ModelId = "book-text";
+        static readonly JsonSerializerOptions Relaxed = new() { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         public static readonly Guid ModelGuid = new("6b6f6f62-2d74-6578-742d-6d6f64656c31");
 
         public static void Prepare(Store store, VersionRec version)
@@ -75,7 +76,7 @@ namespace PublisherServer
             for (int i = 0; i < pieces.Length; i += 4)
             {
                 var part = string.Join(' ', pieces.Skip(i).Take(4)) + (i + 4 < pieces.Length ? " " : "");
-                var line = "data: " + JsonSerializer.Serialize(new { content = part }) + "\n\n";
+                var line = "data: " + JsonSerializer.Serialize(new { content = part }, Relaxed) + "\n\n";
                 var bytes = Encoding.UTF8.GetBytes(line);
                 await output.WriteAsync(bytes);
                 await output.FlushAsync();

@@ -32,9 +32,21 @@ namespace PublisherServer
             lock (store.Sync)
             {
                 Dispatch(request, type, o);
-                store.Save();
+                if (!ReadOnly.Contains(request.GetType()))
+                    store.Save();
             }
         }
+
+        /// <summary>Requests that change no data: nothing to write back after them.</summary>
+        static readonly HashSet<Type> ReadOnly = new()
+        {
+            typeof(RequDevId), typeof(RequBk), typeof(RequFile), typeof(RequCh), typeof(RequRows), typeof(RequPan), typeof(RequSplash), typeof(RequUpdate),
+            typeof(RequAccess), typeof(RequAccessCheck), typeof(RequSubscribed), typeof(RequestPublisherTitles), typeof(RequestNextNPublisherTitles),
+            typeof(RequUc), typeof(RequestMigratableUC), typeof(GetUserPermissionRequest), typeof(GetLibraryConfig), typeof(PutUserFormsDownload),
+            typeof(PutUserFormAttachmentDownload), typeof(GetGlobalNotesForVersion), typeof(GetAnnouncements), typeof(GetAnnouncementScores),
+            typeof(GetAnnouncementAttachments), typeof(GetProcessingUserTitles), typeof(GetChatTitlesRequest), typeof(GetChatModelsRequest),
+            typeof(GetChatTitleStateRequest), typeof(RequProducts), typeof(RequTest)
+        };
 
         UserSessionStatusValues Info(UserRec user) => user != null ? UserSessionStatusValues.VALID : UserSessionStatusValues.Unverified;
 
@@ -61,7 +73,7 @@ namespace PublisherServer
                     CF.NewLoginResponse(status, r.ProtocolId, session?.Ref ?? Guid.Empty, status == StatusCode.OK ? user.Ref : Guid.Empty, 0, Info(status == StatusCode.OK ? user : null), o);
                     return;
                 }
-                case SsoLoginRequest r:
+                case ISsoLoginRequestLogin r:
                 {
                     var user = SignIn.Verify(store, r.AuthToken, r.UserName);
                     if (user == null)

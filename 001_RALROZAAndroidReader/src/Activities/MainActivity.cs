@@ -15,7 +15,6 @@ using RALROZA.Controllers;
 using RALROZA.Controllers.Interfaces;
 using RALROZA.Controllers.Utilities;
 using RALROZA.Interfaces;
-using RALROZA.Interfaces.UI;
 using RALROZA.Utility.Enums;
 using System;
 using System.IO;
@@ -277,6 +276,11 @@ public class MainActivity : Activity
         concreteReaderApp.CommonFactory.CreateConfiguration(null);
 
         concreteReaderApp.Launch();
+
+        // A debug build's configOverride file may give a fourth field: the localhost port where route JSON can be POSTed.
+        string[] overrides = File.Exists(concreteReaderApp.ConfigOverridePath) ? File.ReadAllText(concreteReaderApp.ConfigOverridePath).Split(',') : new string[0];
+        if (overrides.Length > 3 && int.TryParse(overrides[3], out int debugPort))
+            debugServer = RouterServer.Start(concreteReaderApp.Router, debugPort);
 
         webAbstractionMain.SetViewingFromResource("https://build/index.html");
         this.MainBrowser.BringToFront();

@@ -6,6 +6,8 @@ namespace RALROZA.Common
 	/// </summary>
 	public interface IResourceMeta
 	{
+		int Id { get; set; }
+
 		string Title { get; set; }
 
 		string Description { get; set; }

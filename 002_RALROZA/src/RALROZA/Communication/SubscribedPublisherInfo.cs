@@ -16,6 +16,7 @@ namespace RALROZA.Communication
 		{
 			_Titles = new List<SubscribedInfo>();
 			_UserUploadedTitles = new List<SubscribedInfo>();
+			_UserUploadedTitleInfos = new List<UserUploadedTitle>();
 		}
 		public SubscribedPublisherInfo(ISubscribedPublisherInfo pubInfo)
 		{
