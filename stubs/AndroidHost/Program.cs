@@ -162,7 +162,7 @@ public static class Program
 /// Prints what the app sends to the page and tells when every posted message has had its answer: an answer
 /// echoes its request's Url and Sequence (003 Requests/Response.cs); anything else is a socket push.
 /// </summary>
-internal sealed class Answers
+public sealed class Answers
 {
     private const string Prefix = "receiveData('";
     private const string Suffix = "')";
@@ -268,7 +268,7 @@ internal sealed class Answers
     }
 
     /// <summary>Undoes WebAbstractionLayer.EscapeJavaScriptFunctionParameter.</summary>
-    private static string Unescape(string text)
+    public static string Unescape(string text)
     {
         var sb = new StringBuilder(text.Length);
         for (int i = 0; i < text.Length; i++)

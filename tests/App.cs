@@ -1,0 +1,149 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace RALROZA.Tests;
+
+/// <summary>
+/// The program as a user runs it: the publisher server stand-in on a free localhost port with a fresh data folder,
+/// and the app started once through the Android host (its statics allow one app a process), pointed at that server.
+/// Tests post page messages and read the answers and socket pushes the app sends back to the page.
+/// </summary>
+public sealed class App : IDisposable
+{
+    public const string Brand = "prolibro";
+
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-" + Guid.NewGuid().ToString("N"));
+    private readonly PageInput input = new PageInput();
+    private readonly BlockingCollection<string> received = new BlockingCollection<string>();
+    private readonly List<JObject> seen = new List<JObject>();
+    private readonly PublisherServer.HttpServer server;
+    private readonly Thread app;
+    private int sequence;
+
+    public App()
+    {
+        ServerUrl = $"http://127.0.0.1:{FreePort()}/";
+        SQLitePCL.Batteries_V2.Init();
+        server = new PublisherServer.HttpServer(new PublisherServer.Store(Path.Combine(folder, "server")), new Uri(ServerUrl).Port);
+        server.Start();
+        app = new Thread(() => ExitCode = AndroidHost.Program.Run(new[] { "--data", Path.Combine(folder, "device"), "--wait", "5", ServerUrl }, input, new PageOutput(received)));
+        app.Start();
+        // The page's first message: it sets up the session and the installed library configurations.
+        Initialized = Send("application/initialize", new { width = 1080, height = 1920 });
+    }
+
+    /// <summary>The answer to the page's application/initialize at the start.</summary>
+    public JObject Initialized { get; }
+
+    public string ServerUrl { get; }
+
+    public int ExitCode { get; private set; } = -1;
+
+    /// <summary>Posts one page message and returns the app's answer to it (the message with its Url and Sequence).</summary>
+    public JObject Send(string url, object data = null, Guid session = default, int? bookId = null, string brandKey = Brand)
+    {
+        string seq = Interlocked.Increment(ref sequence).ToString();
+        var message = new JObject { ["url"] = url, ["sequence"] = seq, ["session"] = session.ToString(), ["brandKey"] = brandKey };
+        if (bookId != null)
+            message["bookId"] = bookId;
+        if (data != null)
+            message["data"] = JToken.FromObject(data);
+        return SendRaw(message.ToString(Formatting.None), m => (string)m["Url"] == url && (string)m["Sequence"] == seq);
+    }
+
+    /// <summary>Posts a line as the page would and waits for the first message the app sends that fits.</summary>
+    public JObject SendRaw(string line, Func<JObject, bool> answer)
+    {
+        input.Post(line);
+        return Wait(answer, TimeSpan.FromSeconds(60)) ?? throw new TimeoutException("no answer to " + line);
+    }
+
+    /// <summary>A message the app sent to the page (an answer or a socket push), already seen or arriving in time.</summary>
+    public JObject Wait(Func<JObject, bool> fits, TimeSpan timeout)
+    {
+        DateTime end = DateTime.UtcNow + timeout;
+        lock (seen)
+        {
+            JObject old = seen.FirstOrDefault(fits);
+            if (old != null)
+            {
+                seen.Remove(old);
+                return old;
+            }
+        }
+        while (received.TryTake(out string script, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
+        {
+            const string prefix = "receiveData('";
+            if (!script.StartsWith(prefix) || !script.EndsWith("')"))
+                continue;
+            JObject message = JObject.Parse(AndroidHost.Answers.Unescape(script[prefix.Length..^2]));
+            if (fits(message))
+                return message;
+            lock (seen)
+                seen.Add(message);
+        }
+        return null;
+    }
+
+    /// <summary>Logs a user of the server's data in and returns the session.</summary>
+    public Guid Login(string user, string password)
+    {
+        JObject answer = Send("login/login", new { username = user, password, rememberMe = false, libraryKey = Brand });
+        Assert.Equal(200, (int)answer["Status"]);
+        return (Guid)answer["Data"]["Session"];
+    }
+
+    public void Dispose()
+    {
+        input.End();
+        app.Join(TimeSpan.FromSeconds(30));
+        server.Stop();
+        try
+        {
+            Directory.Delete(folder, true);
+        }
+        catch (IOException)
+        {
+        }
+        catch (UnauthorizedAccessException)
+        {
+        }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>The page's side of the JavaScript bridge: lines posted by tests, read by the host's page thread.</summary>
+    private sealed class PageInput : TextReader
+    {
+        private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+        public void Post(string line) => lines.Add(line);
+
+        public void End() => lines.CompleteAdding();
+
+        public override string ReadLine() => lines.TryTake(out string line, Timeout.Infinite) ? line : null;
+    }
+
+    private sealed class PageOutput(BlockingCollection<string> received) : TextWriter
+    {
+        public override System.Text.Encoding Encoding => System.Text.Encoding.UTF8;
+
+        public override void WriteLine(string value) => received.Add(value);
+    }
+}
+
+[CollectionDefinition("App")]
+public sealed class AppCollection : ICollectionFixture<App>
+{
+}
