@@ -26,9 +26,13 @@ public sealed class App : IDisposable
 
     public App()
     {
+        // One app and one server serve every test: their many blocking background loops (access checks, polls, download
+        // parts) would otherwise starve the thread pool that the answers need.
+        ThreadPool.SetMinThreads(256, 256);
         ServerUrl = $"http://127.0.0.1:{FreePort()}/";
         SQLitePCL.Batteries_V2.Init();
-        server = new PublisherServer.HttpServer(new PublisherServer.Store(Path.Combine(folder, "server")), new Uri(ServerUrl).Port);
+        Store = new PublisherServer.Store(Path.Combine(folder, "server"));
+        server = new PublisherServer.HttpServer(Store, new Uri(ServerUrl).Port);
         server.Start();
         app = new Thread(() => ExitCode = AndroidHost.Program.Run(new[] { "--data", Path.Combine(folder, "device"), "--wait", "5", ServerUrl }, input, new PageOutput(received)));
         app.Start();
@@ -40,6 +44,9 @@ public sealed class App : IDisposable
     public JObject Initialized { get; }
 
     public string ServerUrl { get; }
+
+    /// <summary>The server stand-in's data, to see what the app sent it (read under lock (Store.Sync)).</summary>
+    public PublisherServer.Store Store { get; }
 
     public int ExitCode { get; private set; } = -1;
 
@@ -54,6 +61,9 @@ public sealed class App : IDisposable
             message["data"] = JToken.FromObject(data);
         return SendRaw(message.ToString(Formatting.None), m => (string)m["Url"] == url && (string)m["Sequence"] == seq);
     }
+
+    /// <summary>Posts a line as the page would (or a "!" device event, see AndroidHost) without waiting for anything.</summary>
+    public void Post(string line) => input.Post(line);
 
     /// <summary>Posts a line as the page would and waits for the first message the app sends that fits.</summary>
     public JObject SendRaw(string line, Func<JObject, bool> answer)
@@ -97,6 +107,39 @@ public sealed class App : IDisposable
         return (Guid)answer["Data"]["Session"];
     }
 
+    /// <summary>
+    /// Makes a title of the user's library ready to read, as the page does: library/update, library/downloadVersion of the
+    /// title's current version (waiting for the download's end on its socket; a downloaded version answers at once), then
+    /// library/openVersion (waiting for the end of its loading socket). Returns the bookId (VersionId) of the opened book.
+    /// titleId is the library cell's TitleId: 1 The Lighthouse Keeper (two versions), 2 A Short Garden Almanac (bob only);
+    /// version, when given, is the VersionId to open instead of the current one (1 is the first edition of The Lighthouse Keeper).
+    /// </summary>
+    public int OpenBook(Guid session, int titleId = 1, int? version = null)
+    {
+        JObject update = Send("library/update", new { fullRefresh = true }, session);
+        Assert.Equal(200, (int)update["Status"]);
+        int versionId = version ?? (int)update["Data"]["LibraryCells"].First(c => (int)c["TitleId"] == titleId)["CurrentVersion"]["VersionId"];
+        JObject download = Send("library/downloadVersion", new { versionId }, session);
+        Assert.Equal(200, (int)download["Status"]);
+        if (download["Data"] is JObject started)
+            Assert.All(SocketToEnd((string)started["DownloadId"], TimeSpan.FromMinutes(2)), m => Assert.Equal(JTokenType.Null, m["Error"].Type));
+        JObject open = Send("library/openVersion", new { versionId }, session);
+        Assert.Equal(200, (int)open["Status"]);
+        SocketToEnd((string)open["Data"]["DownloadId"], TimeSpan.FromMinutes(1));
+        return versionId;
+    }
+
+    /// <summary>The pushes of a socket, in order, up to its last one (KeepAlive false).</summary>
+    public List<JObject> SocketToEnd(string socketId, TimeSpan timeout)
+    {
+        var messages = new List<JObject>();
+        DateTime end = DateTime.UtcNow + timeout;
+        do
+            messages.Add(Wait(m => (string)m["Sequence"] == socketId && m["KeepAlive"] != null, end - DateTime.UtcNow) ?? throw new TimeoutException("socket " + socketId + " did not end"));
+        while ((bool)messages[^1]["KeepAlive"]);
+        return messages;
+    }
+
     public void Dispose()
     {
         input.End();
@@ -114,7 +157,7 @@ public sealed class App : IDisposable
         }
     }
 
-    private static int FreePort()
+    public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

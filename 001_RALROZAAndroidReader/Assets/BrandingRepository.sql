@@ -66,10 +66,11 @@ CREATE TABLE "AboutInfoComm" (
 );
 
 -- LastModified is in ticks (storeDateTimeAsTicks): 2024-01-01. Print and copy caps of 1000 words; no store, no
--- anonymous access, no Microsoft sign-in; remember-me allowed.
+-- anonymous access, no Microsoft sign-in; remember-me allowed, the remembered login signing in again with its session
+-- (AuthorizationMethod 2, KeepUpToDate).
 INSERT INTO "LibraryConfigComm" VALUES (
     1, 0, 1000, 1000, 'prolibro', '1', '', '', '', '', '',
-    0, 0, 0, 0, 1, 0, 1, 0, 0, '', 638396640000000000,
+    0, 0, 0, 0, 1, 0, 1, 0, 2, '', 638396640000000000,
     NULL, NULL, NULL, '', '', '', '',
     0, 0, 0, '00000000-0000-0000-0000-000000000000', 0, 0
 );

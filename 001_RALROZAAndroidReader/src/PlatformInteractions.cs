@@ -644,7 +644,7 @@ namespace RALROZA.AndroidReader
         /// <param name="title">The title.</param>
         private void HandleDocument(byte[] resource, ResourceType type, string title, string ReservedChars)
         {
-            string filePath = $"/storage/emulated/0/Android/data/{MainActivity.Instance.PackageName}/files/MediaFiles";
+            string filePath = Path.Combine(MainActivity.Instance.GetExternalFilesDir(null).AbsolutePath, "MediaFiles");
             if (!Directory.Exists(filePath))
             {
                 Directory.CreateDirectory(filePath);

@@ -102,7 +102,7 @@ namespace RALROZA.AndroidReader
         {
             if (rawResponse.ToString().Contains("library/openVersion"))
             {
-                bookOpens++;
+                System.Threading.Interlocked.Increment(ref bookOpens);
             }
             UISynchronizer.RunSync(() =>
             {
@@ -110,10 +110,10 @@ namespace RALROZA.AndroidReader
             });
 
             var mostRecantFlag = false;
-            if (bookOpens >= BOOK_OPENS_FOR_REVIEW)
+            // Answers and socket pushes come on several threads: only the one that takes the count back to 0 asks.
+            if (bookOpens >= BOOK_OPENS_FOR_REVIEW && System.Threading.Interlocked.Exchange(ref bookOpens, 0) >= BOOK_OPENS_FOR_REVIEW)
             {
                 CrossStoreReview.Current.RequestReview(mostRecantFlag);
-                bookOpens = 0;
             }
         }
 

@@ -245,6 +245,8 @@ namespace RALROZA.Controllers
                     forcedLinkingUrl = splitConfigFile[2];
                 }
             }
+            // The update check's versions file lies beside the server the configOverride names (the versioning-URL setting).
+            string forcedVersionsUrl = forcedServerUrl == "" ? "" : forcedServerUrl.TrimEnd('/') + "/versions.xml";
 
             this.UtilityClient = new HttpClient();
             this.ProfessorClient = new HttpClient()
@@ -259,7 +261,7 @@ namespace RALROZA.Controllers
             CommonFactory = new CommonFactory(PlatformFactory);
 
             AppBranding = new AppBrandingConfiguration(platform, buildConfiguration, rootPath, rootPath, applicationBrand, applicationVersion,
-                applicationBuild, canAddLibraries, false, forcedServerUrl, forcedLinkingUrl, "", forcedServerUrl, forcedLinkingUrl, false, true);
+                applicationBuild, canAddLibraries, false, forcedServerUrl, forcedLinkingUrl, forcedVersionsUrl, forcedServerUrl, forcedLinkingUrl, false, true);
             System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
             Router = new Router(new JsonRequestSerializer(), platform, originalBuildConfiguration);
 
@@ -310,7 +312,7 @@ namespace RALROZA.Controllers
             if (appBrandingConfiguration != null)
             {
                 AppBranding = (new AppBrandingConfiguration(platform, buildConfiguration, rootPath, rootPath, applicationBrand, applicationVersion,
-                    applicationBuild, canAddLibraries, appBrandingConfiguration.IsServerUrlOverrideable, forcedServerUrl, forcedLinkingUrl, "", appBrandingConfiguration.BuiltInServerOverride, appBrandingConfiguration.BuiltInLinkingOverride, appBrandingConfiguration.AvailableTitlesSectionDisabled, appBrandingConfiguration.AvailableTitlesSectionDefaultsCollapsed));
+                    applicationBuild, canAddLibraries, appBrandingConfiguration.IsServerUrlOverrideable, forcedServerUrl, forcedLinkingUrl, forcedVersionsUrl, appBrandingConfiguration.BuiltInServerOverride, appBrandingConfiguration.BuiltInLinkingOverride, appBrandingConfiguration.AvailableTitlesSectionDisabled, appBrandingConfiguration.AvailableTitlesSectionDefaultsCollapsed));
             }
 
             this.Reachability = new Reachability { Url = AppBranding.SiteUrl };

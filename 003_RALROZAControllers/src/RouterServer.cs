@@ -98,6 +98,16 @@ namespace RALROZA.Controllers
                 Guid sessionId;
                 returnContent = this.Router.Execute(json, new StaticRouteContext(), out sessionId, true, false).Result;
 
+                // A route that answers with an HTTP reply (professor/chat: a streamed event stream) is passed on as it is.
+                if (returnContent is System.Net.Http.HttpResponseMessage reply)
+                {
+                    context.Response.StatusCode = (int)reply.StatusCode;
+                    context.Response.ContentType = reply.Content?.Headers.ContentType?.ToString();
+                    reply.Content?.CopyTo(context.Response.OutputStream, null, default);
+                    context.Response.OutputStream.Close();
+                    return;
+                }
+
                 byte[] s = Encoding.UTF8.GetBytes(returnContent.ToString());
                 context.Response.Cookies.Add(new Cookie("SessionRedirect", sessionId.ToString()));
                 context.Response.StatusCode = 200;

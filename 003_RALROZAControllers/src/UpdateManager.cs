@@ -30,7 +30,7 @@ namespace RALROZA.Controllers
 			{
 				this.versionURL = "https://updates.example/versions.xml";
 			}
-			if (versionUrlOverride != null)
+			if (!string.IsNullOrEmpty(versionUrlOverride))
 			{
 				this.versionURL = versionUrlOverride;
 			}

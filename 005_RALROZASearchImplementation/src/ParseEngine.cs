@@ -1,6 +1,7 @@
 /*
  * The search query parser. Parse reads a query, checks it against the book (every term must match
- * at least one term of the book, field, annotation type or community index it is looked up in) and
+ * at least one term of the book, field or annotation type it is looked up in; a community term may
+ * match nothing) and
  * records the parse state with the ParseResult flags the query interface has messages for. It
  * also keeps, per term typed, the terms it matches (formattedTokens), so that the term being typed
  * can be completed. ProcessParseEngine runs the parsed query over the documents of a filter and
@@ -800,7 +801,9 @@ namespace RALROZA.Search.Implementation
                     break;
             }
             var node = new TermNode { Context = context };
-            node.Matches = Resolve(index, lookup, extraState);
+            // The community index holds only what others submitted: a word it lacks finds nothing there
+            // but leaves the query valid ("q | [CMT:0:q]" is how the search routes add the community).
+            node.Matches = Resolve(index, lookup, extraState, context == Context.Community);
             node.RangeId = nextRangeId;
             return node;
         }
@@ -808,9 +811,10 @@ namespace RALROZA.Search.Implementation
         /// <summary>
         /// Runs a lookup for the word at index and records its formatted token. A word the query
         /// ends in also gets the words that begin with it, for completion; when only those exist
-        /// the state tells so (the wildcard is implied). A word nothing matches stops the parse.
+        /// the state tells so (the wildcard is implied). A word nothing matches stops the parse,
+        /// unless mayBeEmpty (a word looked up in the community index).
         /// </summary>
-        private Dictionary<int, string> Resolve(int index, Func<IList<IQueryToken>, IEnumerable<IIntValuePair>> lookup, ParseResult extraState)
+        private Dictionary<int, string> Resolve(int index, Func<IList<IQueryToken>, IEnumerable<IIntValuePair>> lookup, ParseResult extraState, bool mayBeEmpty = false)
         {
             var lexeme = lexemes[index];
             var rangeId = ++nextRangeId;
@@ -839,7 +843,7 @@ namespace RALROZA.Search.Implementation
             formatted.Terms.UnionWith(matches.Keys);
             formattedTokens.Add(formatted);
 
-            if (matches.Count == 0)
+            if (matches.Count == 0 && !mayBeEmpty)
             {
                 throw new ParseStop(state | extraState);
             }

@@ -26,6 +26,9 @@ public static class SqliteHelper
         sqLiteConnection.BusyTimeout = new TimeSpan(0, 0, 20, 0);
         // If the orignal key doesn't work, or there are v2 type tables, we migrate the databases over.  This is the best way.
         sqLiteConnection.CreateCommand("PRAGMA cipher_migrate;").ExecuteScalar<string>();
+        // The tables' REFERENCES name tables of other files (Term, in the content database); the bundled SQLite
+        // enforces foreign keys by default, the SQLite the code was written for does not.
+        sqLiteConnection.Execute("PRAGMA foreign_keys = OFF;");
 
         
         return sqLiteConnection;

@@ -627,12 +627,8 @@ namespace RALROZA.Presenters.Default
                 );
             }
 
-            if (!userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId))
-            {
-                userContents[Guid.Parse(configuration.InitializedUser.UserUID)].TryAdd(versionId, null);
-            }
-
-            if (books.ContainsKey(versionId))
+            // A book in the pool for another user has no user content of this user yet: AddBook loads it.
+            if (books.ContainsKey(versionId) && userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId))
                 return userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId].Book;
 
             return AddBook(versionId, configuration);

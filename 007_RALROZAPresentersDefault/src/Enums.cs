@@ -40,13 +40,17 @@ namespace RALROZA.Presenters.Default
     }
 
 
+    /// <summary>
+    /// A version's state in the book pool for one user. The handlers' "open" states are the user's own content loaded:
+    /// OpenButNotLoaded is USERCONTENT_ONLY, OpenAndLoaded is FULLY_LOADED (CONTENT_ONLY is a book another user opened).
+    /// </summary>
     public enum BookLoadedStatus
     {
         NOT_LOADED,
         LOADED_EMPTY,
-        OpenButNotLoaded = LOADED_EMPTY,
         CONTENT_ONLY,
         USERCONTENT_ONLY,
+        OpenButNotLoaded = USERCONTENT_ONLY,
         FULLY_LOADED,
         OpenAndLoaded = FULLY_LOADED
     }

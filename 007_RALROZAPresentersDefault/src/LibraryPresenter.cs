@@ -391,7 +391,7 @@ namespace RALROZA.Presenters.Default
             try
             {
                 var version = configuration.VersionInfo[versionId];
-                var stringPath = Path.Combine(libraryPath, version.TitleRef.ToString(), version.VersionRef.ToString());
+                var stringPath = Path.Combine(libraryPath, this.configuration.InitializedUser.UserUID, version.TitleRef.ToString(), version.VersionRef.ToString());
                 this.configuration.DeleteUserContent(version.Id, stringPath);
                 return RALROZA.Utility.Enums.Status.Success;
             }

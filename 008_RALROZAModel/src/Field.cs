@@ -30,6 +30,8 @@ namespace RALROZA.Model
         [MaxLength(65536), ProtoMember(1)]
         public string Value { get; set; }
 
+        public bool Equals(RALROZA.Common.IIntValuePair other) => other != null && Id == other.Id;
+
         public void AppendToStringBuilder(StringBuilder sb)
         {
             sb.AppendFormat("{{ Id:{0}, Value:'{1}' }}", Id, Value);

@@ -25,7 +25,7 @@ namespace RALROZA.Model
    public class PanCollection : Common.IPanCollection, Common.IModel
    {
       [ProtoMember(1)]
-      private string[] compressed;
+      private string[] compressed = new string[0];
       private Dictionary<string, int> stringLookup;    // Value to id lookup
       private List<string> indexedValue;               // Id to value lookup
 

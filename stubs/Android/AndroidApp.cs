@@ -137,9 +137,25 @@ namespace Android.App
         // The device drives the lifecycle, as Android's activity thread does.
         internal void PerformCreate(Bundle bundle) => OnCreate(bundle);
 
-        internal void PerformResume() => OnResume();
+        internal bool IsResumed { get; private set; }
 
-        internal void PerformPause() => OnPause();
+        internal void PerformResume()
+        {
+            if (!IsResumed)
+            {
+                IsResumed = true;
+                OnResume();
+            }
+        }
+
+        internal void PerformPause()
+        {
+            if (IsResumed)
+            {
+                IsResumed = false;
+                OnPause();
+            }
+        }
 
         internal void PerformStop() => OnStop();
 

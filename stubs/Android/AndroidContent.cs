@@ -66,11 +66,11 @@ namespace Android.Content
         public const string ExtraStream = "android.intent.extra.STREAM";
         private const string ActionChooser = "android.intent.action.CHOOSER";
 
-        private readonly HashSet<string> categories = new HashSet<string>();
+        internal readonly HashSet<string> categories = new HashSet<string>();
         private readonly Dictionary<string, object> extras = new Dictionary<string, object>();
         private Android.Net.Uri data;
         private string type;
-        private ActivityFlags flags;
+        internal ActivityFlags flags;
 
         public Intent(Context packageContext, Type type)
         {
@@ -90,7 +90,7 @@ namespace Android.Content
 
         internal string Action { get; }
 
-        internal Type Component { get; }
+        internal Type Component { get; set; }
 
         public string DataString => data?.ToString();
 

@@ -100,15 +100,32 @@ namespace Android.StandIn
                     old.PerformPause();
                 }
 
-                var activity = (Activity)Activator.CreateInstance(intent.Component);
-                activity.Intent = intent;
-                lock (RunningActivities)
+                // ReorderToFront brings a running instance to the front instead of a new one; what is covered pauses.
+                Activity running = (intent.flags & ActivityFlags.ReorderToFront) != 0
+                    ? Activities.FirstOrDefault(a => a.GetType() == intent.Component && !a.IsFinishingNow)
+                    : null;
+                foreach (Activity covered in Activities.Where(a => a != running && !a.IsFinishingNow))
                 {
-                    RunningActivities.Add(activity);
+                    covered.PerformPause();
                 }
 
-                activity.PerformCreate(null);
-                activity.PerformResume();
+                if (running != null)
+                {
+                    running.PerformResume();
+                }
+                else
+                {
+                    var activity = (Activity)Activator.CreateInstance(intent.Component);
+                    activity.Intent = intent;
+                    lock (RunningActivities)
+                    {
+                        RunningActivities.Add(activity);
+                    }
+
+                    activity.PerformCreate(null);
+                    activity.PerformResume();
+                }
+
                 foreach (Activity old in finishing)
                 {
                     Close(old, paused: true);
@@ -120,6 +137,41 @@ namespace Android.StandIn
                 Close(old, paused: false);
             }
         }
+
+        /// <summary>
+        /// A link opened in another app (a browser): a VIEW intent with the BROWSABLE and DEFAULT categories, delivered to
+        /// the app's activity whose intent filter takes its action, categories and scheme, on the UI thread.
+        /// </summary>
+        public static void View(string url)
+        {
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
+            intent.categories.Add(Intent.CategoryBrowsable);
+            intent.categories.Add(Intent.CategoryDefault);
+            string scheme = url.Split(':')[0];
+            intent.Component = ResourceClass?.Assembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)
+                    && intent.categories.All(c => f.Categories?.Contains(c) == true) && f.DataScheme == scheme));
+            Start(intent);
+        }
+
+        /// <summary>The user leaves the app (home button): its activities pause and stop, on the UI thread.</summary>
+        public static void Leave() => RunOnUiThread(() =>
+        {
+            foreach (Activity activity in Activities.Where(a => a.IsResumed))
+            {
+                activity.PerformPause();
+                activity.PerformStop();
+            }
+        });
+
+        /// <summary>The user comes back to the app: its activities that are not finishing resume, on the UI thread.</summary>
+        public static void Return() => RunOnUiThread(() =>
+        {
+            foreach (Activity activity in Activities.Where(a => !a.IsFinishingNow))
+            {
+                activity.PerformResume();
+            }
+        });
 
         /// <summary>Closes every running activity (pause, stop, destroy), as when the app is left and ended.</summary>
         public static void CloseAll()

@@ -2,13 +2,16 @@
 // their lifecycle calls (SplashActivity -> MainActivity, as the launcher starts the app), then plays the web page
 // that the tree lacks: each line of standard input is one JSON message, posted through the page's JavaScript
 // interface AndroidPostInterface.Post; every receiveData('…') the app evaluates in its web view (answers and
-// socket pushes) is printed on standard output, one a line. Everything else goes to standard error.
+// socket pushes) is printed on standard output, one a line. Everything else goes to standard error. A line that
+// starts with '!' is a device event instead: "!view URL" (a link opened in another app), "!leave", "!return".
 //
-// Usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [SERVER_URL [LINK_URL]]
+// Usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [SERVER_URL [LINK_URL]]
 //   --data DIR      the device's storage (default ./android-data); the app's files live under it
 //   --wait SECONDS  after the input ends, how long to wait at most for the answers (default 30)
 //   --port PORT     the localhost port of the app's debug server (route JSON POSTed over HTTP): the configOverride's 4th field
-//   SERVER_URL      the publisher's server: written as the app's configOverride file before the start
+//   --sso-account ACCOUNT  the account the user signs in with when the app opens the Microsoft sign-in window
+//   SERVER_URL      the publisher's server: written as the app's configOverride file before the start; its
+//                   sign-in service stand-in (signin/token) serves the Microsoft sign-in
 // Program.Run does the same with any input and output (tests use it).
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
@@ -51,16 +54,24 @@ public static class Program
                 case "--port" when i + 1 < args.Length:
                     port = args[++i];
                     break;
+                case "--sso-account" when i + 1 < args.Length:
+                    SignInWindow.Account = args[++i];
+                    break;
                 default:
                     if (args[i].StartsWith("--", StringComparison.Ordinal))
                     {
-                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [SERVER_URL [LINK_URL]]");
+                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [SERVER_URL [LINK_URL]]");
                         return 2;
                     }
 
                     urls.Add(args[i]);
                     break;
             }
+        }
+
+        if (urls.Count > 0)
+        {
+            SignInWindow.Service = new Uri(urls[0]);
         }
 
         var looper = new Looper();
@@ -112,6 +123,12 @@ public static class Program
                     continue;
                 }
 
+                if (line.StartsWith('!'))
+                {
+                    Outside(line);
+                    continue;
+                }
+
                 answers.Posted(line);
                 try
                 {
@@ -142,6 +159,30 @@ public static class Program
         looper.Run(() => Device.Activities.Count == 0);
         output.Flush();
         return 0;
+    }
+
+    /// <summary>
+    /// What happens on the device outside the page, one line each: "!view URL" (a link opened in another app: Android's
+    /// VIEW intent), "!leave" (the user goes to the home screen), "!return" (the user comes back to the app).
+    /// </summary>
+    private static void Outside(string line)
+    {
+        string[] parts = line[1..].Split(' ', 2, StringSplitOptions.TrimEntries);
+        switch (parts[0])
+        {
+            case "view" when parts.Length > 1:
+                Device.View(parts[1]);
+                break;
+            case "leave":
+                Device.Leave();
+                break;
+            case "return":
+                Device.Return();
+                break;
+            default:
+                Console.Error.WriteLine($"unknown device event: {line}");
+                break;
+        }
     }
 
     /// <summary>

@@ -136,12 +136,23 @@ namespace PublisherServer
                 var termIds = TermIds(store, version);
                 gen.AddTerms(termIds.Select(kv => new KeyValuePair<int, string>(kv.Value, kv.Key)).ToList());
 
+                // The chapter headings are the book's one search field ("Heading") and its title index (TermToTitle).
+                var headingTerms = new HashSet<int>();
                 foreach (var chapter in chapters)
                 {
                     gen.AddHeader(chapter.Id, 0, chapter.Title, 0);
                     gen.AddSpine(chapter.Id);
                     gen.AddTermToDoc(chapter.Id, Tokens(chapter).Select(t => termIds[t]).ToArray());
+                    var heading = Words.Matches(chapter.TextNodes().First()).Select(m => m.Value).ToList();
+                    gen.AddTermToTitle(chapter.Id, heading.Select(w => termIds[w.ToLowerInvariant()]).ToArray());
+                    headingTerms.UnionWith(heading.Select(w => termIds[w.ToLowerInvariant()]));
+                    if (heading.Count > 0)
+                        gen.AddFieldRangeToDoc(1, chapter.Id, 0, 0, heading.Count - 1, heading[^1].Length);
                 }
+                gen.AddFields(new[] { new KeyValuePair<int, string>(1, "Heading") });
+                gen.AddFieldToTerm(1, headingTerms);
+                var fielding = Encoding.UTF8.GetBytes("{\"items\":[{\"tableref\":" + (int)ResourceType.SearchField + ",\"id\":\"1\",\"name\":\"Heading\"}]}");
+                gen.AddResource(new Resource(0, fielding), new ResourceMeta(0, "fields", "Search fields of the book", ResourceType.SearchFielding));
 
                 gen.AddBookMetas(new[]
                 {
@@ -153,6 +164,14 @@ namespace PublisherServer
 
                 var css = Encoding.UTF8.GetBytes("h1 { font-size: 1.4em; } p { text-indent: 1.2em; margin: 0 0 .6em 0; }");
                 gen.AddResource(new Resource(0, css), new ResourceMeta(0, "book.css", "Style sheet of the book", ResourceType.Css));
+                // A picture of the book: a one-pixel PNG.
+                var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+                gen.AddResource(new Resource(0, png), new ResourceMeta(0, "lamp.png", "The lamp", ResourceType.PNG));
+                // The book's "more info" list (MoreInfo): one about page, named by its resource id.
+                var about = new Resource(0, Encoding.UTF8.GetBytes("<h1>" + (title?.Name ?? "") + "</h1><p>" + (title?.Description ?? "") + "</p>"));
+                gen.AddResource(about, new ResourceMeta(0, "about.html", "About the book", ResourceType.HTML));
+                var moreInfo = Encoding.UTF8.GetBytes("{\"items\":[{\"id\":" + about.Id + ",\"name\":\"About this book\"}]}");
+                gen.AddResource(new Resource(0, moreInfo), new ResourceMeta(0, "moreinfo", "More info pages of the book", ResourceType.MoreInfo));
             }
             if (File.Exists(target))
                 File.Delete(target);
@@ -203,6 +222,14 @@ namespace PublisherServer
                     return db.Table<Resource>().ToList().Select(r => (r.Id, (IModel)r)).ToList();
                 case TableRef.ResourceMeta:
                     return db.Table<ResourceMeta>().ToList().Select(r => (r.Id, (IModel)r)).ToList();
+                case TableRef.MetaDocument:
+                {
+                    // A chapter's search index: its term ids in order (TermToDoc) and its field ranges.
+                    var fields = db.Table<FieldRangeToDoc>().ToList();
+                    return db.Table<RALROZA.Model.TermToDoc>().ToList().GroupBy(t => t.HeadId).Select(g => (g.Key, (IModel)new MetaDocument(g.Key, g.OrderBy(t => t.Position).Select(t => t.TermId)) { _Fields = fields.Where(f => f.DocId == g.Key).ToList() })).ToList();
+                }
+                case TableRef.MetaTitle:
+                    return db.Table<TermToTitle>().ToList().GroupBy(t => t.HeadId).Select(g => (g.Key, (IModel)new MetaTitle(g.Key, g.OrderBy(t => t.Position).Select(t => t.TermId)))).ToList();
                 default:
                     return new List<(int, IModel)>();
             }
@@ -215,7 +242,7 @@ namespace PublisherServer
         public static byte[] UpdateInstructions(Store store, VersionRec from, VersionRec to)
         {
             var set = new UpdateInstructionCollection();
-            foreach (var table in new[] { TableRef.Document, TableRef.Header, TableRef.Spine, TableRef.Term })
+            foreach (var table in new[] { TableRef.Document, TableRef.Header, TableRef.Spine, TableRef.Term, TableRef.MetaDocument, TableRef.MetaTitle })
             {
                 var before = Models(store, from, table).ToDictionary(r => r.id, r => Rows.Serialize(table, r.model));
                 var after = Models(store, to, table).ToDictionary(r => r.id, r => Rows.Serialize(table, r.model));

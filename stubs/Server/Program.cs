@@ -2,6 +2,9 @@
 //   Server <port> [data folder]        (data folder: ./server-data by default; created with sample data on first start)
 // GET /                  200: the app's reachability probe.
 // GET /signin/token?user=<account>    the Microsoft sign-in stand-in (SignIn.cs).
+// GET /versions.xml                  the app versions file of the data folder (the app's update check).
+// GET /api/TitlePage/<brand>/<titleRef>  the linking site's companion-page query: {url, name} of a title of the brand, or {}.
+// POST /store/api/apiPurchase         the web store stand-in (Replies.StorePurchase): never paid.
 // POST / (any path)      one protobuf WireRequest. A file download (RequestFileDownload) is answered with the raw
 //                        bytes [offset, offset+count) of the book file (count -1: to its end) and an exact
 //                        Content-Length; the AI chat (RequestChat) with a text/event-stream; every other request
@@ -48,7 +51,7 @@ namespace PublisherServer
         public HttpServer(Store store, int port)
         {
             this.store = store;
-            replies = new Replies(store);
+            replies = new Replies(store) { StoreUrl = $"http://127.0.0.1:{port}/store/" };
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         }
 
@@ -101,6 +104,23 @@ namespace PublisherServer
                             await Text(response, 200, SignIn.Issue(store, account.Trim()));
                         return;
                     }
+                    if (request.Url.AbsolutePath == "/versions.xml")
+                    {
+                        // The app's update check: the versions file of its data folder, as it stands.
+                        var versions = store.PathOf("versions.xml");
+                        await Text(response, File.Exists(versions) ? 200 : 404, File.Exists(versions) ? File.ReadAllText(versions) : "no versions file");
+                        return;
+                    }
+                    var page = request.Url.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries);
+                    if (page.Length == 4 && page[0] == "api" && page[1] == "TitlePage")
+                    {
+                        // The linking site's title page query: the companion page of a title of the brand's publisher, or no url.
+                        TitleRec title;
+                        lock (store.Sync)
+                            title = store.Titles.FirstOrDefault(t => t.Ref.ToString() == page[3].ToLowerInvariant() && store.Publishers.Any(p => p.Id == t.PublisherId && string.Equals(p.BrandKey, page[2], StringComparison.OrdinalIgnoreCase)));
+                        await Text(response, 200, title == null ? "{}" : System.Text.Json.JsonSerializer.Serialize(new { url = $"http://127.0.0.1:{request.Url.Port}/titles/{page[2]}/{title.Ref}", name = title.Name }));
+                        return;
+                    }
                     await Text(response, 200, "publisher server stand-in");
                     return;
                 }
@@ -115,6 +135,11 @@ namespace PublisherServer
                 {
                     await request.InputStream.CopyToAsync(ms);
                     body = ms.ToArray();
+                }
+                if (request.Url.AbsolutePath.TrimEnd('/') == "/store/api/apiPurchase")
+                {
+                    await Text(response, 200, replies.StorePurchase(Encoding.UTF8.GetString(body)));
+                    return;
                 }
                 var wire = ProtoBuf.Serializer.Deserialize<WireRequest>(new ReadOnlyMemory<byte>(body));
                 Log($"{wire.RequestType}");

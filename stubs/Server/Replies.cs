@@ -24,6 +24,29 @@ namespace PublisherServer
             this.store = store;
         }
 
+        /// <summary>The web store stand-in's root (this server's /store/), given to the app as the brand's store URL.</summary>
+        public string StoreUrl { get; set; } = "";
+
+        /// <summary>
+        /// The web store's api/apiPurchase: {transactionRef, paymentMethod, productIdentifier, market, brandKey} in,
+        /// {result, message} out. It takes no payments: an open intent is declined (unpaid), anything else is an error.
+        /// </summary>
+        public string StorePurchase(string body)
+        {
+            lock (store.Sync)
+            {
+                var json = System.Text.Json.Nodes.JsonNode.Parse(body);
+                var open = Guid.TryParse((string)json?["transactionRef"], out var transactionRef)
+                    && store.PurchaseIntents.Any(x => x.Ref == transactionRef && !x.Cancelled);
+                var reply = new System.Text.Json.Nodes.JsonObject
+                {
+                    ["result"] = (int)(open ? RALROZA.Utility.Enums.PurchaseResult.Declined : RALROZA.Utility.Enums.PurchaseResult.Error),
+                    ["message"] = open ? "Payment not received: the intent stays unpaid." : "No open purchase intent " + transactionRef + "."
+                };
+                return reply.ToJsonString();
+            }
+        }
+
         static DateTime Utc(DateTime d) => d == DateTime.MinValue ? d : DateTime.SpecifyKind(d, DateTimeKind.Utc);
 
         /// <summary>Writes the reply to one request into <paramref name="o"/>.</summary>
@@ -76,12 +99,21 @@ namespace PublisherServer
                 case ISsoLoginRequestLogin r:
                 {
                     var user = SignIn.Verify(store, r.AuthToken, r.UserName);
+                    // A remembered sign-in sends no token, only the session it kept (PutHash) for the same account.
+                    var remembered = user == null && string.IsNullOrEmpty(r.AuthToken) ? store.Session(r.SessionRef) : null;
+                    if (remembered != null && !string.IsNullOrEmpty(remembered.RememberHash))
+                        user = store.Users.FirstOrDefault(u => u.Id == remembered.UserId && string.Equals(u.SsoName, r.UserName, StringComparison.OrdinalIgnoreCase));
                     if (user == null)
                     {
                         CF.NewSsoLoginResponse(StatusCode.InvalidCredentials, r.ProtocolId, Guid.Empty, Guid.Empty, 0, UserSessionStatusValues.Unverified, o, new List<IPermission>());
                         return;
                     }
-                    var session = NewSession(user, r.DeviceId, r.Description, r.AppConfigId);
+                    if (remembered != null)
+                    {
+                        remembered.LastSeen = DateTime.UtcNow;
+                        remembered.DeviceId = r.DeviceId;
+                    }
+                    var session = remembered ?? NewSession(user, r.DeviceId, r.Description, r.AppConfigId);
                     CF.NewSsoLoginResponse(StatusCode.OK, r.ProtocolId, session.Ref, user.Ref, 0, UserSessionStatusValues.VALID, o, Permissions(user));
                     return;
                 }
@@ -250,10 +282,12 @@ namespace PublisherServer
                 }
                 case RequSplash r:
                 {
-                    // No splash pages in the data: empty pictures, not missing ones.
+                    // A title without splash pictures in the data gets empty pictures, not missing ones.
                     var user = store.UserOfSession(r.SessionRef);
-                    var status = store.Access(user, store.Title(r.TitleRef));
-                    CF.NewRequestSplashResponse(status, r.ProtocolId, r.SessionRef, Array.Empty<byte>(), Array.Empty<byte>(), Info(user), o);
+                    var title = store.Title(r.TitleRef);
+                    var status = store.Access(user, title);
+                    var ok = status == StatusCode.OK;
+                    CF.NewRequestSplashResponse(status, r.ProtocolId, r.SessionRef, (ok ? title.SplashPortrait : null) ?? Array.Empty<byte>(), (ok ? title.SplashLandscape : null) ?? Array.Empty<byte>(), Info(user), o);
                     return;
                 }
                 case RequBk r:
@@ -331,6 +365,8 @@ namespace PublisherServer
                     var status = user == null ? StatusCode.InvalidAccess
                         : version == null ? StatusCode.InvalidVersionRefDetected
                         : store.Access(user, title) != StatusCode.OK ? StatusCode.LicenseRestrictionReached
+                        // Changes the client has not seen since its last sync: it must download them first (RequUc), then send again.
+                        : store.UserContent.Any(x => x.UserId == user.Id && x.VersionRef == r.VersionRef && x.Modified > r.ServerTimeStamp) ? StatusCode.MetaActionNotFound
                         : StatusCode.OK;
                     if (status == StatusCode.OK)
                     {
@@ -368,10 +404,15 @@ namespace PublisherServer
                 case PutUserFormsUpload r:
                 {
                     var user = store.UserOfSession(r.SessionRef);
-                    if (user != null)
-                        foreach (var s in r._UserFormSubmissions ?? Enumerable.Empty<UserFormSubmission>())
+                    var list = r._UserFormSubmissions ?? new List<UserFormSubmission>();
+                    // A submission may name only titles its author can read now.
+                    var status = user == null ? StatusCode.InvalidAccess
+                        : list.Any(s => r.SubmissionToTitles != null && r.SubmissionToTitles.TryGetValue(s.TableGuid, out var refs) && refs != null
+                            && refs.Any(t => store.Access(user, store.Title(t)) != StatusCode.OK)) ? StatusCode.NoAccess : StatusCode.OK;
+                    if (status == StatusCode.OK)
+                        foreach (var s in list)
                             SaveSubmission(user, s, r, now);
-                    CF.NewDoUserFormsUploadResponse(user != null ? StatusCode.OK : StatusCode.InvalidAccess, r.ProtocolId, r.SessionRef, Info(user), 0, o);
+                    CF.NewDoUserFormsUploadResponse(status, r.ProtocolId, r.SessionRef, Info(user), 0, o);
                     return;
                 }
                 case PutUserFormsDownload r:
@@ -381,8 +422,8 @@ namespace PublisherServer
                     var status = user == null ? StatusCode.InvalidAccess : store.Access(user, title);
                     var since = r.ServerTimeStamp;
                     var ofTitle = status == StatusCode.OK ? store.Submissions.Where(s => s.TitleRefs.Contains(r.TitleRef) && s.Modified > since).ToList() : new List<SubmissionRec>();
-                    var submissions = ofTitle.Where(s => !s.Rejected).Select(s => (IUserFormSubmission)Submission(s)).ToList();
-                    var rejections = ofTitle.Where(s => s.Rejected && s.UserId == user.Id).Select(s => (IUserFormSubmission)Submission(s)).ToList();
+                    var submissions = ofTitle.Where(s => !s.Rejected).Select(s => (IUserFormSubmission)Submission(s, user)).ToList();
+                    var rejections = ofTitle.Where(s => s.Rejected && s.UserId == user.Id).Select(s => (IUserFormSubmission)Submission(s, user)).ToList();
                     var definitions = status == StatusCode.OK ? store.FormDefinitions.Where(d => d.PublisherId == title.PublisherId).Select(d => (IUserFormDefinition)Definition(d)).ToList() : new List<IUserFormDefinition>();
                     CF.NewDoUserFormsDownloadResponse(status, r.ProtocolId, r.SessionRef, Info(user), 0, o, submissions, definitions, rejections);
                     return;
@@ -648,8 +689,20 @@ namespace PublisherServer
                     CF.NewTransactionRefResponse(StatusCode.InsufficientAccount, r.ProtocolId, Guid.Empty, Info(store.UserOfSession(r.SessionRef)), o);
                     return;
                 case PutPurchaseIntent r:
-                    CF.NewPutPurchaseIntentResponse(StatusCode.InsufficientAccount, r.ProtocolId, r.SessionRef, r.PublisherRef, r.StoreId, r.ProductCode, Guid.Empty, Info(store.UserOfSession(r.SessionRef)), o);
+                {
+                    // The intent is only recorded: it grants nothing, and the store stand-in never takes its payment.
+                    var user = store.UserOfSession(r.SessionRef);
+                    var publisher = store.Publisher(r.PublisherRef, user);
+                    var status = user == null ? StatusCode.InvalidAccess
+                        : publisher == null ? StatusCode.FailedToGetPublisherInformation
+                        : string.IsNullOrWhiteSpace(r.ProductCode) ? StatusCode.InvalidInputParameter
+                        : StatusCode.OK;
+                    var intent = new PurchaseIntentRec { Ref = Guid.NewGuid(), UserId = user?.Id ?? 0, PublisherId = publisher?.Id ?? 0, StoreId = r.StoreId, ProductCode = r.ProductCode, Created = now };
+                    if (status == StatusCode.OK)
+                        store.PurchaseIntents.Add(intent);
+                    CF.NewPutPurchaseIntentResponse(status, r.ProtocolId, r.SessionRef, r.PublisherRef, r.StoreId, r.ProductCode, status == StatusCode.OK ? intent.Ref : Guid.Empty, Info(user), o);
                     return;
+                }
                 case PutPurchaseConfirm r:
                     CF.NewPutPurchaseConfirmResponse(StatusCode.InsufficientAccount, r.ProtocolId, r.SessionRef, Info(store.UserOfSession(r.SessionRef)), o);
                     return;
@@ -658,9 +711,12 @@ namespace PublisherServer
                     return;
                 case PutCancelIntent r:
                 {
-                    // Nothing was ever bought, so there is nothing left to cancel.
+                    // Nothing was ever paid: cancelling closes the user's open intent.
                     var user = store.UserOfSession(r.SessionRef);
-                    CF.NewPutCancelIntentResponse(user != null ? StatusCode.OK : StatusCode.InvalidAccess, r.ProtocolId, r.SessionRef, Info(user), o);
+                    var intent = store.PurchaseIntents.FirstOrDefault(x => user != null && x.UserId == user.Id && x.Ref == r.TransactionRef && !x.Cancelled);
+                    if (intent != null)
+                        intent.Cancelled = true;
+                    CF.NewPutCancelIntentResponse(user == null ? StatusCode.InvalidAccess : intent == null ? StatusCode.InvalidInputParameter : StatusCode.OK, r.ProtocolId, r.SessionRef, Info(user), o);
                     return;
                 }
                 case PutAppReceipt r:
@@ -724,11 +780,11 @@ namespace PublisherServer
         LibraryConfigComm LibraryConfig(PublisherRec p) => new LibraryConfigComm
         {
             TableId = p.Id, PublisherId = p.Id, PublisherRef = p.Ref, BrandKey = p.BrandKey, Version = "1",
-            PrintMaxWordCount = 1000, CopyMaxWordCountDaily = 1000, ProductIdPrefix = "", StripePublicKey = "", StripePublicKeyTest = "", StripeStoreUrl = "", StripeStoreUrlTest = "",
+            PrintMaxWordCount = p.PrintMaxWordCount, CopyMaxWordCountDaily = p.CopyMaxWordCountDaily, ProductIdPrefix = "", StripePublicKey = "", StripePublicKeyTest = "", StripeStoreUrl = StoreUrl, StripeStoreUrlTest = StoreUrl,
             IsIapenabled = false, IsAnonymousEnabled = p.AnonymousEnabled, IsLoginEmailBased = false,
             // The app honours its configOverride file (the address of this server) only while this stays true.
             IsServerUrlOverrideable = true,
-            IsRememberMeAllowed = true, AuthorizationId = (int)AuthProviderType.RALROZA,
+            IsRememberMeAllowed = true, AuthorizationId = (int)AuthProviderType.RALROZA, AuthorizationMethod = (int)AuthMethodType.KeepUpToDate,
             IsMicrosoftSsoEnabled = store.Users.Any(u => u.PublisherId == p.Id && !string.IsNullOrEmpty(u.SsoName)),
             UserTitlesEnabled = true, Urlprefix = "", Theme = "", BuiltInLinkingOverride = "", BuiltInServerOverride = "", MicrosoftTenantOverride = "",
             LastModified = Utc(store.Titles.Where(t => t.PublisherId == p.Id).SelectMany(t => t.Versions).Select(v => v.Date).DefaultIfEmpty(new DateTime(2024, 1, 2)).Max())
@@ -835,10 +891,11 @@ namespace PublisherServer
             rec.Modified = now;
         }
 
-        UserFormSubmission Submission(SubmissionRec s) => new UserFormSubmission
+        /// <summary>A submission as the user gets it: a read receipt is no longer needed from who sent one.</summary>
+        UserFormSubmission Submission(SubmissionRec s, UserRec user) => new UserFormSubmission
         {
             TableId = s.Id, TableGuid = s.Ref, UserId = s.UserId, VersionId = store.Version(s.VersionRef).version?.Id, SegmentId = s.SegmentId,
-            UserReadReceiptNeeded = s.ReadReceiptNeeded, CreationDate = Utc(s.Created), LastModificationDate = Utc(s.Modified), SubmissionState = s.State,
+            UserReadReceiptNeeded = s.ReadReceiptNeeded == true && s.ReadBy.Contains(user.Id) ? false : s.ReadReceiptNeeded, CreationDate = Utc(s.Created), LastModificationDate = Utc(s.Modified), SubmissionState = s.State,
             Submission = s.Submission, UserFormDefinitionId = s.DefinitionId, DeepLink = s.DeepLink, LastModificationUserId = s.UserId, BreadCrumb = s.BreadCrumb
         };
 

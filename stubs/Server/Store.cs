@@ -2,8 +2,10 @@
 // data folder. The folder is created with sample data on first start and rewritten after every change.
 // Sample data: one publisher (brand "prolibro", the app's shipped brand), two users (alice / alice-pass and
 // bob / bob-pass), two small books ("The Lighthouse Keeper" with two versions, for migration, and
-// "A Short Garden Almanac"), one subscription past its end date (alice's Almanac), one form definition and
-// one announcement.
+// "A Short Garden Almanac"), one subscription past its end date (alice's Almanac), a tip and a bulletin form definition,
+// two critical bulletins on The Lighthouse Keeper and two announcements (the second with an attachment).
+// The brand prints at most 50 words at once and copies 30 a day; alice may print and copy The Lighthouse Keeper, bob
+// only print it, and neither may print or copy the Almanac.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Common.Utility;
@@ -19,6 +21,9 @@ namespace PublisherServer
         public string BrandKey { get; set; }
         /// <summary>May the app create anonymous users (RequPreUser) for this publisher.</summary>
         public bool AnonymousEnabled { get; set; }
+        /// <summary>The brand's limits: words printed at once, words copied a day from one title.</summary>
+        public int PrintMaxWordCount { get; set; } = 1000;
+        public int CopyMaxWordCountDaily { get; set; } = 1000;
     }
 
     public class UserRec
@@ -77,6 +82,9 @@ namespace PublisherServer
         public List<VersionRec> Versions { get; set; } = new();
         /// <summary>Set for a book a user uploaded: only that user sees it.</summary>
         public long OwnerUserId { get; set; }
+        /// <summary>The title's splash pictures (RequSplash), PNG.</summary>
+        public byte[] SplashLandscape { get; set; }
+        public byte[] SplashPortrait { get; set; }
     }
 
     public class SubscriptionRec
@@ -104,6 +112,18 @@ namespace PublisherServer
         public DateTime Created { get; set; }
         public DateTime Modified { get; set; }
         public bool Deleted { get; set; }
+    }
+
+    /// <summary>A purchase the app started (PutPurchaseIntent): never paid here; Cancelled once the app gives it up.</summary>
+    public class PurchaseIntentRec
+    {
+        public Guid Ref { get; set; }
+        public long UserId { get; set; }
+        public long PublisherId { get; set; }
+        public int StoreId { get; set; }
+        public string ProductCode { get; set; }
+        public DateTime Created { get; set; }
+        public bool Cancelled { get; set; }
     }
 
     public class ActivityRec
@@ -256,7 +276,8 @@ namespace PublisherServer
     /// <summary>All of the server's data, one JSON file per list in the data folder.</summary>
     public class Store
     {
-        public const short UserBookUploaded = 0, UserBookProcessing = 1, UserBookReady = 2, UserBookFailed = 3;
+        // Ready is the state the app calls EnumUserUploadedTitleState.Completed.
+        public const short UserBookUploaded = 0, UserBookProcessing = 1, UserBookReady = RALROZA.Common.EnumUserUploadedTitleState.Completed, UserBookFailed = 3;
 
         public readonly string Folder;
         public readonly object Sync = new();
@@ -277,6 +298,7 @@ namespace PublisherServer
         public List<RatingRec> Ratings = new();
         public List<GlobalNoteRec> GlobalNotes = new();
         public List<UserBookRec> UserBooks = new();
+        public List<PurchaseIntentRec> PurchaseIntents = new();
 
         static readonly JsonSerializerOptions Json = new()
         {
@@ -318,6 +340,7 @@ namespace PublisherServer
             Ratings = Read<RatingRec>("announcementratings");
             GlobalNotes = Read<GlobalNoteRec>("globalnotes");
             UserBooks = Read<UserBookRec>("userbooks");
+            PurchaseIntents = Read<PurchaseIntentRec>("purchaseintents");
         }
 
         /// <summary>Writes every list back; callers hold Sync.</summary>
@@ -339,6 +362,7 @@ namespace PublisherServer
             Write("announcementratings", Ratings);
             Write("globalnotes", GlobalNotes);
             Write("userbooks", UserBooks);
+            Write("purchaseintents", PurchaseIntents);
         }
 
         List<T> Read<T>(string name)
@@ -424,7 +448,7 @@ namespace PublisherServer
         void CreateSample()
         {
             var now = DateTime.UtcNow;
-            var publisher = new PublisherRec { Id = 1, Ref = Guid.NewGuid(), Name = "Harbour Light Press", BrandKey = "prolibro" };
+            var publisher = new PublisherRec { Id = 1, Ref = Guid.NewGuid(), Name = "Harbour Light Press", BrandKey = "prolibro", AnonymousEnabled = true, PrintMaxWordCount = 50, CopyMaxWordCountDaily = 30 };
             Publishers.Add(publisher);
 
             Users.Add(new UserRec { Id = 1, Ref = Guid.NewGuid(), UserName = "alice", PasswordHash = RALROZA.Utility.PasswordHash.CreateHash("alice-pass"), SsoName = "alice@harbourlight.example", PublisherId = 1, PlanTitles = 5, PlanProfessorQueries = 100 });
@@ -433,6 +457,10 @@ namespace PublisherServer
             File.WriteAllText(PathOf("books/lighthouse-1.txt"), SampleBooks.LighthouseFirst);
             File.WriteAllText(PathOf("books/lighthouse-2.txt"), SampleBooks.LighthouseSecond);
             File.WriteAllText(PathOf("books/almanac-1.txt"), SampleBooks.Almanac);
+            // The published app versions, per brand and platform, that the app's update check reads (a newer one, not required).
+            File.WriteAllText(PathOf("versions.xml"), "<versions><velsavik><android><current>3.3.0</current><currentpath>https://downloads.harbourlight.example/proLibro-3.3.0.apk</currentpath>"
+                + "<ispatch>false</ispatch><latestfullversion>3.3.0</latestfullversion><latestfullpath>https://downloads.harbourlight.example/proLibro-3.3.0.apk</latestfullpath>"
+                + "<minimumVersion>3.0.0</minimumVersion></android></velsavik></versions>");
 
             var lighthouse = new TitleRec
             {
@@ -452,26 +480,51 @@ namespace PublisherServer
             };
             Titles.Add(lighthouse);
             Titles.Add(almanac);
+            foreach (var t in Titles)
+            {
+                t.SplashLandscape = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAADCAIAAAA7ljmRAAAAEElEQVR4nGOQs6mAIwacHAC74wnZDLXw0QAAAABJRU5ErkJggg==");
+                t.SplashPortrait = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAAECAIAAADETxJQAAAAEElEQVR4nGOQs6mAIAa8LADA0AnZZOyOcQAAAABJRU5ErkJggg==");
+            }
 
             var today = now.Date;
-            Subscriptions.Add(new SubscriptionRec { UserId = 1, TitleId = 1, Start = today.AddYears(-1), End = DateTime.MinValue });
+            Subscriptions.Add(new SubscriptionRec { UserId = 1, TitleId = 1, Start = today.AddYears(-1), End = DateTime.MinValue, ContentPermissions = (short)(RALROZA.Utility.Enums.SubscriptionContentPermissions.Print | RALROZA.Utility.Enums.SubscriptionContentPermissions.Copy) });
             Subscriptions.Add(new SubscriptionRec { UserId = 1, TitleId = 2, Start = today.AddYears(-1), End = today.AddDays(-10), OfflineLogins = 10, OfflineAccessDuration = 30 });
-            Subscriptions.Add(new SubscriptionRec { UserId = 2, TitleId = 1, Start = today.AddYears(-1), End = today.AddYears(1) });
+            Subscriptions.Add(new SubscriptionRec { UserId = 2, TitleId = 1, Start = today.AddYears(-1), End = today.AddYears(1), ContentPermissions = (short)RALROZA.Utility.Enums.SubscriptionContentPermissions.Print });
             Subscriptions.Add(new SubscriptionRec { UserId = 2, TitleId = 2, Start = today.AddYears(-1), End = today.AddYears(1) });
 
             FormDefinitions.Add(new FormDefinitionRec
             {
-                Id = 1, Ref = Guid.NewGuid(), PublisherId = 1, FormType = 0, Created = now,
+                Id = 1, Ref = Guid.NewGuid(), PublisherId = 1, FormType = (short)FormType.AnnotationTip, Created = now,
                 DataSchema = "{\"type\":\"object\",\"properties\":{\"question\":{\"type\":\"string\",\"title\":\"Question\"}},\"required\":[\"question\"]}",
                 ReaderUiSchema = "{\"question\":{\"ui:widget\":\"textarea\"}}",
                 DashboardUiSchema = "{}"
             });
+            FormDefinitions.Add(new FormDefinitionRec
+            {
+                Id = 2, Ref = Guid.NewGuid(), PublisherId = 1, FormType = (short)FormType.PublisherBulletin, Created = now,
+                DataSchema = "{\"type\":\"object\",\"properties\":{\"message\":{\"type\":\"string\",\"title\":\"Message\"}},\"required\":[\"message\"]}",
+                ReaderUiSchema = "{}", DashboardUiSchema = "{}"
+            });
+            // Two critical bulletins of the publisher (user 0) on The Lighthouse Keeper: each reader confirms having read them.
+            foreach (var (id, text) in new[] { (1L, "Chapter 3 of the first edition has a misprinted date."), (2L, "The logbook pages are reproduced in the appendix.") })
+                Submissions.Add(new SubmissionRec
+                {
+                    Id = id, Ref = Guid.NewGuid(), UserId = 0, DefinitionId = 2, VersionRef = lighthouse.Versions[0].Ref, TitleRefs = { lighthouse.Ref },
+                    Submission = "{\"message\":\"" + text + "\"}", BreadCrumb = "The Lighthouse Keeper", ReadReceiptNeeded = true, Created = now, Modified = now
+                });
 
             Announcements.Add(new AnnouncementRec
             {
                 Id = 1, Ref = Guid.NewGuid(), PublisherId = 1, Title = "Second edition of The Lighthouse Keeper",
                 Content = "The second edition is out: a corrected first chapter and a new epilogue. Your notes move with you.",
                 AllowComments = true, AllowScoreDisplay = true, Modified = now, Tags = { "editions" }
+            });
+            Announcements.Add(new AnnouncementRec
+            {
+                Id = 2, Ref = Guid.NewGuid(), PublisherId = 1, Title = "Reading week timetable",
+                Content = "The timetable of the reading week is attached.",
+                AllowComments = true, AllowScoreDisplay = true, Modified = now, Tags = { "events" },
+                Attachments = { new AnnouncementAttachmentRec { Ref = Guid.NewGuid(), Name = "timetable.txt", Extension = ".txt", Data = System.Text.Encoding.UTF8.GetBytes("Monday: chapters 1-2\nTuesday: chapter 3\n"), Added = now } }
             });
         }
 

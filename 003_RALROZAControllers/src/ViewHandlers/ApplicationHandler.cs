@@ -49,7 +49,7 @@ namespace RALROZA.Controllers.ViewHandlers
             StatusCode result = default;
 
             Guid eosSocketGuid = Guid.Parse(request.Data.SocketId);
-            Socket eosSocket = AuthorizedSession.CreateSocket("OfflinePackageInstallationSocket");
+            Socket eosSocket = LibrarySession.CreateSocketInstance(eosSocketGuid, "OfflinePackageInstallationSocket");
             var progress = eosSocket.GetProgress();
             IConfiguration eosConfig = ReaderApplication.Current.CommonFactory.CreateConfiguration(AuthorizedSession?.User);
 
@@ -704,6 +704,7 @@ namespace RALROZA.Controllers.ViewHandlers
             }
 
             AppPresenter.DeleteLibraryConfiguration(data.BrandKey);
+            App.InitializeBranding(App.CommonFactory.CreateConfiguration(AuthorizedSession?.User));
 
             AppSession.AppSettings.RemoveUserLibrary(found.TableId);
             AppSession.SaveSettings(AppSession.AppSettings);
@@ -747,6 +748,7 @@ namespace RALROZA.Controllers.ViewHandlers
 
             var result = ((RALROZA.Presenters.Default.SyncManager)SyncManager).RedeemOfflinePackage(request.Data.LicenseKey);
             response.Password = result.PassPhrase;
+            response.Status = result.Status;
 
             return request.Response(response);
         }

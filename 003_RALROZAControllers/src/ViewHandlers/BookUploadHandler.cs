@@ -62,7 +62,7 @@ namespace RALROZA.Controllers.ViewHandlers
             try
             {
                 DeleteUserUploadedBookRequest d = request.Data;
-                Presenter.DeleteUserUploadedTitle(d.VersionId);
+                Presenter.DeleteUserUploadedTitle(Configuration.VersionInfo[d.VersionId].TitleId);
             }
             catch (System.Exception ex)
             {

@@ -362,7 +362,7 @@ namespace RALROZA.Controllers.ViewHandlers
         {
             if (request.Data.Action == "POP")
             {
-                return request.Redirect<DTO.Content.ContentLink>("content/navigation", NavigationRequest.ToHeader((int)request.Data.Target));
+                return request.Redirect<DTO.Content.ContentLink>("content/navigate", NavigationRequest.ToHeader(Convert.ToInt32(request.Data.Target)));
             }
             return request.ErrorResponse(Status.InsufficientParams, "Unsupported action");
         }

@@ -582,7 +582,7 @@ namespace RALROZA.Controllers.ViewHandlers
 
             if (AuthorizedSession.ActiveMultiSearchSocket != null && !AuthorizedSession.ActiveMultiSearchSocket.IsDisconnected)
             {
-                foreach (KeyValuePair<int, Tuple<Task, CancellationTokenSource>> entry in AuthorizedSession.ActiveMultiSearches)
+                foreach (KeyValuePair<int, Tuple<Task, CancellationTokenSource>> entry in AuthorizedSession.ActiveMultiSearches.ToList())
                 {
                     entry.Value.Item2.Cancel();
                     AuthorizedSession.ActiveMultiSearches.Remove(entry.Key);
@@ -599,7 +599,7 @@ namespace RALROZA.Controllers.ViewHandlers
             {
                 CancellationTokenSource tokenSource = new CancellationTokenSource();
                 CancellationToken token = tokenSource.Token;
-                AuthorizedSession.ActiveMultiSearches.Add(ver, new(Task.Run(() =>
+                AuthorizedSession.ActiveMultiSearches.Add(ver, new(new Task(() =>
                 {
                     Stopwatch stopWatch = new Stopwatch();
                     stopWatch.Start();
@@ -705,6 +705,9 @@ namespace RALROZA.Controllers.ViewHandlers
                                                 stopWatch.ElapsedMilliseconds + " milliseconds");
                 }, token), tokenSource));
             }
+            // Every search is listed before any starts: one that ends early must not find the list empty and close the socket.
+            foreach (var search in AuthorizedSession.ActiveMultiSearches.Values.ToList())
+                search.Item1.Start();
 
             r.MultiSearchSocketId = AuthorizedSession.ActiveMultiSearchSocket.SocketId;
             return request.Response(r);

@@ -69,7 +69,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 try
                 {
                     var (stream, code) = await Presenter.PostChat(request.Data);
-                    using (var reader = new StreamReader(stream))
+                    using (var reader = new StreamReader(stream ?? Stream.Null))
                     {
                         string line;
                         while ((line = reader.ReadLine()) != null && !socket.IsDisconnected)

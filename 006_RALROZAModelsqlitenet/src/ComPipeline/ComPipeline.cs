@@ -206,7 +206,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
         {
             // COUNT(ID) is compared with zero, so a table holding only rows with a NULL ID counts
             // as empty.
-            return (db.CreateCommand(string.Format(HasRowsCommand, table == TableRef.PanFromDoc ? nameof(TitleDocIdRef) : table.ToString())).ExecuteScalar<int>() > 0);
+            return (db.CreateCommand(string.Format(HasRowsCommand, table == TableRef.PanFromDoc ? nameof(TitleDocIdRef) : table == TableRef.PanFromResource ? nameof(TitleResource) : table.ToString())).ExecuteScalar<int>() > 0);
         }
         public IEnumerable<IResource> GetResourcesByType(ResourceType resourceType)
         {

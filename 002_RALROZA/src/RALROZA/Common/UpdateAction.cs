@@ -1,8 +1,8 @@
 namespace RALROZA.Common
 {
 	/// <summary>
-	/// Kind of an update instruction. The code spells each kind several ways;
-	/// Resurrect brings back a row that an earlier version deleted.
+	/// Kind of an update instruction. The code spells each kind several ways; a row changed between two
+	/// versions is also a Resurrect (fetched again), the collection keeps it with the modifications.
 	/// </summary>
 	public enum UpdateAction
 	{
@@ -15,6 +15,6 @@ namespace RALROZA.Common
 		Modified = Modify,
 		Modification = Modify,
 		Update = Modify,
-		Resurrect
+		Resurrect = Modify
 	}
 }

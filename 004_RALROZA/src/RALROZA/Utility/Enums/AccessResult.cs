@@ -3,7 +3,8 @@ namespace RALROZA.Utility.Enums
     /// <summary>
     /// Result of asking whether a book version may be opened or downloaded.
     /// The model, presenter and handlers spell some results differently: OK is Success,
-    /// OfflineSuccess is Granted (the local checks passed), OfflineLoginsExhausted is OfflineLoginLimitReached.
+    /// OfflineSuccess is Granted (the local checks passed), OfflineLoginsExhausted is OfflineLoginLimitReached,
+    /// OfflineTimeExpired is Expired (the licence's offline access duration has run out).
     /// </summary>
     public enum AccessResult
     {
@@ -14,7 +15,7 @@ namespace RALROZA.Utility.Enums
         OfflineLoginsExhausted,
         OfflineLoginLimitReached = OfflineLoginsExhausted,
         OfflineTimeExpired,
-        Expired,
+        Expired = OfflineTimeExpired,
         NotDownloaded,
         NotOwned,
         NoMoreLicencesUsable,

@@ -1,7 +1,7 @@
 namespace RALROZA.Utility.Enums
 {
     /// <summary>
-    /// What a navigation request points at.
+    /// What a navigation request points at. Relative and RelativeOffset are one value (a percentage of a header).
     /// </summary>
     public enum NavigationRequestType
     {
@@ -10,7 +10,7 @@ namespace RALROZA.Utility.Enums
         Annotation,
         Favourite,
         Relative,
-        RelativeOffset,
+        RelativeOffset = Relative,
         Selector,
         Range,
         Hit,

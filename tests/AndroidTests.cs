@@ -1,0 +1,119 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace RALROZA.Tests;
+
+/// <summary>The Android app's own jobs beside forwarding page messages (issue 18).</summary>
+[Collection("App")]
+public class AndroidTests(App app, ITestOutputHelper output)
+{
+    /// <summary>What the app shows beyond its web views (dialogs, outside intents, review requests), as the device tells it.</summary>
+    private static readonly ConcurrentQueue<string> Notices = Watch();
+
+    private static ConcurrentQueue<string> Watch()
+    {
+        var notices = new ConcurrentQueue<string>();
+        Android.StandIn.Device.Notice += notices.Enqueue;
+        return notices;
+    }
+
+    [Fact]
+    public void DeepLinkReachesThePageExternalLinkingSocket()
+    {
+        var main = RALROZA.AndroidReader.Activities.MainActivity.Instance;
+        var titleRef = Guid.NewGuid();
+        var push = app.SendRaw($"!view prolibro-prolibro://prolibro/{titleRef}/", m => (string)m["Url"] == "ExternalLinking");
+        output.WriteLine(push.ToString());
+        Assert.Equal(titleRef.ToString(), (string)push["Data"]["PayloadDict"]["TITLE_REF"]);
+        Assert.Equal(0, (int)push["Data"]["ParseError"]);
+        // GatewayActivity brought the running MainActivity to the front: no second one (and no second app) was made.
+        Thread.Sleep(500);
+        Assert.Same(main, RALROZA.AndroidReader.Activities.MainActivity.Instance);
+        Assert.Single(Android.StandIn.Device.Activities);
+    }
+
+    /// <summary>A book's HTML resource asked for natively opens in the media panel (the second web view), brought to the front.</summary>
+    [Fact]
+    public void BookResourceOpensInTheMediaPanel()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        int book = app.OpenBook(session);
+        var media = RALROZA.AndroidReader.Activities.MainActivity.Instance.MediaBrowser;
+        var pages = new ConcurrentQueue<string>();
+        Action<Android.Webkit.WebView, string, string, byte[]> loaded = (view, url, mime, content) =>
+        {
+            if (view == media && content != null)
+                pages.Enqueue(mime + " " + System.Text.Encoding.UTF8.GetString(content));
+        };
+        Android.StandIn.Device.PageLoaded += loaded;
+        try
+        {
+            // Resource 4 of the book is its "about" page (HTML).
+            Assert.Equal(200, (int)app.Send("resource/nativeResourceRequest", new { StringData = "4", IsRawUrl = false }, session, book)["Status"]);
+        }
+        finally
+        {
+            Android.StandIn.Device.PageLoaded -= loaded;
+        }
+        Assert.Contains(pages, p => p.StartsWith("text/html") && p.Contains("<h1>The Lighthouse Keeper</h1>"));
+        Assert.Equal(Android.Views.ViewStates.Visible, media.Visibility);
+    }
+
+    /// <summary>Every tenth library/openVersion answer asks the store for a review, once (each open waits for its loading's end, as the page does).</summary>
+    [Fact]
+    public void StoreReviewIsAskedAfterTenBookOpens()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        app.OpenBook(session);
+        Notices.Clear();
+        for (int i = 0; i < 10; i++)
+            app.OpenBook(session);
+        Thread.Sleep(200);
+        Assert.Single(Notices, n => n == "store review requested");
+    }
+
+    /// <summary>
+    /// Leaving the app tells the page to save its place (LibraryClosed on the book's access socket); the page saves it;
+    /// back in the app the book is still open and opens at that place.
+    /// </summary>
+    [Fact]
+    public void PauseThenResumeKeepsTheReadingPosition()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        int book = app.OpenBook(session);
+        string access = (string)app.Send("library/openVersion", new { versionId = book }, session)["Data"]["CheckAccessId"];
+        JObject closed = app.SendRaw("!leave", m => (string)m["Sequence"] == access);
+        Assert.Equal((int)RALROZA.Utility.Enums.AccessResult.LibraryClosed, (int)closed["Data"]);
+        Assert.Equal(200, (int)app.Send("actions/appClosure/create", new { HeadId = 2, Percentage = 30 }, session, book)["Status"]);
+        app.Post("!return");
+        JObject position = app.Send("content/getLastPosition", new { }, session, book);
+        Assert.Equal(2, (int)position["Data"]["TargetHeadId"]);
+        Assert.Equal(30, (int)position["Data"]["RelativeOffset"]);
+    }
+
+    /// <summary>application/shutdown opens the redirect URL (or the store page when it cannot) and ends the app: run in its own host.</summary>
+    [Theory]
+    [InlineData("https://updates.example/reader", "dat=https://updates.example/reader")]
+    [InlineData(null, "dat=http://play.google.com/store/apps/details?id=")]
+    public void ShutdownOpensTheRedirectAndEndsTheApp(string redirect, string opened)
+    {
+        string data = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-shutdown-" + Guid.NewGuid().ToString("N"));
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { typeof(AndroidHost.Program).Assembly.Location, "--data", data, "--wait", "20", app.ServerUrl })
+            start.ArgumentList.Add(arg);
+        using var host = Process.Start(start);
+        var stderr = host.StandardError.ReadToEndAsync();
+        host.StandardInput.WriteLine("{\"url\":\"application/initialize\",\"sequence\":\"1\",\"data\":{}}");
+        host.StandardInput.WriteLine(new JObject { ["url"] = "application/shutdown", ["sequence"] = "2", ["data"] = new JObject { ["RedirectUrl"] = redirect } }.ToString(Newtonsoft.Json.Formatting.None));
+        string stdout = host.StandardOutput.ReadToEnd();
+        Assert.True(host.WaitForExit(60000));
+        output.WriteLine(stderr.Result);
+        output.WriteLine(stdout);
+        Assert.Contains(opened, stderr.Result);
+        Assert.Equal(0, host.ExitCode);
+        Directory.Delete(data, true);
+    }
+}

@@ -1,0 +1,152 @@
+using System.Collections.Concurrent;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace RALROZA.Tests;
+
+/// <summary>
+/// The publisher's announcements: downloaded by library/update, then read, opened, marked read, commented and rated.
+/// The server's sample data has two: "Second edition of The Lighthouse Keeper" and "Reading week timetable" (with a
+/// text attachment).
+/// </summary>
+[Collection("App")]
+public class AnnouncementTests(App app)
+{
+    private const string Edition = "Second edition of The Lighthouse Keeper";
+    private const string Timetable = "Reading week timetable";
+
+    [Fact]
+    public void LibraryUpdateDownloadsTheAnnouncements()
+    {
+        Guid session = app.Login("bob", "bob-pass");
+        JObject update = app.Send("library/update", new { FullRefresh = true }, session);
+        Assert.Equal(200, (int)update["Status"]);
+        Assert.False(string.IsNullOrEmpty((string)update["Data"]["AnnouncementSocket"]));
+
+        JArray all = Announcements(session);
+        JToken timetable = all.Single(a => (string)a["Announcement"]["Title"] == Timetable);
+        Assert.Contains(all, a => (string)a["Announcement"]["Title"] == Edition);
+        Assert.Equal(1, (int)timetable["NumberOfAttachments"]);
+        Assert.Equal("events", (string)timetable["Tags"].Single()["Value"]);
+    }
+
+    [Fact]
+    public void NewAnnouncementIsCountedOnceByTheNextUpdate()
+    {
+        Guid session = app.Login("bob", "bob-pass");
+        app.Send("library/update", new { FullRefresh = true }, session);
+        string title = "Notice " + Guid.NewGuid().ToString("N");
+        lock (app.Store.Sync)
+        {
+            app.Store.Announcements.Add(new PublisherServer.AnnouncementRec
+            {
+                Id = PublisherServer.Store.NextId(app.Store.Announcements, a => a.Id), Ref = Guid.NewGuid(), PublisherId = 1, Title = title,
+                Content = "A new notice.", AllowComments = false, AllowScoreDisplay = false, Modified = DateTime.UtcNow
+            });
+        }
+
+        JObject first = app.Send("library/update", new { FullRefresh = true }, session);
+        // The 30-second poll that a library/update starts may have counted it first.
+        Assert.True((int)first["Data"]["NewAnnouncementCount"] >= 1
+            || app.Wait(m => (string)m["Url"] == "AnnouncementSocket" && (int?)m["Data"]?["AnnouncementsToNotify"] >= 1, TimeSpan.FromSeconds(1)) != null);
+        Assert.Contains(Announcements(session), a => (string)a["Announcement"]["Title"] == title);
+        JObject second = app.Send("library/update", new { FullRefresh = true }, session);
+        Assert.Equal(0, (int)second["Data"]["NewAnnouncementCount"]);
+    }
+
+    [Fact]
+    public void AnnouncementMarkedReadStaysReadAfterTheNextUpdate()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        app.Send("library/update", new { FullRefresh = true }, session);
+        Guid edition = (Guid)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Edition)["Announcement"]["TableGuid"];
+
+        Assert.Equal(200, (int)app.Send("announcements/markAnnouncementAsRead", new { AnnouncementRef = edition }, session)["Status"]);
+        lock (app.Store.Sync)
+            Assert.Contains(1L, app.Store.Announcements.Single(a => a.Ref == edition).ReadBy);
+
+        // The next update asks only for what changed since the last one: the read announcement is not sent again.
+        app.Send("library/update", new { FullRefresh = true }, session);
+        Assert.False((bool)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Edition)["Announcement"]["IsNew"]);
+    }
+
+    [Fact]
+    public void AttachmentIsListedAndOpened()
+    {
+        Guid session = app.Login("bob", "bob-pass");
+        app.Send("library/update", new { FullRefresh = true }, session);
+        Guid timetable = (Guid)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Announcement"]["TableGuid"];
+
+        JObject listed = app.Send("announcement/getAttachments", new { AnnouncementRef = timetable.ToString() }, session);
+        Assert.Equal(200, (int)listed["Status"]);
+        JToken attachment = ((JArray)listed["Data"]["Attachments"]).Single();
+        Assert.Equal("timetable.txt", (string)attachment["Name"]);
+        Assert.StartsWith("Monday: chapters 1-2", Encoding.UTF8.GetString((byte[])attachment["AttachmentData"]));
+
+        var pages = new ConcurrentQueue<string>();
+        Action<Android.Webkit.WebView, string, string, byte[]> loaded = (view, url, mime, content) => pages.Enqueue(content == null ? "" : Encoding.UTF8.GetString(content));
+        Android.StandIn.Device.PageLoaded += loaded;
+        try
+        {
+            JObject opened = app.Send("announcements/downloadAttachmentNative", new { AnnouncementAttachmentRef = (string)attachment["TableGuid"] }, session);
+            Assert.Equal(200, (int)opened["Status"]);
+            Assert.Contains(pages, p => p.StartsWith("Monday: chapters 1-2"));
+        }
+        finally
+        {
+            Android.StandIn.Device.PageLoaded -= loaded;
+        }
+
+        JObject wrong = app.Send("announcement/getAttachments", new { AnnouncementRef = "not a guid" }, session);
+        Assert.Equal(500, (int)wrong["Status"]);
+    }
+
+    [Fact]
+    public void CommentIsSavedAndListedAndAnEmptyOneTurnedDown()
+    {
+        Guid session = app.Login("bob", "bob-pass");
+        app.Send("library/update", new { FullRefresh = true }, session);
+        long timetable = (long)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Announcement"]["TableId"];
+        string text = "Thanks " + Guid.NewGuid().ToString("N");
+
+        Assert.Equal(200, (int)app.Send("announcements/saveComment", new { Comment = text, AnnouncementId = timetable }, session)["Status"]);
+        JObject comments = app.Send("announcements/getComments", new { AnnouncementId = timetable }, session);
+        Assert.Contains((JArray)comments["Data"]["Comments"], c => (string)c["Content"] == text);
+
+        // The app sends an empty comment on as it is; the server turns it down and it is listed nowhere.
+        app.Send("announcements/saveComment", new { Comment = "", AnnouncementId = timetable }, session);
+        lock (app.Store.Sync)
+            Assert.DoesNotContain(app.Store.Comments, c => c.AnnouncementId == timetable && string.IsNullOrEmpty(c.Content));
+        comments = app.Send("announcements/getComments", new { AnnouncementId = timetable }, session);
+        Assert.DoesNotContain((JArray)comments["Data"]["Comments"], c => string.IsNullOrEmpty((string)c["Content"]));
+    }
+
+    [Fact]
+    public void SecondRatingIsAnsweredAlreadyRatedWithoutTheServer()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        app.Send("library/update", new { FullRefresh = true }, session);
+        JToken timetable = Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable);
+        Guid reference = (Guid)timetable["Announcement"]["TableGuid"];
+        int score = (int)timetable["Score"];
+
+        JObject first = app.Send("announcement/submitRating", new { Rating = 4, AnnouncementRef = reference.ToString() }, session);
+        Assert.False((bool)first["Data"]["AlreadyRated"]);
+        lock (app.Store.Sync)
+            Assert.Equal(4, app.Store.Ratings.Single(r => r.UserId == 1 && r.AnnouncementId == 2).Value);
+        Assert.Equal(score + 4, (int)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Score"]);
+
+        JObject second = app.Send("announcement/submitRating", new { Rating = 1, AnnouncementRef = reference.ToString() }, session);
+        Assert.True((bool)second["Data"]["AlreadyRated"]);
+        lock (app.Store.Sync)
+            Assert.Equal(4, app.Store.Ratings.Single(r => r.UserId == 1 && r.AnnouncementId == 2).Value);
+    }
+
+    private JArray Announcements(Guid session)
+    {
+        JObject all = app.Send("announcements/getAll", new { }, session);
+        Assert.Equal(200, (int)all["Status"]);
+        return (JArray)all["Data"]["Announcements"];
+    }
+}
