@@ -47,28 +47,8 @@ namespace RALROZA.Model
         [Preserve]
         public byte[] Value
         {
-            get
-            {
-                var ids = (TermIds ?? new HashSet<int>()).ToArray();
-                var bytes = new byte[ids.Length * sizeof(int)];
-                for (int i = 0; i < ids.Length; i++)
-                {
-                    BitConverter.TryWriteBytes(new Span<byte>(bytes, i * sizeof(int), sizeof(int)), ids[i]);
-                }
-                return bytes;
-            }
-            set
-            {
-                var ids = new HashSet<int>();
-                if (value != null)
-                {
-                    for (int i = 0; i + sizeof(int) <= value.Length; i += sizeof(int))
-                    {
-                        ids.Add(BitConverter.ToInt32(value, i));
-                    }
-                }
-                TermIds = ids;
-            }
+            get { return IntSetBytes.ToBytes(TermIds); }
+            set { TermIds = IntSetBytes.FromBytes(value); }
         }
 
         public void AppendToStringBuilder(StringBuilder sb)
