@@ -62,6 +62,43 @@ public class AndroidTests(App app, ITestOutputHelper output)
         Assert.Equal(Android.Views.ViewStates.Visible, media.Visibility);
     }
 
+    /// <summary>
+    /// The page's requests for a picture and the font of the open book (https://build/x_y_VERSIONREF_ID) are answered
+    /// through the router, each with its media type.
+    /// </summary>
+    [Fact]
+    public void BookPictureAndFontAreServedWithTheirMediaTypes()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        int book = app.OpenBook(session);
+        string versionRef = (string)app.Send("library/update", new { fullRefresh = false }, session)["Data"]["LibraryCells"]
+            .SelectMany(c => c["OtherVersions"]).First(v => (int)v["VersionId"] == book)["VersionRef"];
+        var main = RALROZA.AndroidReader.Activities.MainActivity.Instance.MainBrowser;
+        var served = new ConcurrentDictionary<string, (string Mime, byte[] Content)>();
+        Action<Android.Webkit.WebView, string, string, byte[]> loaded = (view, url, mime, content) =>
+        {
+            if (view == main)
+                served[url] = (mime, content);
+        };
+        Android.StandIn.Device.PageLoaded += loaded;
+        try
+        {
+            // Resource 3 of the book is a PNG picture, 6 its WOFF2 type face.
+            foreach (int id in new[] { 3, 6 })
+                main.LoadUrl($"https://build/book_resource_{versionRef}_{id}");
+        }
+        finally
+        {
+            Android.StandIn.Device.PageLoaded -= loaded;
+        }
+        var picture = served[$"https://build/book_resource_{versionRef}_3"];
+        // Media types are case-insensitive; the router spells the picture's with the type's name.
+        Assert.Equal("image/png", picture.Mime, ignoreCase: true);
+        Assert.Equal("PNG", System.Text.Encoding.ASCII.GetString(picture.Content, 1, 3));
+        var font = served[$"https://build/book_resource_{versionRef}_6"];
+        Assert.Equal(("font/woff2", "wOF2"), (font.Mime, System.Text.Encoding.ASCII.GetString(font.Content, 0, 4)));
+    }
+
     /// <summary>Every tenth library/openVersion answer asks the store for a review, once (each open waits for its loading's end, as the page does).</summary>
     [Fact]
     public void StoreReviewIsAskedAfterTenBookOpens()

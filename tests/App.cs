@@ -48,6 +48,9 @@ public sealed class App : IDisposable
     /// <summary>The server stand-in's data, to see what the app sent it (read under lock (Store.Sync)).</summary>
     public PublisherServer.Store Store { get; }
 
+    /// <summary>The server stand-in's replies, to set its pace.</summary>
+    public PublisherServer.Replies Replies => server.Replies;
+
     public int ExitCode { get; private set; } = -1;
 
     /// <summary>Posts one page message and returns the app's answer to it (the message with its Url and Sequence).</summary>

@@ -84,7 +84,8 @@ public class ApplicationTests(App app)
     /// <summary>
     /// The licence key of an offline package is refused by the server, and the route answers that refusal. The install is
     /// tried behind it with a package made for the try (its own password): the answer is OK, the client's socket shows the
-    /// five steps up to "installed", and the package's user then has a library session at the next initialize.
+    /// five steps up to "installed", and the package's user then has a library session at the next initialize, whose library
+    /// lists the package's title.
     /// </summary>
     [Fact]
     public void LicenceKeyIsRefusedAndAnOfflinePackageInstalls()
@@ -107,6 +108,10 @@ public class ApplicationTests(App app)
         var libraries = (JArray)Ok(app.Send("application/initialize", new { width = 1080, height = 1920 }))["Data"]["Libraries"];
         var library = libraries.Single(l => (string)l["Login"]?["Username"] == user);
         Assert.NotEqual(Guid.Empty, (Guid)library["Login"]["Session"]);
+        // The server doesn't know the package's user: its library is the package's, and the refused announcements count none.
+        var cells = Ok(app.Send("library/update", new { fullRefresh = true }, (Guid)library["Login"]["Session"]))["Data"];
+        Assert.Equal("A Package Title", (string)Assert.Single(cells["LibraryCells"])["CurrentVersion"]["VersionInfo"]["Title"]);
+        Assert.Equal(0, (int)cells["NewAnnouncementCount"]);
     }
 
     /// <summary>An offline package as the publisher makes one: the protobuf package in a zip, encrypted with the password.</summary>

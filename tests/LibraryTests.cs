@@ -8,6 +8,7 @@ namespace RALROZA.Tests;
 /// open and close. Sample data: alice and bob read The Lighthouse Keeper (TitleId 1: versions 1 and 2); bob also reads
 /// A Short Garden Almanac (TitleId 2), whose subscription for alice is past its end date. The tests that download,
 /// pause and delete use bob's Almanac, which no other user has, and leave The Lighthouse Keeper's current version on the device.
+/// (deleteOutdatedVersions takes its first version off.)
 /// </summary>
 [Collection("App")]
 public class LibraryTests(App app)
@@ -68,8 +69,7 @@ public class LibraryTests(App app)
         if ((bool)Version(bob, Almanac)["IsDownloaded"])
             app.Send("library/deleteVersion", new { versionId }, bob);
 
-        // The progress reaches its total. (library/pauseDownload is left out: a pause during the download can leave the
-        // app answering nothing; see the library issue.)
+        // The progress reaches its total.
         List<JObject> messages = Download(bob, versionId);
         Assert.All(messages, m => Assert.Equal(JTokenType.Null, m["Error"].Type));
         Assert.Contains(messages, m => m["Data"] is JObject d && (long)d["RowTotal"] > 1 && (long)d["RowCTR"] == (long)d["RowTotal"]);
@@ -79,6 +79,57 @@ public class LibraryTests(App app)
         Assert.Equal(200, (int)deleted["Status"]);
         Assert.False((bool)Version(bob, Almanac)["IsDownloaded"]);
         Assert.Contains("NotDownloaded", (string)app.Send("library/openVersion", new { versionId }, bob)["Error"]["Message"]);
+    }
+
+    /// <summary>
+    /// On a slow line a download paused while its rows come in stops short of its total and the book is not on the device;
+    /// downloading again resumes it where it stopped, to the end.
+    /// </summary>
+    [Fact]
+    public void DownloadIsPausedAndResumed()
+    {
+        Guid bob = app.Login("bob", "bob-pass");
+        int versionId = (int)Version(bob, Almanac)["VersionId"];
+        if ((bool)Version(bob, Almanac)["IsDownloaded"])
+            app.Send("library/deleteVersion", new { versionId }, bob);
+
+        app.Replies.ChunkPace = TimeSpan.FromMilliseconds(200);
+        try
+        {
+            string socket = (string)app.Send("library/downloadVersion", new { versionId }, bob)["Data"]["DownloadId"];
+            // Paused once the book file is in and its rows are coming.
+            Assert.NotNull(app.Wait(m => (string)m["Sequence"] == socket && m["Data"] is JObject d && (long)d["LastTableId"] == (long)RALROZA.Common.TableRef.BookTable, TimeSpan.FromMinutes(1)));
+            Assert.True((bool)app.Send("library/pauseDownload", new { versionId }, bob)["Data"]["State"]["IsPaused"]);
+            List<JObject> messages = app.SocketToEnd(socket, TimeSpan.FromMinutes(1));
+            Assert.All(messages, m => Assert.Equal(JTokenType.Null, m["Error"].Type));
+            Assert.True((bool)messages.Last(m => m["Data"] is JObject)["Data"]["IsPaused"]);
+        }
+        finally
+        {
+            app.Replies.ChunkPace = TimeSpan.Zero;
+        }
+        Assert.False((bool)Version(bob, Almanac)["IsDownloaded"]);
+
+        List<JObject> resumed = Download(bob, versionId);
+        Assert.All(resumed, m => Assert.Equal(JTokenType.Null, m["Error"].Type));
+        Assert.True((long)resumed.First(m => m["Data"] is JObject)["Data"]["RowCTR"] > 0);
+        Assert.True((bool)Version(bob, Almanac)["IsDownloaded"]);
+        Assert.Equal(200, (int)app.Send("library/deleteVersion", new { versionId }, bob)["Status"]);
+    }
+
+    /// <summary>With both versions of The Lighthouse Keeper on the device, only the newest stays.</summary>
+    [Fact]
+    public void OutdatedVersionsAreDeleted()
+    {
+        Guid alice = app.Login("alice", "alice-pass");
+        Cells(alice);
+        foreach (int versionId in new[] { 1, 2 })
+            Download(alice, versionId);
+        Assert.True((bool)Version(alice, Lighthouse, 1)["IsDownloaded"]);
+
+        Assert.Equal(200, (int)app.Send("library/deleteOutdatedVersions", null, alice)["Status"]);
+        Assert.False((bool)Version(alice, Lighthouse, 1)["IsDownloaded"]);
+        Assert.True((bool)Version(alice, Lighthouse, 2)["IsDownloaded"]);
     }
 
     [Fact]

@@ -24,9 +24,10 @@ public class MigrationTests(App app)
     }
 
     /// <summary>
-    /// bob highlights unchanged text and bookmarks the changed chapter on the first edition; once the second edition is
-    /// there, the app offers the migration: the highlight carries over by itself, the bookmark in the changed chapter is
-    /// a conflict, navigated to and placed again by hand, and after the exit both are on the second edition.
+    /// bob highlights unchanged text and changed text ("climbed the hundred") and bookmarks the changed chapter on the
+    /// first edition; once the second edition is there, the app offers the migration: the highlight on unchanged text
+    /// and the words still found in the changed chapter carry over by themselves, the other two are conflicts; the bookmark is navigated to and placed again by hand, the
+    /// app decides for the highlight, and after the exit all four are on the second edition.
     /// </summary>
     [Fact]
     public void NotesMoveToTheNewEditionWithConflictsInChangedText()
@@ -37,6 +38,8 @@ public class MigrationTests(App app)
         Open(session, first);
         int type = (int)Ok(app.Send("annotationTypes/create", new { Name = "Carried", Colour = "#2a2a2a" }, session, first))["AnnotationType"]["Id"];
         Guid highlight = (Guid)Ok(app.Send("annotations/create", new { FirstDocId = 2, FirstWordCount = 5, FirstOffset = 0, SecondDocId = 2, SecondWordCount = 8, SecondOffset = 0, AnnotationTypeId = type, Note = "the storm" }, session, first))["Annotation"]["Guid"];
+        Guid changed = (Guid)Ok(app.Send("annotations/create", new { FirstDocId = 1, FirstWordCount = 7, FirstOffset = 0, SecondDocId = 1, SecondWordCount = 9, SecondOffset = 0, AnnotationTypeId = type, Note = "steps" }, session, first))["Annotation"]["Guid"];
+        Guid moved = (Guid)Ok(app.Send("annotations/create", new { FirstDocId = 1, FirstWordCount = 11, FirstOffset = 0, SecondDocId = 1, SecondWordCount = 12, SecondOffset = 0, AnnotationTypeId = type, Note = "moved" }, session, first))["Annotation"]["Guid"];
         Guid bookmark = (Guid)Ok(app.Send("favourites/create", new { Title = "The steps", DocId = 1, YDocHeight = 900, YOffset = 40, Folder = "" }, session, first))["Favourite"]["Guid"];
         app.SocketToEnd((string)Ok(app.Send("library/syncUserContent", new { VersionId = first }, session))["DownloadId"], TimeSpan.FromMinutes(1));
         Ok(app.Send("library/closeVersion", new { versionId = first }, session));
@@ -55,14 +58,15 @@ public class MigrationTests(App app)
         var run = Ok(app.Send("migration/executeMigration", new { MigrationSet = set }, session));
         Assert.False((bool)run["AutomaticallyResolved"]);
         var conflict = run["FirstConflict"];
-        Assert.Equal(bookmark, (Guid)conflict["FavouriteModel"]["Guid"]);
-        Assert.Equal(1, (int)conflict["TotalConflicts"]);
-        Assert.Equal(bookmark, (Guid)Ok(app.Send("migration/navigateConflict", new { MigrationSet = set, Navigation = "First" }, session))["NewConflict"]["FavouriteModel"]["Guid"]);
+        Assert.Equal(changed, (Guid)conflict["AnnotationModel"]["Guid"]);
+        Assert.Equal(2, (int)conflict["TotalConflicts"]);
+        Assert.Equal(bookmark, (Guid)Ok(app.Send("migration/navigateConflict", new { MigrationSet = set, Navigation = "Next" }, session))["NewConflict"]["FavouriteModel"]["Guid"]);
 
         Assert.Equal(500, (int)app.Send("migration/reapplyFavourite", new { MigrationSet = set, DocId = 9, YDocHeight = 900, YOffset = 10 }, session)["Status"]);
         Ok(app.Send("migration/reapplyFavourite", new { MigrationSet = set, DocId = 1, YDocHeight = 950, YOffset = 60 }, session));
         // The new place is kept only once saved (manipulateModel Save); exit commits saved conflicts alone.
-        Assert.Equal(0, (int)Ok(app.Send("migration/manipulateModel", new { MigrationSet = set, Manipulation = "Save" }, session))["NewConflict"]["UnresolvedConflicts"]);
+        Assert.Equal(1, (int)Ok(app.Send("migration/manipulateModel", new { MigrationSet = set, Manipulation = "Save" }, session))["NewConflict"]["UnresolvedConflicts"]);
+        Ok(app.Send("migration/decideForMe", new { MigrationSet = set }, session));
         Ok(app.Send("migration/exitMigration", new { MigrationSet = set }, session));
 
         Open(session, second);
@@ -72,6 +76,10 @@ public class MigrationTests(App app)
         var range = Assert.Single(carried["Ranges"]);
         Assert.Equal((2, 5, 8), ((int)range["DocId"], (int)range["Start"]["TermIndex"], (int)range["End"]["TermIndex"]));
         Assert.StartsWith("storm came from", (string)carried["Preview"]);
+        Assert.Equal(1, (int)Assert.Single(Assert.Single(highlights, a => (Guid)a["Guid"] == changed)["Ranges"])["DocId"]);
+        // Words still found once in a changed chapter carry over by themselves, moved by the inserted word.
+        range = Assert.Single(Assert.Single(highlights, a => (Guid)a["Guid"] == moved)["Ranges"]);
+        Assert.Equal((1, 12, 13), ((int)range["DocId"], (int)range["Start"]["TermIndex"], (int)range["End"]["TermIndex"]));
         var bookmarks = Ok(app.Send("favourites/getAll", new { }, session, second))["Favourites"];
         var placed = Assert.Single(bookmarks, f => (string)f["Value"] == "The steps");
         Assert.Equal((1, 60), ((int)placed["DocumentId"], (int)placed["YOffset"]));

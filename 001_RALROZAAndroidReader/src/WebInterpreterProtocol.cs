@@ -4,12 +4,14 @@ using System.IO;
 using Android.Webkit;
 
 using RALROZA.AndroidReader.Services;
+using RALROZA.Controllers;
 
 namespace RALROZA.AndroidReader
 {
     /// <summary>
     /// Serves the app's web bundle to its web views: https://build/PATH is the asset build/PATH
-    /// (https://build/ alone is build/index.html). Any other URL is left to the web view.
+    /// (https://build/ alone is build/index.html), and https://build/x_y_VERSIONREF_ID is resource ID of that open book,
+    /// with its media type, through the router. Any other URL is left to the web view.
     /// </summary>
     public static class WebInterpreterProtocol
     {
@@ -26,6 +28,12 @@ namespace RALROZA.AndroidReader
         public static WebResourceResponse LoadRequest(WebView view, string url)
         {
             string assetPath = AssetPath(url);
+            string[] resource = Path.GetFileName(assetPath).Split('_');
+            if (resource.Length > 3 && Guid.TryParse(resource[2], out _) && int.TryParse(resource[3], out _))
+            {
+                ReaderApplication.Current.Router.ExecuteResourceRequest(Path.GetFileName(assetPath), out string mimeType, out byte[] bytes);
+                return new WebResourceResponse(mimeType, null, new MemoryStream(bytes));
+            }
             return new WebResourceResponse(MimeType(assetPath), "UTF-8", new WebInterpreter.FileDispatcher().Open(assetPath));
         }
 

@@ -172,6 +172,9 @@ namespace PublisherServer
                 gen.AddResource(about, new ResourceMeta(0, "about.html", "About the book", ResourceType.HTML));
                 var moreInfo = Encoding.UTF8.GetBytes("{\"items\":[{\"id\":" + about.Id + ",\"name\":\"About this book\"}]}");
                 gen.AddResource(new Resource(0, moreInfo), new ResourceMeta(0, "moreinfo", "More info pages of the book", ResourceType.MoreInfo));
+                // The book's type face: a WOFF2 font shipped with this stand-in (fonts/, under its own licence).
+                var font = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "fonts", "source-code-pro-500.woff2"));
+                gen.AddResource(new Resource(0, font), new ResourceMeta(0, "type.woff2", "Type face of the book", ResourceType.WOFF2));
             }
             if (File.Exists(target))
                 File.Delete(target);

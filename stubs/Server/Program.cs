@@ -46,6 +46,8 @@ namespace PublisherServer
     {
         readonly Store store;
         readonly Replies replies;
+
+        public Replies Replies => replies;
         readonly HttpListener listener = new();
 
         public HttpServer(Store store, int port)

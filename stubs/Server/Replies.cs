@@ -24,6 +24,9 @@ namespace PublisherServer
             this.store = store;
         }
 
+        /// <summary>How long each chunk of book rows takes to send, as on a slow line (none by default).</summary>
+        public TimeSpan ChunkPace { get; set; }
+
         /// <summary>The web store stand-in's root (this server's /store/), given to the app as the brand's store URL.</summary>
         public string StoreUrl { get; set; } = "";
 
@@ -307,6 +310,7 @@ namespace PublisherServer
                 }
                 case RequCh r:
                 {
+                    Thread.Sleep(ChunkPace);
                     var (user, status, version) = VersionAccess(r.SessionRef, r.VersionRef);
                     var rows = status == StatusCode.OK
                         ? BookFiles.RowsOf(store, version, r.TableIds, id => id >= r.StartRange && id <= r.EndRange)

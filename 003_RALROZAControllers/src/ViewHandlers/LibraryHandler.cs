@@ -107,7 +107,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 r.UserUploadedTitlesSocket = null;
             }
             r.UserPaidSubscriptionPlan = Presenter.GetUserSubscriptionPlan();
-            r.NewAnnouncementCount = AnnouncementPresenter.DownloadNewAnnouncements(sync, AuthorizedSession.DefaultPublisher).Count();
+            r.NewAnnouncementCount = AnnouncementPresenter.DownloadNewAnnouncements(sync, AuthorizedSession.DefaultPublisher)?.Count() ?? 0;
 
             r.AnnouncementSocket = CreateAnnouncementSocket();
 

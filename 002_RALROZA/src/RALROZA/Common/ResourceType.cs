@@ -4,8 +4,8 @@ namespace RALROZA.Common
 	/// Kind of a book resource or of an attachment (stored as an int in ResourceMeta). The handlers spell
 	/// one kind several ways: an .mp4 attachment is MP4 or Video, and the native opener knows it as
 	/// VIDEO_MP4; .mp3 is MP3, Mp3, AudioEffect or AUDIO_MP3; .pdf is PDF, Pdf or TEXT_PDF; .txt is TXT,
-	/// Txt or Text; an unknown extension is Unknown or Invalid. The first name of each value is the one
-	/// ToString gives (the router builds media types such as image/PNG from it).
+	/// Txt or Text; an unknown extension is Unknown or Invalid. ToString gives one of a value's names (the
+	/// router builds media types such as image/PNG from it: Png or PNG alike, as media types ignore case).
 	/// </summary>
 	public enum ResourceType
 	{
