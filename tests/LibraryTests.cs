@@ -126,6 +126,9 @@ public class LibraryTests(App app)
         foreach (int versionId in new[] { 1, 2 })
             Download(alice, versionId);
         Assert.True((bool)Version(alice, Lighthouse, 1)["IsDownloaded"]);
+        // From the library, with the first version open nowhere (other tests read it as alice or bob).
+        foreach (var (user, password) in new[] { ("alice", "alice-pass"), ("bob", "bob-pass") })
+            app.Send("library/closeVersion", new { versionId = 1 }, app.Login(user, password));
 
         Assert.Equal(200, (int)app.Send("library/deleteOutdatedVersions", null, alice)["Status"]);
         Assert.False((bool)Version(alice, Lighthouse, 1)["IsDownloaded"]);

@@ -59,7 +59,7 @@ public class ReadingTests(App app)
     }
 
     [Fact]
-    public void Navigate_ToAHeader_ARange_AndALink()
+    public void Navigate_ToAHeader_ARange_AnAnnotation_AndALink()
     {
         Guid session = Open();
         JObject header = app.Send("content/navigate", new { Type = "Header", HeadId = 3 }, session, Book);
@@ -70,6 +70,11 @@ public class ReadingTests(App app)
         JObject range = app.Send("content/navigate", new { Type = "Range", HeadId = 2, NavigationRange = new { StartHeadId = 2, StartTermIndex = 2, EndHeadId = 2, EndTermIndex = 4 } }, session, Book);
         Assert.Equal(".LINK", (string)range["Data"]["Selector"]);
         Assert.Contains("LINK", (string)range["Data"]["Nodes"].First(n => (int)n["HeadId"] == 2)["Content"]);
+
+        // A note on The Logbook: navigating to it opens its head.
+        int type = (int)app.Send("annotationTypes/create", new { Name = "Marked", Colour = "#ffcc00" }, session, Book)["Data"]["AnnotationType"]["Id"];
+        int note = (int)app.Send("annotations/create", new { FirstDocId = 3, FirstWordCount = 2, FirstOffset = 0, SecondDocId = 3, SecondWordCount = 4, SecondOffset = 0, AnnotationTypeId = type, Note = "" }, session, Book)["Data"]["Annotation"]["Id"];
+        Assert.Equal(3, (int)app.Send("content/navigate", new { Type = "Annotation", AnnoId = note }, session, Book)["Data"]["TargetHeadId"]);
 
         // A pop-up link answers with a redirect to navigate, which the page follows.
         JObject link = app.Send("content/handleLink", new { Action = "POP", Target = 3 }, session, Book);
