@@ -46,9 +46,9 @@ namespace PublisherServer
     {
         readonly Store store;
         readonly Replies replies;
+        readonly HttpListener listener = new();
 
         public Replies Replies => replies;
-        readonly HttpListener listener = new();
 
         public HttpServer(Store store, int port)
         {
