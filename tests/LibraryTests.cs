@@ -8,7 +8,6 @@ namespace RALROZA.Tests;
 /// open and close. Sample data: alice and bob read The Lighthouse Keeper (TitleId 1: versions 1 and 2); bob also reads
 /// A Short Garden Almanac (TitleId 2), whose subscription for alice is past its end date. The tests that download,
 /// pause and delete use bob's Almanac, which no other user has, and leave The Lighthouse Keeper's current version on the device.
-/// (deleteOutdatedVersions takes its first version off.)
 /// </summary>
 [Collection("App")]
 public class LibraryTests(App app)
@@ -117,22 +116,36 @@ public class LibraryTests(App app)
         Assert.Equal(200, (int)app.Send("library/deleteVersion", new { versionId }, bob)["Status"]);
     }
 
-    /// <summary>With both versions of The Lighthouse Keeper on the device, only the newest stays.</summary>
+    /// <summary>
+    /// With both versions of The Lighthouse Keeper on the device, only the newest stays. On a device of its own: in the
+    /// shared app, other tests' sessions keep reading the first version.
+    /// </summary>
     [Fact]
     public void OutdatedVersionsAreDeleted()
     {
-        Guid alice = app.Login("alice", "alice-pass");
-        Cells(alice);
-        foreach (int versionId in new[] { 1, 2 })
-            Download(alice, versionId);
-        Assert.True((bool)Version(alice, Lighthouse, 1)["IsDownloaded"]);
-        // From the library, with the first version open nowhere (other tests read it as alice or bob).
-        foreach (var (user, password) in new[] { ("alice", "alice-pass"), ("bob", "bob-pass") })
-            app.Send("library/closeVersion", new { versionId = 1 }, app.Login(user, password));
+        string folder = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-outdated-" + Guid.NewGuid().ToString("N"));
+        using (var device = new Device(app.ServerUrl, folder))
+        {
+            device.Send("application/initialize", new { width = 1080, height = 1920 });
+            Guid alice = (Guid)device.Send("login/login", new { username = "alice", password = "alice-pass", rememberMe = false, libraryKey = App.Brand })["Data"]["Session"];
+            bool Downloaded(int versionId) => (bool)device.Send("library/update", new { fullRefresh = true }, alice)["Data"]["LibraryCells"]
+                .Single(c => (int)c["TitleId"] == Lighthouse)["OtherVersions"].Single(v => (int)v["VersionId"] == versionId)["IsDownloaded"];
+            Assert.False(Downloaded(1));
+            foreach (int versionId in new[] { 1, 2 })
+            {
+                Assert.Equal(200, (int)device.Send("library/downloadVersion", new { versionId }, alice)["Status"]);
+                for (int i = 0; i < 120 && !Downloaded(versionId); i++)
+                    Thread.Sleep(500);
+            }
+            Assert.True(Downloaded(1));
 
-        Assert.Equal(200, (int)app.Send("library/deleteOutdatedVersions", null, alice)["Status"]);
-        Assert.False((bool)Version(alice, Lighthouse, 1)["IsDownloaded"]);
-        Assert.True((bool)Version(alice, Lighthouse, 2)["IsDownloaded"]);
+            // Refused while a download is still active (its last steps run after the book is on the device).
+            for (int i = 0; i < 60 && (int)device.Send("library/deleteOutdatedVersions", null, alice)["Status"] != 200; i++)
+                Thread.Sleep(500);
+            Assert.False(Downloaded(1));
+            Assert.True(Downloaded(2));
+        }
+        Directory.Delete(folder, true);
     }
 
     [Fact]

@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RALROZA.Utility.Enums;
 using Xunit;
@@ -134,66 +132,6 @@ public class LoginTests(App app)
             catch (IOException)
             {
             }
-        }
-    }
-
-    /// <summary>
-    /// The app run as its own process through the Android host (a start of the app on a device folder), driven one
-    /// message at a time; disposing ends the page's input, and the app with it.
-    /// </summary>
-    private sealed class Device : IDisposable
-    {
-        private readonly Process process;
-        private int sequence;
-
-        public Device(string serverUrl, string folder, string microsoftAccount = null)
-        {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            foreach (string arg in new[] { typeof(AndroidHost.Program).Assembly.Location, "--data", folder, "--wait", "5", serverUrl })
-                start.ArgumentList.Add(arg);
-            if (microsoftAccount != null)
-            {
-                start.ArgumentList.Add("--sso-account");
-                start.ArgumentList.Add(microsoftAccount);
-            }
-            process = Process.Start(start);
-            process.ErrorDataReceived += (_, _) => { };
-            process.BeginErrorReadLine();
-        }
-
-        public JObject Send(string url, object data = null, Guid session = default)
-        {
-            string seq = "d" + ++sequence;
-            var message = new JObject { ["url"] = url, ["sequence"] = seq, ["session"] = session.ToString(), ["brandKey"] = App.Brand };
-            if (data != null)
-                message["data"] = JToken.FromObject(data);
-            process.StandardInput.WriteLine(message.ToString(Formatting.None));
-            process.StandardInput.Flush();
-            var read = Task.Run(() =>
-            {
-                string line;
-                while ((line = process.StandardOutput.ReadLine()) != null)
-                {
-                    const string prefix = "receiveData('";
-                    if (!line.StartsWith(prefix) || !line.EndsWith("')"))
-                        continue;
-                    JObject answer = JObject.Parse(AndroidHost.Answers.Unescape(line[prefix.Length..^2]));
-                    if ((string)answer["Url"] == url && (string)answer["Sequence"] == seq)
-                        return answer;
-                }
-                return null;
-            });
-            Assert.True(read.Wait(TimeSpan.FromSeconds(90)), "no answer to " + url);
-            return read.Result ?? throw new InvalidOperationException("the app ended before answering " + url);
-        }
-
-        public void Dispose()
-        {
-            process.StandardInput.Close();
-            _ = process.StandardOutput.ReadToEndAsync();
-            if (!process.WaitForExit(60000))
-                process.Kill(true);
-            process.Dispose();
         }
     }
 }

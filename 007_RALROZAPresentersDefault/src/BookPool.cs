@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using RALROZA.Common;
 using RALROZA.Communication;
 using RALROZA.Interfaces;
@@ -11,6 +12,10 @@ using RALROZA.Utility.Exceptions;
 
 namespace RALROZA.Presenters.Default
 {
+    /// <remarks>
+    /// Books are removed one at a time: access loops cancelled together remove the same book at once, and a book's
+    /// databases closed twice at once crash the process.
+    /// </remarks>
     public class BookPool
     {
         readonly ConcurrentDictionary<int, BookInfos> books;
@@ -554,8 +559,10 @@ namespace RALROZA.Presenters.Default
         }
 
         /// <summary>
-        /// Used for tear down. Disposes the books of the current user.
+        /// Used for tear down. Disposes the current user's content of the books, and a book itself once no other user reads it
+        /// (its content stays open for them).
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveUserBooks(IConfiguration configuration)
         {
             if (!userContents.ContainsKey(Guid.Parse(configuration.InitializedUser.UserUID)))
@@ -563,7 +570,7 @@ namespace RALROZA.Presenters.Default
 
             foreach (var version in userContents[Guid.Parse(configuration.InitializedUser.UserUID)])
             {
-                version.Value.Book.DisposeBook();
+                version.Value.Book.DisposeUserContentOfBook();
 
                 if (userContents.Where(y => y.Key != Guid.Parse(configuration.InitializedUser.UserUID))
                     .SelectMany(x => x.Value.Select(y => y.Key)).All(z => z != version.Key))
@@ -802,6 +809,7 @@ namespace RALROZA.Presenters.Default
         /// </summary>
         /// <param name="versionId">Version identifier.</param>
         /// <param name="removeFromCollection">Whether to remove from the LRU collection.</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveBook(int versionId, IConfiguration configuration, bool removeFromCollection = true)
         {
             try
