@@ -79,6 +79,18 @@ public class LoginTests(App app)
         Assert.Equal(401, (int)app.Send("library/getUserRef", session: session)["Status"]);
     }
 
+    /// <summary>A reader's logout leaves the book open for another user reading it.</summary>
+    [Fact]
+    public void LogoutLeavesTheBookOpenForAnotherReader()
+    {
+        Guid alice = app.Login("alice", "alice-pass");
+        int book = app.OpenBook(alice);
+        Guid bob = app.Login("bob", "bob-pass");
+        Assert.Equal(book, app.OpenBook(bob));
+        Assert.Equal(200, (int)app.Send("login/logout", new { invalidateUser = false }, bob)["Status"]);
+        Assert.Equal(200, (int)app.Send("content/navigate", new { Type = "Header", HeadId = 3 }, alice, book)["Status"]);
+    }
+
     /// <summary>
     /// Log in with "remember me" (password or Microsoft sign-in) on a device, end the app, start it again on the same
     /// device: application/initialize logs the user back in without asking and hands the page a working session.
