@@ -23,6 +23,8 @@ public class AnnouncementTests(App app)
         JObject update = app.Send("library/update", new { FullRefresh = true }, session);
         Assert.Equal(200, (int)update["Status"]);
         Assert.False(string.IsNullOrEmpty((string)update["Data"]["AnnouncementSocket"]));
+        // One poll a session: the next update answers the same socket (many polls saving at once hung the app).
+        Assert.Equal((string)update["Data"]["AnnouncementSocket"], (string)app.Send("library/update", new { FullRefresh = true }, session)["Data"]["AnnouncementSocket"]);
 
         JArray all = Announcements(session);
         JToken timetable = all.Single(a => (string)a["Announcement"]["Title"] == Timetable);
@@ -47,7 +49,7 @@ public class AnnouncementTests(App app)
         }
 
         JObject first = app.Send("library/update", new { FullRefresh = true }, session);
-        // The 30-second poll that a library/update starts may have counted it first.
+        // The session's 30-second poll may have counted it first.
         Assert.True((int)first["Data"]["NewAnnouncementCount"] >= 1
             || app.Wait(m => (string)m["Url"] == "AnnouncementSocket" && (int?)m["Data"]?["AnnouncementsToNotify"] >= 1, TimeSpan.FromSeconds(1)) != null);
         Assert.Contains(Announcements(session), a => (string)a["Announcement"]["Title"] == title);
@@ -122,25 +124,35 @@ public class AnnouncementTests(App app)
         Assert.DoesNotContain((JArray)comments["Data"]["Comments"], c => string.IsNullOrEmpty((string)c["Content"]));
     }
 
+    /// <summary>
+    /// On a device of its own: in the shared app, the polls of alice's many other sessions save the scores too, each under
+    /// its session's publisher, and a rating may then find no score of its own publisher to add to.
+    /// </summary>
     [Fact]
     public void SecondRatingIsAnsweredAlreadyRatedWithoutTheServer()
     {
-        Guid session = app.Login("alice", "alice-pass");
-        app.Send("library/update", new { FullRefresh = true }, session);
-        JToken timetable = Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable);
-        Guid reference = (Guid)timetable["Announcement"]["TableGuid"];
-        int score = (int)timetable["Score"];
+        string folder = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-rating-" + Guid.NewGuid().ToString("N"));
+        using (var device = new Device(app.ServerUrl, folder))
+        {
+            device.Send("application/initialize", new { width = 1080, height = 1920 });
+            Guid session = (Guid)device.Send("login/login", new { username = "alice", password = "alice-pass", rememberMe = false, libraryKey = App.Brand })["Data"]["Session"];
+            device.Send("library/update", new { FullRefresh = true }, session);
+            JToken Timetable() => device.Send("announcements/getAll", new { }, session)["Data"]["Announcements"].Single(a => (string)a["Announcement"]["Title"] == AnnouncementTests.Timetable);
+            Guid reference = (Guid)Timetable()["Announcement"]["TableGuid"];
+            int score = (int)Timetable()["Score"];
 
-        JObject first = app.Send("announcement/submitRating", new { Rating = 4, AnnouncementRef = reference.ToString() }, session);
-        Assert.False((bool)first["Data"]["AlreadyRated"]);
-        lock (app.Store.Sync)
-            Assert.Equal(4, app.Store.Ratings.Single(r => r.UserId == 1 && r.AnnouncementId == 2).Value);
-        Assert.Equal(score + 4, (int)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Score"]);
+            JObject first = device.Send("announcement/submitRating", new { Rating = 4, AnnouncementRef = reference.ToString() }, session);
+            Assert.False((bool)first["Data"]["AlreadyRated"]);
+            lock (app.Store.Sync)
+                Assert.Equal(4, app.Store.Ratings.Single(r => r.UserId == 1 && r.AnnouncementId == 2).Value);
+            Assert.Equal(score + 4, (int)Timetable()["Score"]);
 
-        JObject second = app.Send("announcement/submitRating", new { Rating = 1, AnnouncementRef = reference.ToString() }, session);
-        Assert.True((bool)second["Data"]["AlreadyRated"]);
-        lock (app.Store.Sync)
-            Assert.Equal(4, app.Store.Ratings.Single(r => r.UserId == 1 && r.AnnouncementId == 2).Value);
+            JObject second = device.Send("announcement/submitRating", new { Rating = 1, AnnouncementRef = reference.ToString() }, session);
+            Assert.True((bool)second["Data"]["AlreadyRated"]);
+            lock (app.Store.Sync)
+                Assert.Equal(4, app.Store.Ratings.Single(r => r.UserId == 1 && r.AnnouncementId == 2).Value);
+        }
+        Directory.Delete(folder, true);
     }
 
     private JArray Announcements(Guid session)

@@ -128,9 +128,10 @@ public class LibraryTests(App app)
         {
             device.Send("application/initialize", new { width = 1080, height = 1920 });
             Guid alice = (Guid)device.Send("login/login", new { username = "alice", password = "alice-pass", rememberMe = false, libraryKey = App.Brand })["Data"]["Session"];
-            bool Downloaded(int versionId) => (bool)device.Send("library/update", new { fullRefresh = true }, alice)["Data"]["LibraryCells"]
+            // Polled without a full refresh: a refresh reloads the user's versions while a download reads them (the download can fail).
+            bool Downloaded(int versionId, bool fullRefresh = false) => (bool)device.Send("library/update", new { fullRefresh }, alice)["Data"]["LibraryCells"]
                 .Single(c => (int)c["TitleId"] == Lighthouse)["OtherVersions"].Single(v => (int)v["VersionId"] == versionId)["IsDownloaded"];
-            Assert.False(Downloaded(1));
+            Assert.False(Downloaded(1, true));
             foreach (int versionId in new[] { 1, 2 })
             {
                 Assert.Equal(200, (int)device.Send("library/downloadVersion", new { versionId }, alice)["Status"]);

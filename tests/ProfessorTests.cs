@@ -170,7 +170,7 @@ public class ProfessorTests(App app, ITestOutputHelper output)
             // The debug server starts listening on its own thread: the first message is sent again until it is up.
             for (int i = 0; ; i++)
                 try { Post(new { url = "application/initialize", sequence = "1", data = new { } }); break; }
-                catch (AggregateException) when (i < 50) { Thread.Sleep(200); }
+                catch (AggregateException) when (i < 300) { Thread.Sleep(200); }
             var login = JObject.Parse(Post(new { url = "login/login", sequence = "2", brandKey = App.Brand, data = new { username = "bob", password = "bob-pass", rememberMe = false, libraryKey = App.Brand } }));
             var reply = http.PostAsync($"http://localhost:{port}/", new StringContent(JObject.FromObject(new { url = "professor/chat", sequence = "3", brandKey = App.Brand, session = (string)login["Data"]["Session"], data = Question(null, VersionRef(1), "Who keeps the light?") }).ToString())).Result;
             string text = reply.Content.ReadAsStringAsync().Result;

@@ -76,7 +76,8 @@ namespace RALROZA.Controllers.ViewHandlers
 
             try
             {
-                Presenter.SaveComment(DTO.Comment, DTO.AnnouncementId);
+                lock (AnnouncementPresenter.SaveLock)
+                    Presenter.SaveComment(DTO.Comment, DTO.AnnouncementId);
             }
             catch (Exception e)
             {
@@ -96,7 +97,9 @@ namespace RALROZA.Controllers.ViewHandlers
             try
             {
                 Guid.TryParse(DTO.AnnouncementRef, out var announcementGuid);
-                var succeeded = Presenter.SubmitRating(DTO.Rating, announcementGuid, AuthorizedSession.User.UserUID, AuthorizedSession.DefaultPublisher);
+                bool succeeded;
+                lock (AnnouncementPresenter.SaveLock)
+                    succeeded = Presenter.SubmitRating(DTO.Rating, announcementGuid, AuthorizedSession.User.UserUID, AuthorizedSession.DefaultPublisher);
                 response.AlreadyRated = !succeeded;
             }
             catch (Exception e)
@@ -116,7 +119,8 @@ namespace RALROZA.Controllers.ViewHandlers
 
             try
             {
-                Presenter.MarkAnnouncementAsRead(DTO.AnnouncementRef);
+                lock (AnnouncementPresenter.SaveLock)
+                    Presenter.MarkAnnouncementAsRead(DTO.AnnouncementRef);
             }
             catch (Exception e)
             {

@@ -107,7 +107,8 @@ namespace RALROZA.Controllers.ViewHandlers
                 r.UserUploadedTitlesSocket = null;
             }
             r.UserPaidSubscriptionPlan = Presenter.GetUserSubscriptionPlan();
-            r.NewAnnouncementCount = AnnouncementPresenter.DownloadNewAnnouncements(sync, AuthorizedSession.DefaultPublisher)?.Count() ?? 0;
+            lock (AnnouncementPresenter.SaveLock)
+                r.NewAnnouncementCount = AnnouncementPresenter.DownloadNewAnnouncements(sync, AuthorizedSession.DefaultPublisher)?.Count() ?? 0;
 
             r.AnnouncementSocket = CreateAnnouncementSocket();
 
@@ -1342,7 +1343,11 @@ namespace RALROZA.Controllers.ViewHandlers
 
         public string CreateAnnouncementSocket()
         {
-            Socket announcementSocket = AuthorizedSession.CreateSocket("AnnouncementSocket");
+            // One poll a session (each library/update used to start another).
+            Socket announcementSocket = AuthorizedSession.Sockets.Values.FirstOrDefault(s => s.Name == "AnnouncementSocket");
+            if (announcementSocket != null)
+                return announcementSocket.SocketId;
+            announcementSocket = AuthorizedSession.CreateSocket("AnnouncementSocket");
 
             _ = Task.Run(async () =>
             {
@@ -1350,7 +1355,9 @@ namespace RALROZA.Controllers.ViewHandlers
                 {
                     await Task.Delay(TimeSpan.FromSeconds(30));
 
-                    var newAnnouncments = AnnouncementPresenter.DownloadNewAnnouncements(sync, AuthorizedSession.DefaultPublisher);
+                    IEnumerable<IAnnouncement> newAnnouncments;
+                    lock (AnnouncementPresenter.SaveLock)
+                        newAnnouncments = AnnouncementPresenter.DownloadNewAnnouncements(sync, AuthorizedSession.DefaultPublisher);
 
                     announcementSocket.Send(new AnnouncementPayload()
                     {

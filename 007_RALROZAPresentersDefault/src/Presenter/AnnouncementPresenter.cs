@@ -20,6 +20,12 @@ namespace Presenter
 		private IConfiguration configuration;
         private ISyncManager syncManager;
 
+        /// <summary>
+        /// Taken by the announcement downloads and the reader's changes to announcements: all sessions of a user save on one
+        /// database connection, and a download between a change's send and its save would undo or double it.
+        /// </summary>
+        public static readonly object SaveLock = new object();
+
         public AnnouncementPresenter(IConfiguration config, ISyncManager sync)
         {
 	        configuration = config;
