@@ -39,6 +39,14 @@ public class ReadingTests(App app)
     }
 
     [Fact]
+    public void PersistentDocumentId_GivesItsChaptersHead()
+    {
+        Guid session = Open();
+        Assert.Equal(2, (int)app.Send("content/convertPersistentDoc", new { PersistentDoc = "storm" }, session, Book)["Data"]["HeadId"]);
+        Assert.Equal(-1, (int)app.Send("content/convertPersistentDoc", new { PersistentDoc = "harbour" }, session, Book)["Data"]["HeadId"]);
+    }
+
+    [Fact]
     public void Flow_GivesTheNextAndPreviousDocuments()
     {
         Guid session = Open();

@@ -19,6 +19,8 @@ namespace PublisherServer
     {
         public int Id;
         public string Title;
+        /// <summary>The chapter's persistent document id, the same in every version of its title (its number where the text gives none).</summary>
+        public string PersistentId;
         public List<string> Paragraphs = new();
 
         /// <summary>The HTML the reader shows for this chapter (the Document row's Value).</summary>
@@ -64,7 +66,8 @@ namespace PublisherServer
                 if (line.StartsWith("# "))
                 {
                     EndParagraph();
-                    current = new Chapter { Id = chapters.Count + 1, Title = line.Substring(2).Trim() };
+                    var heading = Regex.Match(line.Substring(2).Trim(), @"^(.*?)(?:\s*\{#([^}]*)\})?$");
+                    current = new Chapter { Id = chapters.Count + 1, Title = heading.Groups[1].Value, PersistentId = heading.Groups[2].Success ? heading.Groups[2].Value : (chapters.Count + 1).ToString() };
                     chapters.Add(current);
                 }
                 else if (line.Trim().Length == 0)

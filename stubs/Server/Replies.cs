@@ -330,10 +330,15 @@ namespace PublisherServer
                 }
                 case RequPan r:
                 {
-                    // The books carry no code or phrase mappings: an empty collection for a title the user may read.
+                    // The title's persistent document ids (its chapters' ids in its latest version, where the position of
+                    // each is its chapter's head id) for the document table; the books carry no resource mappings.
                     var user = store.UserOfSession(r.SessionRef);
-                    var status = store.Access(user, store.Title(r.TitleRef));
-                    var data = status == StatusCode.OK ? new RowSerializer().Serialize(TableRef.PanCollection, new PanCollection()) : null;
+                    var title = store.Title(r.TitleRef);
+                    var status = store.Access(user, title);
+                    var pairs = new PanCollection();
+                    if (status == StatusCode.OK && r.TableIds == TableRef.PanFromDoc)
+                        pairs.Load(BookFiles.Chapters(store, title.Versions[^1]).Select(c => c.PersistentId));
+                    var data = status == StatusCode.OK ? new RowSerializer().Serialize(TableRef.PanCollection, pairs) : null;
                     CF.NewRequestPanResponse(status, r.ProtocolId, r.SessionRef, r.TitleRef, r.TableIds, data, Info(user), o);
                     return;
                 }
