@@ -62,15 +62,18 @@ public class AnnouncementTests(App app)
     {
         Guid session = app.Login("alice", "alice-pass");
         app.Send("library/update", new { FullRefresh = true }, session);
-        Guid edition = (Guid)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Edition)["Announcement"]["TableGuid"];
+        JToken timetable = Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Announcement"];
+        Guid reference = (Guid)timetable["TableGuid"];
 
-        Assert.Equal(200, (int)app.Send("announcements/markAnnouncementAsRead", new { AnnouncementRef = edition }, session)["Status"]);
+        Assert.Equal(200, (int)app.Send("announcements/markAnnouncementAsRead", new { AnnouncementRef = reference }, session)["Status"]);
         lock (app.Store.Sync)
-            Assert.Contains(1L, app.Store.Announcements.Single(a => a.Ref == edition).ReadBy);
+            Assert.Contains(1L, app.Store.Announcements.Single(a => a.Ref == reference).ReadBy);
+        Assert.Equal(200, (int)app.Send("announcements/saveComment", new { Comment = "Read it " + Guid.NewGuid().ToString("N"), AnnouncementId = (long)timetable["TableId"] }, session)["Status"]);
 
-        // The next update asks only for what changed since the last one: the read announcement is not sent again.
+        // The comment sends the announcement again with the next update (as the poll does): it stays read and keeps its attachment.
         app.Send("library/update", new { FullRefresh = true }, session);
-        Assert.False((bool)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Edition)["Announcement"]["IsNew"]);
+        Assert.False((bool)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Announcement"]["IsNew"]);
+        Assert.Single((JArray)app.Send("announcement/getAttachments", new { AnnouncementRef = reference.ToString() }, session)["Data"]["Attachments"]);
     }
 
     [Fact]

@@ -135,11 +135,19 @@ public class CommunityTests(App app)
             Note = new { Note = text }
         }, alice, aliceBook);
         Assert.Equal(200, (int)put["Status"]);
+        // A second note, over two chapters: each of the three ranges is stored and read back on its own.
+        JObject second = app.Send("globalNotes/putGlobalNote", new
+        {
+            FirstDocId = 1, FirstWordCount = 10, FirstOffset = 0, SecondDocId = 2, SecondWordCount = 3, SecondOffset = 0,
+            Note = new { Note = "Two chapters. " + text }
+        }, alice, aliceBook);
+        Assert.Equal(200, (int)second["Status"]);
         lock (app.Store.Sync)
         {
             var stored = app.Store.GlobalNotes.Single(n => n.Note == text);
             Assert.Equal("Global Note", stored.Name);
             Assert.Equal(1, stored.Ranges.Single().DocumentId);
+            Assert.Equal(new[] { 1, 2 }, app.Store.GlobalNotes.Single(n => n.Note == "Two chapters. " + text).Ranges.Select(x => x.DocumentId));
         }
 
         Guid bob = app.Login("bob", "bob-pass");
@@ -147,6 +155,8 @@ public class CommunityTests(App app)
         JArray notes = (JArray)app.Send("globalNotes/getGlobalNotes", new { }, bob, bobBook)["Data"]["Notes"];
         JToken note = notes.Single(n => (string)n["Note"]["Note"] == text);
         Assert.Equal(1, (int)note["Ranges"].Single()["DocumentId"]);
+        JToken both = notes.Single(n => (string)n["Note"]["Note"] == "Two chapters. " + text);
+        Assert.Equal(new[] { 1, 2 }, both["Ranges"].Select(x => (int)x["DocumentId"]).OrderBy(x => x));
 
         JObject outside = app.Send("globalNotes/putGlobalNote", new
         {

@@ -506,7 +506,7 @@ namespace PublisherServer
                         }).ToList(),
                         notes.SelectMany(n => n.Ranges.Select(x => (IGlobalNoteRange)new GlobalNoteRange
                         {
-                            TableId = 0, TableGuid = x.Ref, GlobalNoteId = n.Id, DocumentId = x.DocumentId, StartTermIndex = x.StartTermIndex,
+                            TableId = x.Id, TableGuid = x.Ref, GlobalNoteId = n.Id, DocumentId = x.DocumentId, StartTermIndex = x.StartTermIndex,
                             StartTermCharacterIndex = x.StartTermCharacterIndex, EndTermIndex = x.EndTermIndex, EndTermCharacterIndex = x.EndTermCharacterIndex
                         })).ToList());
                     return;
@@ -536,10 +536,12 @@ namespace PublisherServer
                             rec.Modified = now;
                             // The ranges of a note name it by the id the app gave it.
                             var ranges = (r._Ranges ?? new List<GlobalNoteRange>()).Where(x => x.GlobalNoteId == n.TableId).ToList();
+                            // Each stored range gets an id of its own, which the app keys it by.
+                            var next = Store.NextId(store.GlobalNotes.SelectMany(g => g.Ranges), x => x.Id);
                             if (ranges.Count > 0)
-                                rec.Ranges = ranges.Select(x => new GlobalNoteRangeRec
+                                rec.Ranges = ranges.Select((x, i) => new GlobalNoteRangeRec
                                 {
-                                    Ref = x.TableGuid == Guid.Empty ? Guid.NewGuid() : x.TableGuid, DocumentId = x.DocumentId, StartTermIndex = x.StartTermIndex,
+                                    Id = next + i, Ref = x.TableGuid == Guid.Empty ? Guid.NewGuid() : x.TableGuid, DocumentId = x.DocumentId, StartTermIndex = x.StartTermIndex,
                                     StartTermCharacterIndex = x.StartTermCharacterIndex, EndTermIndex = x.EndTermIndex, EndTermCharacterIndex = x.EndTermCharacterIndex
                                 }).ToList();
                         }
@@ -559,7 +561,7 @@ namespace PublisherServer
                     var comments = store.Comments.Where(c => changed.Any(a => a.Id == c.AnnouncementId) && (c.State == 0 || c.UserId == user?.Id))
                         .Select(c => (IAnnouncementComment)new AnnouncementComment { TableId = c.Id, AnnouncementId = c.AnnouncementId, CommentState = c.State, Content = c.Content }).ToList();
                     var tags = changed.ToDictionary(a => a.Ref, a => (IEnumerable<ITag>)a.Tags.Select((t, i) => (ITag)new Tag { TableId = a.Id * 1000 + i, AnnouncementId = a.Id, Value = t, Active = true }).ToList());
-                    CF.NewGetAnnouncementsResponse(status, changed.Select(Announcement).ToList(), new List<IAnnouncement>(), comments, tags, r.ProtocolId, r.SessionRef, Info(user), 0, o);
+                    CF.NewGetAnnouncementsResponse(status, changed.Select(a => Announcement(a, user)).ToList(), new List<IAnnouncement>(), comments, tags, r.ProtocolId, r.SessionRef, Info(user), 0, o);
                     return;
                 }
                 case GetAnnouncementScores r:
@@ -914,9 +916,10 @@ namespace PublisherServer
             DataSchema = d.DataSchema, ReaderUiSchema = d.ReaderUiSchema, DashboardUiSchema = d.DashboardUiSchema
         };
 
-        static IAnnouncement Announcement(AnnouncementRec a) => new Announcement
+        static IAnnouncement Announcement(AnnouncementRec a, UserRec user) => new Announcement
         {
-            TableId = a.Id, TableGuid = a.Ref, Title = a.Title, Content = a.Content, AllowComments = a.AllowComments, AllowScoreDisplay = a.AllowScoreDisplay
+            TableId = a.Id, TableGuid = a.Ref, Title = a.Title, Content = a.Content, AllowComments = a.AllowComments, AllowScoreDisplay = a.AllowScoreDisplay,
+            IsNew = !a.ReadBy.Contains(user.Id)
         };
 
         #endregion

@@ -248,6 +248,7 @@ namespace PublisherServer
 
     public class GlobalNoteRangeRec
     {
+        public long Id { get; set; }
         public Guid Ref { get; set; }
         public int DocumentId { get; set; }
         public int StartTermIndex { get; set; }

@@ -2546,8 +2546,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
                 var concAtt = attachment as AnnouncementAttachment;
                 if (concAtt != null)
                 {
-                    if (db.Find<AnnouncementAttachmentPair>(x => x.AttachmentRef == concAtt.TableGuid && x.AnnouncementRef == announcementRef) == null)
-                        pairsToInsert.Add(new AnnouncementAttachmentPair() { AttachmentRef = concAtt.TableGuid, AnnouncementRef = announcementRef });
+                    pairsToInsert.Add(new AnnouncementAttachmentPair() { AttachmentRef = concAtt.TableGuid, AnnouncementRef = announcementRef });
 
                     attachmentsToInsert.Add(concAtt);
                     var existing = db.Find<AnnouncementAttachment>(x => x.TableGuid == concAtt.TableGuid);

@@ -30,8 +30,10 @@ namespace Common.Announcement
 		public bool AllowScoreDisplay { get; set; }
 
 		/// <summary>
-		/// Kept on the device only: true until the reader marks the announcement as read.
+		/// True until the reader marks the announcement as read; the server sends it from the user's read receipts
+		/// (always written: protobuf leaves out a false, and the default would make it true again).
 		/// </summary>
+		[ProtoMember(7, IsRequired = true)]
 		public bool IsNew { get; set; } = true;
 	}
 }
