@@ -26,8 +26,9 @@ public class MigrationTests(App app)
     /// <summary>
     /// bob highlights unchanged text and changed text ("climbed the hundred") and bookmarks the changed chapter on the
     /// first edition; once the second edition is there, the app offers the migration: the highlight on unchanged text
-    /// and the words still found in the changed chapter carry over by themselves, the other two are conflicts; the bookmark is navigated to and placed again by hand, the
-    /// app decides for the highlight, and after the exit all four are on the second edition.
+    /// and the words still found in the changed chapter carry over by themselves, the other two are conflicts; the bookmark is navigated to and placed again by hand (a Cancel
+    /// between gives its first place back), the app decides for the highlight, and after the exit all four are on the second
+    /// edition, the bookmark in its folder and their highlight type once.
     /// </summary>
     [Fact]
     public void NotesMoveToTheNewEditionWithConflictsInChangedText()
@@ -40,7 +41,7 @@ public class MigrationTests(App app)
         Guid highlight = (Guid)Ok(app.Send("annotations/create", new { FirstDocId = 2, FirstWordCount = 5, FirstOffset = 0, SecondDocId = 2, SecondWordCount = 8, SecondOffset = 0, AnnotationTypeId = type, Note = "the storm" }, session, first))["Annotation"]["Guid"];
         Guid changed = (Guid)Ok(app.Send("annotations/create", new { FirstDocId = 1, FirstWordCount = 7, FirstOffset = 0, SecondDocId = 1, SecondWordCount = 9, SecondOffset = 0, AnnotationTypeId = type, Note = "steps" }, session, first))["Annotation"]["Guid"];
         Guid moved = (Guid)Ok(app.Send("annotations/create", new { FirstDocId = 1, FirstWordCount = 11, FirstOffset = 0, SecondDocId = 1, SecondWordCount = 12, SecondOffset = 0, AnnotationTypeId = type, Note = "moved" }, session, first))["Annotation"]["Guid"];
-        Guid bookmark = (Guid)Ok(app.Send("favourites/create", new { Title = "The steps", DocId = 1, YDocHeight = 900, YOffset = 40, Folder = "" }, session, first))["Favourite"]["Guid"];
+        Guid bookmark = (Guid)Ok(app.Send("favourites/create", new { Title = "The steps", DocId = 1, YDocHeight = 900, YOffset = 40, Folder = "Stairs" }, session, first))["Favourite"]["Guid"];
         app.SocketToEnd((string)Ok(app.Send("library/syncUserContent", new { VersionId = first }, session))["DownloadId"], TimeSpan.FromMinutes(1));
         Ok(app.Send("library/closeVersion", new { versionId = first }, session));
 
@@ -64,6 +65,9 @@ public class MigrationTests(App app)
 
         Assert.Equal(500, (int)app.Send("migration/reapplyFavourite", new { MigrationSet = set, DocId = 9, YDocHeight = 900, YOffset = 10 }, session)["Status"]);
         Ok(app.Send("migration/reapplyFavourite", new { MigrationSet = set, DocId = 1, YDocHeight = 950, YOffset = 60 }, session));
+        // Cancel gives back the place the bookmark had before the hand move.
+        Assert.Equal(40, (int)Ok(app.Send("migration/manipulateModel", new { MigrationSet = set, Manipulation = "Cancel" }, session))["NewConflict"]["FavouriteModel"]["YOffset"]);
+        Ok(app.Send("migration/reapplyFavourite", new { MigrationSet = set, DocId = 1, YDocHeight = 950, YOffset = 60 }, session));
         // The new place is kept only once saved (manipulateModel Save); exit commits saved conflicts alone.
         Assert.Equal(1, (int)Ok(app.Send("migration/manipulateModel", new { MigrationSet = set, Manipulation = "Save" }, session))["NewConflict"]["UnresolvedConflicts"]);
         Ok(app.Send("migration/decideForMe", new { MigrationSet = set }, session));
@@ -82,6 +86,7 @@ public class MigrationTests(App app)
         Assert.Equal((1, 12, 13), ((int)range["DocId"], (int)range["Start"]["TermIndex"], (int)range["End"]["TermIndex"]));
         var bookmarks = Ok(app.Send("favourites/getAll", new { }, session, second))["Favourites"];
         var placed = Assert.Single(bookmarks, f => (string)f["Value"] == "The steps");
-        Assert.Equal((1, 60), ((int)placed["DocumentId"], (int)placed["YOffset"]));
+        Assert.Equal((1, 60, "Stairs"), ((int)placed["DocumentId"], (int)placed["YOffset"], (string)placed["Folder"]));
+        Assert.Single(Ok(app.Send("annotationTypes/getAll", new { }, session, second))["AnnotationTypes"], t => (string)t["Value"] == "Carried");
     }
 }

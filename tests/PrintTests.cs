@@ -101,9 +101,15 @@ public class PrintTests(App app)
         Assert.Contains("storm came from", (string)excerpts[1]["Content"]);
         Assert.True((bool)excerpts[1]["IsHighlight"]);
         Assert.Contains("November", (string)excerpts[0]["Content"]);
-        Assert.Contains("west", (string)excerpts[2]["Content"]);
+        // The epilogue starts with the word just after the highlight (its End is exclusive).
+        Assert.Contains("the west", (string)excerpts[2]["Content"]);
 
         Assert.Equal("<html>A</html>", (string)Ok(app.Send("print/printAnnotations", new { FormattedPrintPayload = "<html>A</html>", AnnotationIDs = new[] { id } }, session, book))["RawContent"]);
+
+        // The whole of The Keeper (40 words) and 40 words of The Storm: about 80 words, over the 50 allowed.
+        int tooLong = (int)Ok(app.Send("annotations/create", new { FirstDocId = 1, FirstWordCount = 0, FirstOffset = 0, SecondDocId = 2, SecondWordCount = 40, SecondOffset = 0, AnnotationTypeId = type, Note = "" }, session, book))["Annotation"]["Id"];
+        Assert.Equal(500, (int)app.Send("print/requestAnnotationPrintPreviews", new { AnnotationIDs = new[] { tooLong } }, session, book)["Status"]);
+        Assert.Equal(500, (int)app.Send("print/printAnnotations", new { FormattedPrintPayload = "<html>B</html>", AnnotationIDs = new[] { tooLong } }, session, book)["Status"]);
     }
 
     [Fact]

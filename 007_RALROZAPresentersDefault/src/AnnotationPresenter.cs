@@ -139,7 +139,7 @@ namespace RALROZA.Presenters.Default
 
         public int CountAnnotationTerms(IAnnotation annotation) {
             return GetAnnotationRangesForAnnotation(annotation.Id).Sum(
-                annotationRange => annotationRange.End.TermIndex - annotationRange.Start.TermIndex);
+                annotationRange => (annotationRange.End.TermIndex == -1 ? book.MetaContent.AllLastDocPositions[annotationRange.DocId] : annotationRange.End.TermIndex) - Math.Max(annotationRange.Start.TermIndex, 0));
         }
 
         public int CountAnnotationTerms(int annotationId) {
@@ -190,7 +190,7 @@ namespace RALROZA.Presenters.Default
                                                                     new AnnotationContentRange(lastRange.DocId,
                                                                                                new Position(
                                                                                                    lastRange.End.
-                                                                                                       TermIndex + 1,
+                                                                                                       TermIndex,
                                                                                                    0),
                                                                                                new Position(
                                                                                                    lastRange.End.
@@ -205,7 +205,7 @@ namespace RALROZA.Presenters.Default
                                                                     new AnnotationContentRange(lastRange.DocId,
                                                                                                new Position(
                                                                                                    lastRange.End.
-                                                                                                       TermIndex + 1, 0),
+                                                                                                       TermIndex, 0),
                                                                                                new Position(
                                                                                                    termCount, 0)),
                                                                     wordPadding, false);

@@ -1384,6 +1384,7 @@ namespace RALROZA.Presenters.Default
             temp.LastUpdate = favourite.LastUpdate;
             temp.Guid = favourite.Guid;
             temp.Value = favourite.Value;
+            temp.Folder = favourite.Folder;
 
             var response = currentMig.UpdatedFavouriteOffset[favourite.Id];
             temp.YDocHeight = response[0];
@@ -1538,7 +1539,7 @@ namespace RALROZA.Presenters.Default
         {
 
             //should never fail. If it does, it should fail early.
-            if (type != null)
+            if (type != null && books[MigratingBook.NEW_BOOK].MetaUserContent.GetAnnotationTypeByGuid(type.Guid) == null)
                 books[MigratingBook.NEW_BOOK].UserContent.AddAnnotationType(type, true);
 
             Log.Info("Automatically resolved annotation type with value " + type.Guid.ToString());
@@ -1765,7 +1766,7 @@ namespace RALROZA.Presenters.Default
                     IntersectFavouriteConflictZones(favouriteInDelete, favouriteInModify, out conflict, out deleted);
 
                     currentMig.UniversalConflictHolder[globalId] = FigureConflict(favourite, conflict, deleted);
-                    currentMig.UpdateNewFavourite(favourite, GetMigratedDocumentOffset(favourite));
+                    currentMig.UpdateNewFavourite(favourite, GetMigratedDocumentOffset(books[MigratingBook.OLD_BOOK].UserContent.GetFavourite(favourite.Id)));
                 }
 
                 Log.Info("Reset migration conflict with global " + globalId);
