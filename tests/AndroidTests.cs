@@ -63,6 +63,41 @@ public class AndroidTests(App app, ITestOutputHelper output)
     }
 
     /// <summary>
+    /// A book's PDF asked for natively is saved in the app's MediaFiles and offered in a dialog; View opens a chooser on
+    /// the saved file's FileProvider URI (the manifest's provider authority).
+    /// </summary>
+    [Fact]
+    public void BookDocumentIsSavedAndViewedThroughAChooser()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        int book = app.OpenBook(session);
+        Notices.Clear();
+        // Resource 7 of The Lighthouse Keeper is its logbook, a PDF.
+        Assert.Equal(200, (int)app.Send("resource/nativeResourceRequest", new { StringData = "7", IsRawUrl = false }, session, book)["Status"]);
+        string media = Path.Combine(RALROZA.AndroidReader.Activities.MainActivity.Instance.GetExternalFilesDir(null).AbsolutePath, "MediaFiles");
+        string saved = Path.GetFileName(Directory.GetFiles(media, "logbook.*").Single());
+        Assert.StartsWith("%PDF-", File.ReadAllText(Path.Combine(media, saved)));
+        Assert.Contains(Notices, n => n.StartsWith("dialog \"Open the document\" items [View | Share]"));
+        app.Post("!choose 1");
+        Assert.True(SpinWait.SpinUntil(() => Notices.Any(n => n.Contains("act=android.intent.action.CHOOSER")), TimeSpan.FromSeconds(10)));
+        Assert.Contains($"act=android.intent.action.VIEW dat=content://com.prolibro.prolibro.fileProvider/files/{saved} ", Notices.Single(n => n.Contains("CHOOSER")));
+    }
+
+    /// <summary>A book's MP4 asked for natively is written to a file and played from it in the media VideoView.</summary>
+    [Fact]
+    public void BookVideoPlaysInTheMediaVideoView()
+    {
+        Guid session = app.Login("alice", "alice-pass");
+        int book = app.OpenBook(session);
+        Notices.Clear();
+        // Resource 8 of The Lighthouse Keeper is an MP4 (placeholder bytes).
+        Assert.Equal(200, (int)app.Send("resource/nativeResourceRequest", new { StringData = "8", IsRawUrl = false }, session, book)["Status"]);
+        string played = Notices.Single(n => n.StartsWith("video starts: file://"))["video starts: file://".Length..];
+        Assert.Equal("ftyp", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(played), 4, 4));
+        Assert.Equal(Android.Views.ViewStates.Visible, RALROZA.AndroidReader.Activities.MainActivity.Instance.MediaVideoViewer.Visibility);
+    }
+
+    /// <summary>
     /// The page's requests for a picture and the font of the open book (https://build/x_y_VERSIONREF_ID) are answered
     /// through the router, each with its media type.
     /// </summary>

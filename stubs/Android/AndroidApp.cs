@@ -191,17 +191,46 @@ namespace Android.App
                 text += " items [" + string.Join(" | ", builder.Items) + "]";
             }
 
-            foreach (string button in builder.Buttons)
+            foreach (var button in builder.Buttons)
             {
-                text += $" button [{button}]";
+                text += $" button [{button.Text}]";
             }
 
+            Device.ShownDialog = this;
             Device.Tell(text);
+        }
+
+        /// <summary>
+        /// The user taps an item, "N" the N-th (from 1) or by its text, or else a button by its text; the dialog closes.
+        /// False when the dialog has no such item or button.
+        /// </summary>
+        internal bool Choose(string choice)
+        {
+            string[] items = builder.Items ?? [];
+            int item = int.TryParse(choice, out int n) ? n - 1 : Array.IndexOf(items, choice);
+            bool isItem = item >= 0 && item < items.Length;
+            var button = builder.Buttons.FirstOrDefault(b => b.Text == choice);
+            if (!isItem && button.Text == null)
+            {
+                return false;
+            }
+
+            Device.ShownDialog = null;
+            if (isItem)
+            {
+                builder.ItemsHandler?.Invoke(this, new DialogClickEventArgs(item));
+            }
+            else
+            {
+                button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));
+            }
+
+            return true;
         }
 
         public class Builder : Java.Lang.Object
         {
-            internal readonly List<string> Buttons = new List<string>();
+            internal readonly List<(string Text, int Which, EventHandler<DialogClickEventArgs> Handler)> Buttons = new();
 
             public Builder(Context context)
             {
@@ -210,6 +239,8 @@ namespace Android.App
             internal string Title { get; private set; }
 
             internal string[] Items { get; private set; }
+
+            internal EventHandler<DialogClickEventArgs> ItemsHandler { get; private set; }
 
             public AlertDialog Create() => new AlertDialog(this);
 
@@ -224,18 +255,20 @@ namespace Android.App
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {
                 Items = items;
+                ItemsHandler = handler;
                 return this;
             }
 
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(text);
+            // A button's "which" is Android's DialogInterface.BUTTON_POSITIVE (-1), BUTTON_NEGATIVE (-2) or BUTTON_NEUTRAL (-3).
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(text, -1, handler);
 
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(text);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(text, -2, handler);
 
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(text);
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(text, -3, handler);
 
-            private Builder SetButton(string text)
+            private Builder SetButton(string text, int which, EventHandler<DialogClickEventArgs> handler)
             {
-                Buttons.Add(text);
+                Buttons.Add((text, which, handler));
                 return this;
             }
         }

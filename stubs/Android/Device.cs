@@ -173,6 +173,18 @@ namespace Android.StandIn
             }
         });
 
+        /// <summary>
+        /// The user answers the dialog shown last, on the UI thread: "N" taps its N-th item (from 1), other text the item or
+        /// button with that text.
+        /// </summary>
+        public static void Choose(string choice) => RunOnUiThread(() =>
+        {
+            if (ShownDialog?.Choose(choice) != true)
+            {
+                Tell($"no dialog choice \"{choice}\"");
+            }
+        });
+
         /// <summary>Closes every running activity (pause, stop, destroy), as when the app is left and ended.</summary>
         public static void CloseAll()
         {
@@ -195,6 +207,9 @@ namespace Android.StandIn
 
         /// <summary>Raises the runtime's unhandled-exception event, as Android does for an exception no code caught.</summary>
         public static bool RaiseUnhandledException(Exception exception) => Android.Runtime.AndroidEnvironment.Raise(exception);
+
+        /// <summary>The dialog shown last, until a choice closes it.</summary>
+        internal static AlertDialog ShownDialog { get; set; }
 
         internal static void Evaluated(WebView view, string script) => ScriptEvaluated?.Invoke(view, script);
 

@@ -3,7 +3,8 @@
 // that the tree lacks: each line of standard input is one JSON message, posted through the page's JavaScript
 // interface AndroidPostInterface.Post; every receiveData('…') the app evaluates in its web view (answers and
 // socket pushes) is printed on standard output, one a line. Everything else goes to standard error. A line that
-// starts with '!' is a device event instead: "!view URL" (a link opened in another app), "!leave", "!return".
+// starts with '!' is a device event instead: "!view URL" (a link opened in another app), "!leave", "!return",
+// "!choose N" or "!choose TEXT" (the user answers the dialog shown last: its N-th item, or an item or button by its text).
 //
 // Usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [SERVER_URL [LINK_URL]]
 //   --data DIR      the device's storage (default ./android-data); the app's files live under it
@@ -163,7 +164,8 @@ public static class Program
 
     /// <summary>
     /// What happens on the device outside the page, one line each: "!view URL" (a link opened in another app: Android's
-    /// VIEW intent), "!leave" (the user goes to the home screen), "!return" (the user comes back to the app).
+    /// VIEW intent), "!leave" (the user goes to the home screen), "!return" (the user comes back to the app), "!choose N" or
+    /// "!choose TEXT" (the user taps the N-th item, from 1, of the dialog shown last, or its item or button with that text).
     /// </summary>
     private static void Outside(string line)
     {
@@ -178,6 +180,9 @@ public static class Program
                 break;
             case "return":
                 Device.Return();
+                break;
+            case "choose" when parts.Length > 1:
+                Device.Choose(parts[1]);
                 break;
             default:
                 Console.Error.WriteLine($"unknown device event: {line}");

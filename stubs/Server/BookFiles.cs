@@ -178,6 +178,17 @@ namespace PublisherServer
                 // The book's type face: a WOFF2 font shipped with this stand-in (fonts/, under its own licence).
                 var font = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "fonts", "source-code-pro-500.woff2"));
                 gen.AddResource(new Resource(0, font), new ResourceMeta(0, "type.woff2", "Type face of the book", ResourceType.WOFF2));
+                // The Lighthouse Keeper's document and video, which the app opens natively: a minimal valid one-page PDF,
+                // and an MP4 of placeholder bytes (an ftyp and an empty mdat box: nothing here decodes it).
+                if (title?.Id == 1)
+                {
+                    var pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n"
+                        + "3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]>>endobj\nxref\n0 4\n0000000000 65535 f \n0000000009 00000 n \n"
+                        + "0000000052 00000 n \n0000000101 00000 n \ntrailer<</Size 4/Root 1 0 R>>\nstartxref\n164\n%%EOF\n");
+                    gen.AddResource(new Resource(0, pdf), new ResourceMeta(0, "logbook", "The keeper's logbook", ResourceType.PDF));
+                    var mp4 = Encoding.Latin1.GetBytes("\0\0\0\u0014ftypisom\0\0\u0002\0isom\0\0\0\bmdat");
+                    gen.AddResource(new Resource(0, mp4), new ResourceMeta(0, "storm", "The storm at night", ResourceType.MP4));
+                }
             }
             if (File.Exists(target))
                 File.Delete(target);
