@@ -35,6 +35,45 @@ public class AndroidTests(App app, ITestOutputHelper output)
         Assert.Single(Android.StandIn.Device.Activities);
     }
 
+    /// <summary>A link to a title opens the closed app (GatewayActivity, then MainActivity): application/initialize hands it to the page.</summary>
+    [Fact]
+    public void LinkThatOpensTheClosedAppIsHeldForInitialize()
+    {
+        Guid titleRef;
+        lock (app.Store.Sync)
+            titleRef = app.Store.Titles.Single(t => t.Name == "The Lighthouse Keeper").Ref;
+        string link = $"prolibro-prolibro://prolibro/{titleRef}/";
+        string folder = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-link-" + Guid.NewGuid().ToString("N"));
+        using (var device = new Device(app.ServerUrl, folder, view: link))
+            Assert.Equal(link, (string)device.Send("application/initialize", new { width = 1080, height = 1920 })["Data"]["HeldArgUrl"]);
+        Directory.Delete(folder, true);
+    }
+
+    /// <summary>
+    /// A remembered user, and a link with a security token opens the closed app: application/initialize logs the user in
+    /// with a token the server's sign-in issued to that user, not with one it issued to another account; the link is handed on without it.
+    /// </summary>
+    [Fact]
+    public void LinkTokenLogsTheRememberedUserIn()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-token-" + Guid.NewGuid().ToString("N"));
+        using (var first = new Device(app.ServerUrl, folder))
+        {
+            first.Send("application/initialize", new { width = 1080, height = 1920 });
+            Assert.Equal((int)RALROZA.Utility.Enums.LoginResult.Success, (int)first.Send("login/login", new { username = "alice", password = "alice-pass", rememberMe = true, libraryKey = App.Brand })["Data"]["Result"]);
+        }
+        foreach (var (account, result) in new[] { ("alice@harbourlight.example", RALROZA.Utility.Enums.LoginResult.Success), ("bob@harbourlight.example", RALROZA.Utility.Enums.LoginResult.Failed) })
+        {
+            string token = PublisherServer.SignIn.Issue(app.Store, account);
+            using var device = new Device(app.ServerUrl, folder, view: "prolibro-prolibro://prolibro/login?token=" + token);
+            JToken data = device.Send("application/initialize", new { width = 1080, height = 1920 })["Data"];
+            JToken login = data["Libraries"].Single()["Login"];
+            Assert.Equal((token, (int)result), ((string)login["UsedToken"], (int)login["Result"]));
+            Assert.Equal("prolibro-prolibro://prolibro/login?", (string)data["HeldArgUrl"]);
+        }
+        Directory.Delete(folder, true);
+    }
+
     /// <summary>A book's HTML resource asked for natively opens in the media panel (the second web view), brought to the front.</summary>
     [Fact]
     public void BookResourceOpensInTheMediaPanel()

@@ -196,15 +196,15 @@ public sealed class AppCollection : ICollectionFixture<App>
 }
 
 /// <summary>
-/// The app run as its own process through the Android host (a start of the app on a device folder), driven one
-/// message at a time; disposing ends the page's input, and the app with it.
+/// The app run as its own process through the Android host (a start of the app on a device folder, or by a link it is
+/// to view), driven one message at a time; disposing ends the page's input, and the app with it.
 /// </summary>
 public sealed class Device : IDisposable
 {
     private readonly Process process;
     private int sequence;
 
-    public Device(string serverUrl, string folder, string microsoftAccount = null)
+    public Device(string serverUrl, string folder, string microsoftAccount = null, string view = null)
     {
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
         foreach (string arg in new[] { typeof(AndroidHost.Program).Assembly.Location, "--data", folder, "--wait", "5", serverUrl })
@@ -213,6 +213,11 @@ public sealed class Device : IDisposable
         {
             start.ArgumentList.Add("--sso-account");
             start.ArgumentList.Add(microsoftAccount);
+        }
+        if (view != null)
+        {
+            start.ArgumentList.Add("--view");
+            start.ArgumentList.Add(view);
         }
         process = Process.Start(start);
         process.ErrorDataReceived += (_, _) => { };

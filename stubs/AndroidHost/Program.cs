@@ -6,11 +6,12 @@
 // starts with '!' is a device event instead: "!view URL" (a link opened in another app), "!leave", "!return",
 // "!choose N" or "!choose TEXT" (the user answers the dialog shown last: its N-th item, or an item or button by its text).
 //
-// Usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [SERVER_URL [LINK_URL]]
+// Usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [--view URL] [SERVER_URL [LINK_URL]]
 //   --data DIR      the device's storage (default ./android-data); the app's files live under it
 //   --wait SECONDS  after the input ends, how long to wait at most for the answers (default 30)
 //   --port PORT     the localhost port of the app's debug server (route JSON POSTed over HTTP): the configOverride's 4th field
 //   --sso-account ACCOUNT  the account the user signs in with when the app opens the Microsoft sign-in window
+//   --view URL      the app is closed and a link opens it: the VIEW intent goes to GatewayActivity, which starts MainActivity
 //   SERVER_URL      the publisher's server: written as the app's configOverride file before the start; its
 //                   sign-in service stand-in (signin/token) serves the Microsoft sign-in
 // Program.Run does the same with any input and output (tests use it).
@@ -40,6 +41,7 @@ public static class Program
     {
         string dataDirectory = "android-data";
         string port = null;
+        string view = null;
         double waitSeconds = 30;
         var urls = new List<string>();
         for (int i = 0; i < args.Length; i++)
@@ -58,10 +60,13 @@ public static class Program
                 case "--sso-account" when i + 1 < args.Length:
                     SignInWindow.Account = args[++i];
                     break;
+                case "--view" when i + 1 < args.Length:
+                    view = args[++i];
+                    break;
                 default:
                     if (args[i].StartsWith("--", StringComparison.Ordinal))
                     {
-                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [SERVER_URL [LINK_URL]]");
+                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--wait SECONDS] [--port PORT] [--sso-account ACCOUNT] [--view URL] [SERVER_URL [LINK_URL]]");
                         return 2;
                     }
 
@@ -89,7 +94,7 @@ public static class Program
 
         try
         {
-            // Android creates the application object, calls OnCreate, then starts the launcher activity.
+            // Android creates the application object, calls OnCreate, then starts the launcher activity (or the link's).
             var application = new AndroidReaderApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
             if (urls.Count > 0 || port != null)
             {
@@ -97,7 +102,15 @@ public static class Program
             }
 
             application.OnCreate();
-            Device.Launch(typeof(SplashActivity));
+            if (view == null)
+            {
+                Device.Launch(typeof(SplashActivity));
+            }
+            else
+            {
+                Device.View(view);
+                Device.RunPending();
+            }
         }
         catch (Exception ex)
         {

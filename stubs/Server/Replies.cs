@@ -89,7 +89,10 @@ namespace PublisherServer
 
                 case ProvLoginReq r:
                 {
-                    var (status, session, user) = Login(r.UserName, r.Password, r.SessionRef, r.LicenseRef, r.DeviceId, r.Description, r.AppConfigId);
+                    // A login carrying a security token (a link's) is refused unless the sign-in stand-in issued that token to its user.
+                    var (status, session, user) = !string.IsNullOrEmpty(r.Token) && SignIn.Verify(store, r.Token, null) != store.UserByName(r.UserName)
+                        ? (StatusCode.InvalidCredentials, null, null)
+                        : Login(r.UserName, r.Password, r.SessionRef, r.LicenseRef, r.DeviceId, r.Description, r.AppConfigId);
                     CF.NewProviderLoginResponse(status, r.ProtocolId, session?.Ref ?? Guid.Empty, status == StatusCode.OK ? user.Ref : Guid.Empty, 0, Info(status == StatusCode.OK ? user : null), o, Permissions(user));
                     return;
                 }

@@ -2,7 +2,7 @@
 // GET /signin/token?user=<account> issues an id token for that account: a JWT (HS256) signed with the key in
 // the data folder (signin-key.txt), valid one hour, with the account in "preferred_username". The server's
 // SsoLoginReq accepts such a token when its signature and time hold and the account is a user's SsoName
-// (sample: alice@harbourlight.example is alice).
+// (sample: alice@harbourlight.example is alice); a ProvLoginReq carrying a token, only when the token names its user.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;

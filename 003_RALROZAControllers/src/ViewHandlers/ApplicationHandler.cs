@@ -128,7 +128,8 @@ namespace RALROZA.Controllers.ViewHandlers
             {
                 payload = ExternalLinkingPayload.ExternalLinkingPayloadWithParse(url, App.AppBranding.LinkingSiteUrl);
                 //this is for the case where an app will launch with a security token when it was established by the library that it will not be allowed in
-                if (App.InstalledLibraryConfigurations.All(x => x.BrandKey != payload.PayloadDict[ExternalLinkingSection.BrandKey]))
+                //a link that starts the app is held for application/initialize, which loads the installed libraries
+                if (!isLaunchArg && App.InstalledLibraryConfigurations.All(x => x.BrandKey != payload.PayloadDict[ExternalLinkingSection.BrandKey]))
                 {
                     payload = new ExternalLinkingPayload();
                     payload.ParseError = ExternalLinkingError.LibraryNotInstalled;
