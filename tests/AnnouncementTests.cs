@@ -57,23 +57,34 @@ public class AnnouncementTests(App app)
         Assert.Equal(0, (int)second["Data"]["NewAnnouncementCount"]);
     }
 
+    /// <summary>
+    /// On a device of its own: the device's users share its announcement table, and the shared app's polls for bob would
+    /// store bob's read state of the same announcement.
+    /// </summary>
     [Fact]
     public void AnnouncementMarkedReadStaysReadAfterTheNextUpdate()
     {
-        Guid session = app.Login("alice", "alice-pass");
-        app.Send("library/update", new { FullRefresh = true }, session);
-        JToken timetable = Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Announcement"];
-        Guid reference = (Guid)timetable["TableGuid"];
+        string folder = Path.Combine(Path.GetTempPath(), "RALROZA.Tests-read-" + Guid.NewGuid().ToString("N"));
+        using (var device = new Device(app.ServerUrl, folder))
+        {
+            device.Send("application/initialize", new { width = 1080, height = 1920 });
+            Guid session = (Guid)device.Send("login/login", new { username = "alice", password = "alice-pass", rememberMe = false, libraryKey = App.Brand })["Data"]["Session"];
+            device.Send("library/update", new { FullRefresh = true }, session);
+            JToken Timetable() => device.Send("announcements/getAll", new { }, session)["Data"]["Announcements"].Single(a => (string)a["Announcement"]["Title"] == AnnouncementTests.Timetable)["Announcement"];
+            JToken timetable = Timetable();
+            Guid reference = (Guid)timetable["TableGuid"];
 
-        Assert.Equal(200, (int)app.Send("announcements/markAnnouncementAsRead", new { AnnouncementRef = reference }, session)["Status"]);
-        lock (app.Store.Sync)
-            Assert.Contains(1L, app.Store.Announcements.Single(a => a.Ref == reference).ReadBy);
-        Assert.Equal(200, (int)app.Send("announcements/saveComment", new { Comment = "Read it " + Guid.NewGuid().ToString("N"), AnnouncementId = (long)timetable["TableId"] }, session)["Status"]);
+            Assert.Equal(200, (int)device.Send("announcements/markAnnouncementAsRead", new { AnnouncementRef = reference }, session)["Status"]);
+            lock (app.Store.Sync)
+                Assert.Contains(1L, app.Store.Announcements.Single(a => a.Ref == reference).ReadBy);
+            Assert.Equal(200, (int)device.Send("announcements/saveComment", new { Comment = "Read it " + Guid.NewGuid().ToString("N"), AnnouncementId = (long)timetable["TableId"] }, session)["Status"]);
 
-        // The comment sends the announcement again with the next update (as the poll does): it stays read and keeps its attachment.
-        app.Send("library/update", new { FullRefresh = true }, session);
-        Assert.False((bool)Announcements(session).Single(a => (string)a["Announcement"]["Title"] == Timetable)["Announcement"]["IsNew"]);
-        Assert.Single((JArray)app.Send("announcement/getAttachments", new { AnnouncementRef = reference.ToString() }, session)["Data"]["Attachments"]);
+            // The comment sends the announcement again with the next update (as the poll does): it stays read and keeps its attachment.
+            device.Send("library/update", new { FullRefresh = true }, session);
+            Assert.False((bool)Timetable()["IsNew"]);
+            Assert.Single((JArray)device.Send("announcement/getAttachments", new { AnnouncementRef = reference.ToString() }, session)["Data"]["Attachments"]);
+        }
+        Directory.Delete(folder, true);
     }
 
     [Fact]

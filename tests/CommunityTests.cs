@@ -167,6 +167,25 @@ public class CommunityTests(App app)
     }
 
     [Fact]
+    public void GlobalNotesPutAtOnceAreAllSaved()
+    {
+        // Each put syncs the book's notes (delete, then insert what came since the last sync); two at once collided.
+        var readers = new[] { app.Login("alice", "alice-pass"), app.Login("bob", "bob-pass") }.Select(s => (session: s, book: app.OpenBook(s, Lighthouse))).ToList();
+        var sequences = Enumerable.Range(0, 6).Select(i =>
+        {
+            var (session, book) = readers[i % 2];
+            string sequence = "note" + Guid.NewGuid().ToString("N");
+            app.Post(new JObject
+            {
+                ["url"] = "globalNotes/putGlobalNote", ["sequence"] = sequence, ["session"] = session.ToString(), ["brandKey"] = App.Brand, ["bookId"] = book,
+                ["data"] = JObject.FromObject(new { FirstDocId = 1, FirstWordCount = 1, FirstOffset = 0, SecondDocId = 2, SecondWordCount = 3, SecondOffset = 0, Note = new { Note = "At once " + i } })
+            }.ToString(Newtonsoft.Json.Formatting.None));
+            return sequence;
+        }).ToList();
+        Assert.All(sequences, sequence => Assert.Equal(200, (int)app.Wait(m => (string)m["Sequence"] == sequence, TimeSpan.FromSeconds(60))["Status"]));
+    }
+
+    [Fact]
     public void SubmissionOverItsCodesLimitsIsRefused()
     {
         Guid session = app.Login("bob", "bob-pass");

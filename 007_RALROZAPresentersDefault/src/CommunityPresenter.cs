@@ -322,10 +322,16 @@ namespace RALROZA.Presenters.Default
             }
         }
 
+        /// <summary>
+        /// Global-note syncs run one at a time: each deletes and inserts the notes received since the last one, and the
+        /// open books' access loops and a put sync the same rows (two at once failed with a UNIQUE constraint).
+        /// </summary>
+        private static readonly object GlobalNoteSyncLock = new object();
+
         public void HandleGlobalNotesForVersion()
         {
-
-            book.Community.HandleGlobalNotesForVersion(syncManager.GetGlobalNotesForVersion(configuration.VersionInfo[book.VersionId].VersionRef , DateTime.Parse(book.Community.GetCommunityConfig(CommunityConfigKey.LastGlobalNoteSync, DateTime.MinValue.ToString("o"), book.VersionId).Value), out StatusCode status), book.VersionId, configuration.TitleInfo[configuration.VersionInfo[book.VersionId].TitleId].Versions.ToList().Select(x => x.Id).ToList());
+            lock (GlobalNoteSyncLock)
+                book.Community.HandleGlobalNotesForVersion(syncManager.GetGlobalNotesForVersion(configuration.VersionInfo[book.VersionId].VersionRef , DateTime.Parse(book.Community.GetCommunityConfig(CommunityConfigKey.LastGlobalNoteSync, DateTime.MinValue.ToString("o"), book.VersionId).Value), out StatusCode status), book.VersionId, configuration.TitleInfo[configuration.VersionInfo[book.VersionId].TitleId].Versions.ToList().Select(x => x.Id).ToList());
         }
 
 
