@@ -30,7 +30,7 @@ public class ApplicationTests(App app)
         Assert.False(string.IsNullOrEmpty((string)start["ExternalLinkSocketId"]));
         Assert.True((bool)start["UpdateCheck"]["IsAvailable"]);
         Assert.False((bool)start["UpdateCheck"]["IsRequired"]);
-        Assert.Equal("https://downloads.harbourlight.example/proLibro-3.3.0.apk", (string)start["UpdateCheck"]["UpdatePath"]);
+        Assert.Equal("https://downloads.harbourlight.example/reader-3.3.0.apk", (string)start["UpdateCheck"]["UpdatePath"]);
         Assert.NotNull(start["Libraries"] as JArray);
 
         string versions = app.Store.PathOf("versions.xml");

@@ -112,6 +112,29 @@ public class PrintTests(App app)
         Assert.Equal(500, (int)app.Send("print/printAnnotations", new { FormattedPrintPayload = "<html>B</html>", AnnotationIDs = new[] { tooLong } }, session, book)["Status"]);
     }
 
+    /// <summary>Issue 31: at a chapter's edge the excerpt goes on into the chapter after or before it.</summary>
+    [Fact]
+    public void AnnotationExcerptsAtAChaptersEdgeReadTheNeighbouringChapters()
+    {
+        var (session, book) = Open("alice", "alice-pass");
+        int type = (int)Ok(app.Send("annotationTypes/create", new { Name = "Edges", Colour = "#123456" }, session, book))["AnnotationType"]["Id"];
+        JToken Excerpts(int firstDoc, int first, int secondDoc, int second)
+        {
+            int id = (int)Ok(app.Send("annotations/create", new { FirstDocId = firstDoc, FirstWordCount = first, FirstOffset = 0, SecondDocId = secondDoc, SecondWordCount = second, SecondOffset = 0, AnnotationTypeId = type, Note = "" }, session, book))["Annotation"]["Id"];
+            return Assert.Single(Ok(app.Send("print/requestAnnotationPrintPreviews", new { AnnotationIDs = new[] { id } }, session, book))["FormattedAnnotations"])["Excerpts"];
+        }
+
+        // "the great lens", four words before the end of The Storm: then "by hand all night" and The Logbook.
+        var storm = Excerpts(2, 34, 2, 37);
+        Assert.Contains("the great lens", (string)storm[1]["Content"]);
+        Assert.Contains("At dawn", (string)storm[2]["Content"]);
+        Assert.DoesNotContain("evening", (string)storm[2]["Content"]);
+        // "At dawn", the first words of The Logbook: before them the end of The Storm.
+        var logbook = Excerpts(3, 2, 3, 4);
+        Assert.Contains("At dawn", (string)logbook[1]["Content"]);
+        Assert.Contains("all night", (string)logbook[0]["Content"]);
+    }
+
     [Fact]
     public void FavouritesPrintWithTheirTexts()
     {

@@ -151,6 +151,8 @@ namespace RALROZA.Presenters.Default
         /// </summary>
         public IEnumerable<ContentExcerpt> GetAnnotationExcerpts(IAnnotation annotation, int wordPadding) {
             var ranges = GetAnnotationRangesForAnnotation(annotation.Id);
+            foreach (var range in ranges)
+                range.Spine = book.MetaContent.HeaderToSpine.ContainsKey(range.DocId) ? book.MetaContent.HeaderToSpine[range.DocId] : -1;
             var firstRange = ranges.FirstOrDefault();
             var lastRange = ranges.LastOrDefault();
             if (firstRange == null || lastRange == null)

@@ -1,6 +1,6 @@
 // Stand-in for the publisher's server: its data, kept as plain JSON files (and the books' text files) in one
 // data folder. The folder is created with sample data on first start and rewritten after every change.
-// Sample data: one publisher (brand "prolibro", the app's shipped brand), two users (alice / alice-pass and
+// Sample data: one publisher (its brand is the app's shipped brand key), two users (alice / alice-pass and
 // bob / bob-pass), two small books ("The Lighthouse Keeper" with two versions, for migration, and
 // "A Short Garden Almanac"), one subscription past its end date (alice's Almanac), a tip and a bulletin form definition,
 // two critical bulletins on The Lighthouse Keeper and two announcements (the second with an attachment).
@@ -459,8 +459,8 @@ namespace PublisherServer
             File.WriteAllText(PathOf("books/lighthouse-2.txt"), SampleBooks.LighthouseSecond);
             File.WriteAllText(PathOf("books/almanac-1.txt"), SampleBooks.Almanac);
             // The published app versions, per brand and platform, that the app's update check reads (a newer one, not required).
-            File.WriteAllText(PathOf("versions.xml"), "<versions><velsavik><android><current>3.3.0</current><currentpath>https://downloads.harbourlight.example/proLibro-3.3.0.apk</currentpath>"
-                + "<ispatch>false</ispatch><latestfullversion>3.3.0</latestfullversion><latestfullpath>https://downloads.harbourlight.example/proLibro-3.3.0.apk</latestfullpath>"
+            File.WriteAllText(PathOf("versions.xml"), "<versions><velsavik><android><current>3.3.0</current><currentpath>https://downloads.harbourlight.example/reader-3.3.0.apk</currentpath>"
+                + "<ispatch>false</ispatch><latestfullversion>3.3.0</latestfullversion><latestfullpath>https://downloads.harbourlight.example/reader-3.3.0.apk</latestfullpath>"
                 + "<minimumVersion>3.0.0</minimumVersion></android></velsavik></versions>");
 
             var lighthouse = new TitleRec
