@@ -175,7 +175,7 @@ public class MainActivity : Activity
 
         alertDialogBuilder.SetView(layout);
 
-        alertDialogBuilder.SetPositiveButton("Ok", (see, ess) =>
+        alertDialogBuilder.SetPositiveButton("Ok", async (see, ess) =>
         {
             username = etUsername.Text;
             password = etPassword.Text;
@@ -186,7 +186,7 @@ public class MainActivity : Activity
             {
                 try
                 {
-                    var result = hc.GetStringAsync("http://www.google.com").Result;
+                    var result = await hc.GetStringAsync("http://www.google.com");
                     tcs.SetResult(0);
                 }
                 catch (Exception ex)
@@ -306,10 +306,7 @@ public class MainActivity : Activity
     {
         try
         {
-            LinkConnector.UrlReceived += (s, url) =>
-            {
-                SetExternal(url);
-            };
+            LinkConnector.UrlReceived += OnUrlReceived;
 
             if (!string.IsNullOrEmpty(LinkConnector.LastUrlReceived))
                 // execute actual navigation to page in here
@@ -320,6 +317,11 @@ public class MainActivity : Activity
             if (Service.Log != null)
                 Service.Log.Error("Error occurred in external linking execution", ex);
         }
+    }
+
+    private void OnUrlReceived(object s, string url)
+    {
+        SetExternal(url);
     }
 
     internal void SetExternal(string url)
@@ -388,6 +390,7 @@ public class MainActivity : Activity
     {
         try
         {
+            LinkConnector.UrlReceived -= OnUrlReceived;
             if (ReaderApplication.Current != null)
                 StaticRouteContext.Shutdown(true);
             debugServer?.Stop();
