@@ -61,13 +61,14 @@ namespace RALROZA.AndroidReader
                 }
                 catch (Exception exc)
                 {
-
+                    System.Diagnostics.Debug.WriteLine(exc);
                 }
             }
             catch (Exception e)
             {
+                System.Diagnostics.Debug.WriteLine(e);
             }
-            IsLoggedIn = true;
+            IsLoggedIn = authenticatedUser != null;
             return authenticatedUser;
         }
 
@@ -103,14 +104,14 @@ namespace RALROZA.AndroidReader
                 }
                 catch (Exception exc)
                 {
-
+                    System.Diagnostics.Debug.WriteLine(exc);
                 }
             }
             catch (Exception e)
             {
-                
+                System.Diagnostics.Debug.WriteLine(e);
             }
-            IsLoggedIn = true;
+            IsLoggedIn = authenticatedUser != null;
             return authenticatedUser;
         }
 	}
