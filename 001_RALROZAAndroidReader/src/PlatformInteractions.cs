@@ -400,7 +400,7 @@ namespace RALROZA.AndroidReader
                         || lastSegment.StartsWith("RES", StringComparison.OrdinalIgnoreCase))
                     {
                         string[] query = lastSegment.Split(new char[] { '?' }, 2);
-                        if (lastSegment.StartsWith("NAV", StringComparison.OrdinalIgnoreCase) && flatPayload != null)
+                        if (lastSegment.StartsWith("NAV", StringComparison.OrdinalIgnoreCase) && flatPayload != null && query.Length > 1)
                         {
                             string[] args = query[1].Split(',');
                             int intResult;
@@ -651,7 +651,8 @@ namespace RALROZA.AndroidReader
             }
             
             string fileName = title;
-            string ext = Enum.GetName(typeof(ResourceType), type).ToLower();
+            string ext = type == ResourceType.TEXT_PDF ? "pdf" : "doc";
+            string mime = type == ResourceType.TEXT_PDF ? "application/pdf" : "application/msword";
             fileName += $".{ext}";
             foreach (char c in ReservedChars)
             {
@@ -666,10 +667,13 @@ namespace RALROZA.AndroidReader
                 {        
                     if (args.Which == 1)
                     {
-                        Intent sendIntent = new Intent(Intent.ActionView);
-                        Android.Net.Uri shareUri = Android.Net.Uri.Parse($"mailto:?subject={title}&body={title}");
-                        sendIntent.SetData(shareUri);
-                        sendIntent.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse(string.Format("file://{0}", Path.Combine(filePath, Android.Net.Uri.Encode(fileName)))));
+                        Intent sendIntent = new Intent(Intent.ActionSend);
+                        Android.Net.Uri shareUri = FileProvider.GetUriForFile(MainActivity.Instance, MainActivity.fileProvider, new Java.IO.File(Path.Combine(filePath, fileName)));
+                        sendIntent.SetType(mime);
+                        sendIntent.PutExtra(Intent.ExtraSubject, title);
+                        sendIntent.PutExtra(Intent.ExtraText, title);
+                        sendIntent.PutExtra(Intent.ExtraStream, shareUri);
+                        sendIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
                         MainActivity.Instance.StartActivity(sendIntent);
                     }
                     else
@@ -680,11 +684,11 @@ namespace RALROZA.AndroidReader
                             file.SetReadable(true);
                             Android.Net.Uri uri = FileProvider.GetUriForFile(MainActivity.Instance, MainActivity.fileProvider, file);
                             Intent intent = new Intent(Intent.ActionView);
-                            intent.SetDataAndType(uri, $"application/{Enum.GetName(typeof(ResourceType), type).ToLower()}");
+                            intent.SetDataAndType(uri, mime);
 
                             intent.SetFlags(ActivityFlags.NoHistory);
-                            intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
-                            intent.SetFlags(ActivityFlags.GrantReadUriPermission);
+                            intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
+                            intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
                             MainActivity.Instance.StartActivity(Intent.CreateChooser(intent, Localization.MediaView.LABEL_CHOOSE_APP + ":"));
 

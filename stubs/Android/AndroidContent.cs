@@ -61,9 +61,12 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionSend = "android.intent.action.SEND";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
         private const string ActionChooser = "android.intent.action.CHOOSER";
 
         internal readonly HashSet<string> categories = new HashSet<string>();
@@ -119,6 +122,19 @@ namespace Android.Content
         public Intent PutExtra(string name, Android.OS.IParcelable value)
         {
             extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public Intent SetType(string type)
+        {
+            data = null;
+            this.type = type;
             return this;
         }
 
