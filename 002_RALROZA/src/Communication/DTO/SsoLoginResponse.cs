@@ -23,7 +23,7 @@ namespace Communication.DTO
 		{
 			Status = loginResponse.Status;
 			SessionRef = loginResponse.SessionRef;
-			Status = loginResponse.Status;
+			ProtocolId = loginResponse.ProtocolId;
 			UserRef = loginResponse.UserRef;
 			Notification = loginResponse.Notification;
 		}

@@ -6,6 +6,7 @@ namespace RALROZA.Common
 	public interface ILoginResponse
 	{
 		StatusCode Status { get; }
+		int ProtocolId { get; }
 		Guid SessionRef { get; }
 		Guid UserRef { get; }
 		long Notification { get; }
