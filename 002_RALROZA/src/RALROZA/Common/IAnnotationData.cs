@@ -9,6 +9,7 @@ namespace RALROZA.Common
 		string Note { get; }
 		DateTime LastUpdate { get; }
 		int AnnotationTypeId { get; }
+		string AnnotationTypeRowUID { get; }
 		string RowUID { get; }
 	}
 }

@@ -28,7 +28,7 @@ namespace RALROZA.Communication
 			//more transferring of variables.
 			LastUpdate = data.LastUpdate;
 			AnnotationTypeId = data.AnnotationTypeId;
-			AnnotationTypeRowUID = AnnotationTypeRowUID;
+			AnnotationTypeRowUID = data.AnnotationTypeRowUID;
 			
 			//navigating the transfered variables up the class chain.
 			RowUID = data.RowUID;
