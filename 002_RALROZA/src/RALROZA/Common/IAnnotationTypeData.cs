@@ -7,5 +7,7 @@ namespace RALROZA.Common
 	{
 		string Color { get; }
 		DateTime LastUpdate { get; }
+		int UserId { get; }
+		string RowUID { get; }
 	}
 }

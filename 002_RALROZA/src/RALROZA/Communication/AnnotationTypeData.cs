@@ -17,8 +17,8 @@ namespace RALROZA.Communication
 		private AnnotationTypeData() { }
 
 		/// <summary>
-		/// The base constructor copies Id and Value. UserId and RowUID are not copied and keep
-		/// their defaults.
+		/// The base constructor copies Id and Value. UserId and RowUID are copied here along
+		/// with the other annotation data.
 		/// </summary>
 		public AnnotationTypeData(IAnnotationTypeData data)
 			: base(data)
@@ -28,6 +28,8 @@ namespace RALROZA.Communication
 			//data...
 			Color = data.Color;
 			LastUpdate = data.LastUpdate;
+			UserId = data.UserId;
+			RowUID = data.RowUID;
 		}
         [ProtoMember(1)]
         public override int Id { get; set; }
