@@ -30,7 +30,7 @@ namespace RALROZA.Communication
 				// values.
 				if (ov.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(ov.PropertyType))
 				{
-					foreach (object item in (IEnumerable)ov.GetValue(target, null))
+					foreach (object item in (IEnumerable)ov.GetValue(target, null) ?? new object[0])
 						this.TransformStep(item, target);
 				}
 				else
@@ -42,9 +42,11 @@ namespace RALROZA.Communication
 							(attrib as IComTransformProperty).TransformStep(target, ov);
 					//ProtoBuf is special... all classes overidde get methods
 					//therefore, this is needed to see their special attributes.
-					foreach (dynamic attrib in ov.GetType().GetCustomAttributes(true))
-						if (attrib is IComTransformClass)
-							(attrib as IComTransformClass).TransformStep(ov.GetValue(target, null), target);
+					object value = ov.GetValue(target, null);
+					if (value != null)
+						foreach (dynamic attrib in value.GetType().GetCustomAttributes(true))
+							if (attrib is IComTransformClass)
+								(attrib as IComTransformClass).TransformStep(value, target);
 				}
 			}
 		}
