@@ -178,7 +178,7 @@ namespace RALROZA.Communication
             return null;
         }
 
-        public static async void NewCommunicationErrorResponse(StatusCode status, int protocolId, Stream response)
+        public static void NewCommunicationErrorResponse(StatusCode status, int protocolId, Stream response)
         {
             WireResponse outer = new WireResponse()
             {
@@ -194,11 +194,11 @@ namespace RALROZA.Communication
             using (MemoryStream ms2 = new MemoryStream())
             {
                 ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                await response.WriteAsync(ms2.ToArray());
+                response.Write(ms2.ToArray());
             }
         }
 
-        public static async void NewRequestDeviceIdResponse(StatusCode status, int protocolId, System.Guid deviceId, Stream response)
+        public static void NewRequestDeviceIdResponse(StatusCode status, int protocolId, System.Guid deviceId, Stream response)
         {
 
             using (MemoryStream ms = new MemoryStream())
@@ -218,14 +218,14 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
 
 
         }
 
-        public static async void NewLoginResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewLoginResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -241,12 +241,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewProviderLoginResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response, IEnumerable<IPermission> userPermissions)
+        public static void NewProviderLoginResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response, IEnumerable<IPermission> userPermissions)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -262,12 +262,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewIImpersonateAccountResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response, string username, string salted)
+        public static void NewIImpersonateAccountResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response, string username, string salted)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -283,12 +283,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewSsoLoginResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response, IEnumerable<IPermission> userPermissions)
+        public static void NewSsoLoginResponse(StatusCode status, int protocolId, Guid sessionRef, Guid userRef, long notification, UserSessionStatusValues sessionInfo, Stream response, IEnumerable<IPermission> userPermissions)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -304,12 +304,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutHashResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutHashResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -325,12 +325,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestPutTitleResponse(StatusCode status, int protocolId,
+        public static void NewRequestPutTitleResponse(StatusCode status, int protocolId,
             Guid sessionRef, Guid titleRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -347,12 +347,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestTitlesResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<Common.IPublisherInfo> publishers, long notification, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestTitlesResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<Common.IPublisherInfo> publishers, long notification, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -368,13 +368,13 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
 
         }
 
-        public static async void NewRequestBookResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, byte[] bookShell, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestBookResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, byte[] bookShell, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -390,12 +390,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutTableShellsResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutTableShellsResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -410,12 +410,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewTransactionDetailsResponse(StatusCode status, int protocolId, Guid userRef, string masterCode, string productCode, string userName, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewTransactionDetailsResponse(StatusCode status, int protocolId, Guid userRef, string masterCode, string productCode, string userName, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -431,12 +431,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewTransactionRefResponse(StatusCode status, int protocolId, Guid transactionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewTransactionRefResponse(StatusCode status, int protocolId, Guid transactionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -452,12 +452,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestPreUserResponse(StatusCode status, int protocolId, Guid sessionRef, Guid preUserRef, string userName, string password, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestPreUserResponse(StatusCode status, int protocolId, Guid sessionRef, Guid preUserRef, string userName, string password, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -473,12 +473,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutAppReceiptResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<IReceiptError> receiptErrors, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutAppReceiptResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<IReceiptError> receiptErrors, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -494,12 +494,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutPurchaseIntentResponse(StatusCode status, int protocolId, Guid sessionRef, Guid publisherRef, int storeId, string productCode, Guid transactionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutPurchaseIntentResponse(StatusCode status, int protocolId, Guid sessionRef, Guid publisherRef, int storeId, string productCode, Guid transactionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -515,12 +515,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutPurchaseConfirmResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutPurchaseConfirmResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -536,12 +536,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutCancelIntentResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutCancelIntentResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -557,12 +557,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestProductsResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<IProductInfo> products, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestProductsResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<IProductInfo> products, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -578,12 +578,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestSubscribedResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<ISubscribedPublisherInfo> availableTitles, long notification, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response, IPaidSubscriptionDefinition userPlan)
+        public static void NewRequestSubscribedResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<ISubscribedPublisherInfo> availableTitles, long notification, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response, IPaidSubscriptionDefinition userPlan)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -599,12 +599,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestPublisherTitlesResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<ISubscribedPublisherInfo> availableTitles, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestPublisherTitlesResponse(StatusCode status, int protocolId, Guid sessionRef, IEnumerable<ISubscribedPublisherInfo> availableTitles, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -620,12 +620,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestSplashResponse(StatusCode status, int protocolId, Guid sessionRef, byte[] splashpagePortrait, byte[] splashpageLandscape, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestSplashResponse(StatusCode status, int protocolId, Guid sessionRef, byte[] splashpagePortrait, byte[] splashpageLandscape, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -641,12 +641,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutPurchaseResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutPurchaseResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -662,12 +662,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestFileResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, int selector, string phrase, UserSessionStatusValues sessionInfo, Stream response, string filepath)
+        public static void NewRequestFileResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, int selector, string phrase, UserSessionStatusValues sessionInfo, Stream response, string filepath)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -688,12 +688,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestChunkResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef,
+        public static void NewRequestChunkResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef,
             int startRange, int endRange, TableRef tableId, IEnumerable<ICorrelatedIds> rows, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -713,12 +713,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutChunkResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef,
+        public static void NewPutChunkResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef,
             int startRange, int endRange, TableRef tableId, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -736,12 +736,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestRowsResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef,
+        public static void NewRequestRowsResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef,
             TableRef tableId, IEnumerable<ICorrelatedIds> rows, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -760,12 +760,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestTestResponse(StatusCode status, int protocolId, Guid sessionRef, byte[] buffer, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestTestResponse(StatusCode status, int protocolId, Guid sessionRef, byte[] buffer, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -781,12 +781,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutPanResponse(StatusCode status, int protocolId,
+        public static void NewPutPanResponse(StatusCode status, int protocolId,
             Guid sessionRef, Guid titleRef, TableRef tableIds, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -803,12 +803,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestPanResponse(StatusCode status, int protocolId, Guid sessionRef, Guid titleRef, TableRef tableIds, byte[] data, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestPanResponse(StatusCode status, int protocolId, Guid sessionRef, Guid titleRef, TableRef tableIds, byte[] data, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -824,12 +824,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewBuildShellResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewBuildShellResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -844,12 +844,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutVersionResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutVersionResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -865,12 +865,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutUpdateResponse(StatusCode status, int protocolId, Guid sessionRef, Guid startingVersionRef, Guid resultingVersionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutUpdateResponse(StatusCode status, int protocolId, Guid sessionRef, Guid startingVersionRef, Guid resultingVersionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -886,12 +886,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestUpdateResponse(StatusCode status, int protocolId, Guid sessionRef, Guid startingVersionRef, Guid resultingVersionRef, IEnumerable<byte[]> instructionSet, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestUpdateResponse(StatusCode status, int protocolId, Guid sessionRef, Guid startingVersionRef, Guid resultingVersionRef, IEnumerable<byte[]> instructionSet, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -907,12 +907,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestAccessResponse(StatusCode status, int protocolId, Guid sessionRef, Guid titleRef, Guid versionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewRequestAccessResponse(StatusCode status, int protocolId, Guid sessionRef, Guid titleRef, Guid versionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -928,12 +928,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestCheckAccessResponse(StatusCode status, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestCheckAccessResponse(StatusCode status, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -949,12 +949,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutActivityResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutActivityResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -970,12 +970,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutLogResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutLogResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -991,12 +991,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutOperationResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewPutOperationResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1012,12 +1012,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutUCUploadResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, DateTime serverTimestamp, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewPutUCUploadResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, DateTime serverTimestamp, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1033,12 +1033,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestUCDownloadResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, DateTime serverTimestamp, IEnumerable<IUCTableRows> newRows, IEnumerable<IUCTableRows> modifiedRows, IEnumerable<IUCTableRows> deletedRows, UserSessionStatusValues sessioninfo, long notification, Stream response)
+        public static void NewRequestUCDownloadResponse(StatusCode status, int protocolId, Guid sessionRef, Guid versionRef, DateTime serverTimestamp, IEnumerable<IUCTableRows> newRows, IEnumerable<IUCTableRows> modifiedRows, IEnumerable<IUCTableRows> deletedRows, UserSessionStatusValues sessioninfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1054,12 +1054,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestMigrationUCDownloadResponse(StatusCode status, int protocolId, Guid sessionRef,
+        public static void NewRequestMigrationUCDownloadResponse(StatusCode status, int protocolId, Guid sessionRef,
             Guid versionRef, IEnumerable<IUCTableRows> newRows, IEnumerable<IUCTableRows> modifiedRows, IEnumerable<IUCTableRows> deletedRows,
             UserSessionStatusValues sessioninfo, long notification, Stream response)
         {
@@ -1078,12 +1078,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewDoUserFormsUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessioninfo, long notification, Stream response)
+        public static void NewDoUserFormsUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessioninfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1099,12 +1099,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewDoUserFormsDownloadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessioninfo, long notification, Stream response, IEnumerable<IUserFormSubmission> submissions, IEnumerable<IUserFormDefinition> definitions, IEnumerable<IUserFormSubmission> rejections)
+        public static void NewDoUserFormsDownloadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessioninfo, long notification, Stream response, IEnumerable<IUserFormSubmission> submissions, IEnumerable<IUserFormDefinition> definitions, IEnumerable<IUserFormSubmission> rejections)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1120,13 +1120,13 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
 
-        public static async void NewDoUserFormAttachmentDownloadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessioninfo, long notification, Stream response, IEnumerable<IUserFormSubmissionAttachment> attachments)
+        public static void NewDoUserFormAttachmentDownloadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessioninfo, long notification, Stream response, IEnumerable<IUserFormSubmissionAttachment> attachments)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1142,12 +1142,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewDoUserFormAttachmentUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewDoUserFormAttachmentUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1163,12 +1163,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewDoUserReadReceiptUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewDoUserReadReceiptUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1184,12 +1184,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewOfflinePackageRegistrationResponse(StatusCode status, int protocolId, string packPassphrase, Guid packTableGuid, long notification, Stream response, UserSessionStatusValues sessionInfo)
+        public static void NewOfflinePackageRegistrationResponse(StatusCode status, int protocolId, string packPassphrase, Guid packTableGuid, long notification, Stream response, UserSessionStatusValues sessionInfo)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1205,12 +1205,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewOfflinePackageRedemptionResponse(StatusCode status, int protocolId, string packPassphrase, long notification, Stream response, UserSessionStatusValues sessionInfo)
+        public static void NewOfflinePackageRedemptionResponse(StatusCode status, int protocolId, string packPassphrase, long notification, Stream response, UserSessionStatusValues sessionInfo)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1226,12 +1226,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewRequestNextNPublisherTitlesResponse(StatusCode status, int protocolId, Guid sessionRef, ISubscribedPublisherInfo pubInfo, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewRequestNextNPublisherTitlesResponse(StatusCode status, int protocolId, Guid sessionRef, ISubscribedPublisherInfo pubInfo, DateTime timestamp, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1247,12 +1247,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewDeleteHistoryResponse(StatusCode status, int protocolId, Guid sessionRef, short sessionStatus, long notification, Stream response)
+        public static void NewDeleteHistoryResponse(StatusCode status, int protocolId, Guid sessionRef, short sessionStatus, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1268,12 +1268,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetLibraryConfigResponse(StatusCode status, LibraryConfigComm libraryConfig, List<LibraryInternationalizationComm> internationalizations, List<AboutInfoComm> aboutInfos, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewGetLibraryConfigResponse(StatusCode status, LibraryConfigComm libraryConfig, List<LibraryInternationalizationComm> internationalizations, List<AboutInfoComm> aboutInfos, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1288,12 +1288,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetUserPermissionsResponse(StatusCode status, int protocolId,
+        public static void NewGetUserPermissionsResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, List<PermissionComm> userPermissions,
             UserSessionStatusValues sessionInfo, Stream response, long notification)
         {
@@ -1311,12 +1311,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewDoGetGlobalNotesForVersionResponse(StatusCode status, int protocolId,
+        public static void NewDoGetGlobalNotesForVersionResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response,
             IEnumerable<IGlobalNote> notes, IEnumerable<IGlobalNoteRange> noteRanges)
         {
@@ -1341,12 +1341,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutGlobalNoteResponse(StatusCode status, int protocolId,
+        public static void NewPutGlobalNoteResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -1368,12 +1368,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetChatTitlesResponse(StatusCode status, List<ChatTitle> chatTitles, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewGetChatTitlesResponse(StatusCode status, List<ChatTitle> chatTitles, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1389,13 +1389,13 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
 
         }
 
-        public static async void NewGetChatTitleStateResponse(StatusCode status, Guid versionRef, ProfessorProcessingState state, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewGetChatTitleStateResponse(StatusCode status, Guid versionRef, ProfessorProcessingState state, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1411,12 +1411,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetChatModelsResponse(StatusCode status, List<ChatModel> chatModels, UserSessionStatusValues sessionInfo, Stream response)
+        public static void NewGetChatModelsResponse(StatusCode status, List<ChatModel> chatModels, UserSessionStatusValues sessionInfo, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1432,13 +1432,13 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
 
         }
 
-        public static async void NewUploadUserBookResponse(StatusCode status, int protocolId,
+        public static void NewUploadUserBookResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response, string bookName, Guid titleRef, Guid versionRef)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -1465,12 +1465,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewProcessDeleteUserTitleResponse(StatusCode status, int protocolId,
+        public static void NewProcessDeleteUserTitleResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -1495,13 +1495,13 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
 
-        public static async void NewGetProcessingUserTitlesResponse(StatusCode status, int protocolId,
+        public static void NewGetProcessingUserTitlesResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response, List<IUserUploadedTitle> processingTitles)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -1526,12 +1526,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPostProcessBookResponse(StatusCode status, int protocolId,
+        public static void NewPostProcessBookResponse(StatusCode status, int protocolId,
             Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -1553,12 +1553,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetAnnouncementsResponse(StatusCode status, IEnumerable<IAnnouncement> announcements, IEnumerable<IAnnouncement> rejections, IEnumerable<IAnnouncementComment> comments, Dictionary<Guid, IEnumerable<ITag>> tags, int protocolId, Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewGetAnnouncementsResponse(StatusCode status, IEnumerable<IAnnouncement> announcements, IEnumerable<IAnnouncement> rejections, IEnumerable<IAnnouncementComment> comments, Dictionary<Guid, IEnumerable<ITag>> tags, int protocolId, Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1574,12 +1574,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetAnnouncementScoresResponse(StatusCode status, Dictionary<Guid, int> scores, int protocolId, Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewGetAnnouncementScoresResponse(StatusCode status, Dictionary<Guid, int> scores, int protocolId, Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1595,12 +1595,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewGetAnnouncementAttachmentsResponse(StatusCode status, IEnumerable<IAnnouncementAttachment> attachments, int protocolId, Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewGetAnnouncementAttachmentsResponse(StatusCode status, IEnumerable<IAnnouncementAttachment> attachments, int protocolId, Guid userSessionTableGuid, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1616,12 +1616,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewAnnouncementReadReceiptUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewAnnouncementReadReceiptUploadResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1637,12 +1637,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewAnnouncementCommentUploadResponse(StatusCode status, int protocolId, Guid sessionRef,
+        public static void NewAnnouncementCommentUploadResponse(StatusCode status, int protocolId, Guid sessionRef,
             UserSessionStatusValues sessionInfo, long notification, IAnnouncementComment comment, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
@@ -1660,12 +1660,12 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
 
-        public static async void NewPutAnnouncementRatingResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
+        public static void NewPutAnnouncementRatingResponse(StatusCode status, int protocolId, Guid sessionRef, UserSessionStatusValues sessionInfo, long notification, Stream response)
         {
             using (MemoryStream ms = new MemoryStream())
             {
@@ -1681,7 +1681,7 @@ namespace RALROZA.Communication
                 using (MemoryStream ms2 = new MemoryStream())
                 {
                     ProtoBuf.Serializer.NonGeneric.Serialize(ms2, outer);
-                    await response.WriteAsync(ms2.ToArray());
+                    response.Write(ms2.ToArray());
                 }
             }
         }
