@@ -6,6 +6,7 @@ namespace RALROZA.Common
 	public interface IHeaderData : IIntValuePairData
 	{
 		int Parent { get; }
+		int Document { get; }
 		int ChildCount { get; }
 	}
 }

@@ -17,6 +17,7 @@ public class HeaderData : IntValuePairData, IHeaderData
 	public HeaderData(IHeaderData data) : base(data)
 	{
 		Parent = data.Parent;
+		Document = data.Document;
 		ChildCount = data.ChildCount;
 	}
 
