@@ -19,7 +19,7 @@ namespace RALROZA.Communication
         {
             this.Status = loginResponse.Status;
             this.SessionRef = loginResponse.SessionRef;
-            this.Status = loginResponse.Status;
+            this.ProtocolId = loginResponse.ProtocolId;
             this.UserRef = loginResponse.UserRef;
             this.Notification = loginResponse.Notification;
         }
