@@ -83,9 +83,10 @@ namespace RALROZA.Communication
                 HttpWebRequest request = WebRequest.Create(ServerConnectionString) as HttpWebRequest;
                 request.ReadWriteTimeout = 30000;
                 request.Method = "POST";
-                Stream requestStream = request.GetRequestStream();
-                requestStream.Write(str.ToArray(), 0, (int)str.Length);
-                requestStream.Close();
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(str.ToArray(), 0, (int)str.Length);
+                }
 
                 return request.GetResponse() as HttpWebResponse;
             }
