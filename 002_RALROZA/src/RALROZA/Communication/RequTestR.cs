@@ -15,7 +15,7 @@ namespace RALROZA.Communication
         {
           Status = status;
           ProtocolId = protocolId;
-          SessionRef = Guid.Empty;
+          SessionRef = sessionRef;
           Data = data;
         }
         
