@@ -23,6 +23,7 @@ namespace RALROZA.Communication
 			Name = pubInfo.Name;
 			PublisherRef = pubInfo.PublisherRef;
 			Titles = pubInfo.Titles;
+			TotalTitles = pubInfo.TotalTitles;
 			UserUploadedTitles = pubInfo.UserUploadedTitles;
 			UserUploadedTitleInfos = pubInfo.UserUploadedTitleInfos;
 		}
