@@ -25,7 +25,7 @@ namespace RALROZA.Communication
 		public List<TitleUse> _Activity { get; set; }
 		public IEnumerable<ITitleUse> Activity
 		{
-			get { return _Activity.OfType<ITitleUse>(); }
+			get { return (_Activity ?? new List<TitleUse>()).OfType<ITitleUse>(); }
 			// A null value gives an empty list. Items that are not TitleUse are dropped rather
 			// than copied.
 			set 
