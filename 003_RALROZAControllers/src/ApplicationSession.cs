@@ -34,8 +34,8 @@ namespace RALROZA.Controllers
 
         public LibrarySession GetLibrarySession(Guid sessionId)
         {
-            if (LoggedInSessions.ContainsKey(sessionId))
-                return LoggedInSessions[sessionId];
+            if (LoggedInSessions.TryGetValue(sessionId, out LibrarySession session))
+                return session;
 
             return null;
         }
