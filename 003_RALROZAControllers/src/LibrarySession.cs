@@ -162,7 +162,7 @@ namespace RALROZA.Controllers
         {
             if (ActiveDownloads.TryGetValue(versionId, out var t))
             {
-                while (!ActiveDownloads.TryRemove(t.Item1.VersionId, out _)) ;
+                ActiveDownloads.TryRemove(versionId, out _);
             }
         }
 
