@@ -69,10 +69,10 @@ namespace RALROZA.Controllers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
 
-                Service.Log.Error("Already listening..");
+                Service.Log.Error($"Router server failed to listen on port {Port}: {e}");
             }
         }
 
