@@ -53,7 +53,7 @@ public class Socket : ISocket
 
     public Socket()
     {
-
+        this.pendingResponses = new Queue<ISocketResponse>();
     }
 
     private SocketResponse CreateResponse()
@@ -86,7 +86,10 @@ public class Socket : ISocket
 
     public void ClearPending()
     {
-        pendingResponses.Clear();
+        lock (pendingResponses)
+        {
+            pendingResponses.Clear();
+        }
     }
 
     public void SendError(String message, Status status)
@@ -117,7 +120,12 @@ public class Socket : ISocket
         this.IsDisconnected = true;
 
         FireDisconnected();
-        if (this.pendingResponses.Count == 0)
+        bool isEmpty;
+        lock (pendingResponses)
+        {
+            isEmpty = this.pendingResponses.Count == 0;
+        }
+        if (isEmpty)
         {
             FireCompleted();
         }
@@ -129,12 +137,15 @@ public class Socket : ISocket
     /// </summary>
     private void AddPending(ISocketResponse response)
     {
-        pendingResponses.Enqueue(response);
-
-        while (pendingResponses.Count > this.maxPending)
+        lock (pendingResponses)
         {
-            ISocketResponse temp;
-            pendingResponses.TryDequeue(out temp);
+            pendingResponses.Enqueue(response);
+
+            while (pendingResponses.Count > this.maxPending)
+            {
+                ISocketResponse temp;
+                pendingResponses.TryDequeue(out temp);
+            }
         }
     }
 
@@ -146,7 +157,13 @@ public class Socket : ISocket
     {
         this.LastActivity = DateTime.UtcNow;
 
-        if (pendingResponses.Count == 0)
+        bool wasEmpty;
+        lock (pendingResponses)
+        {
+            wasEmpty = pendingResponses.Count == 0;
+        }
+
+        if (wasEmpty)
         {
             if (IsDisconnected)
             {
@@ -157,9 +174,14 @@ public class Socket : ISocket
         }
 
         ISocketResponse pending;
-        pendingResponses.TryDequeue(out pending);
+        bool drained;
+        lock (pendingResponses)
+        {
+            pendingResponses.TryDequeue(out pending);
+            drained = pendingResponses.Count == 0;
+        }
 
-        if (IsDisconnected && pendingResponses.Count == 0)
+        if (IsDisconnected && drained)
         {
             FireCompleted();
         }
