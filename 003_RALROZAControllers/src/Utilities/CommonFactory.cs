@@ -44,7 +44,7 @@ namespace RALROZA.Controllers.Utilities {
 						&& ReaderApplication.Current.BuildConfiguration != Common.SettingsTarget.consoleunhardened) {
 						throw new Exception("Could not fetch key from SecureStorage. The keychain could not be reached.");
 					}
-					ps = Encoding.UTF8.GetBytes(key);
+					ps = Encoding.UTF8.GetBytes(key ?? string.Empty);
 				}
 					if(user == null) {
 						
