@@ -144,7 +144,7 @@ namespace RALROZA.Controllers.ViewHandlers
 		[ViewRoute("actions/linkNavigation/create", AuthorizationLevel.Lead, AuthorizationLevel.Lead)]
 		public Response AddLinkNavigation(Request<DTO.ActionItem.ActionAddLinkNavigation> request)
 		{
-			if (!Book.MetaContent.EveryDoc.Contains(request.Data.HeadId))
+			if (Book.MetaContent == null || !Book.MetaContent.EveryDoc.Contains(request.Data.HeadId))
 			{
 				var exception = new Exception("The history item was invalid!");
 				Log.Error(exception);
