@@ -46,7 +46,7 @@ namespace RALROZA.Controllers.ViewHandlers
 			}
 			catch (Exception ex)
 			{
-				var exception = new Exception("The annotation item could not be fetched. The ID may be invalid!");
+				var exception = new Exception("The annotation item could not be updated.", ex);
 				RALROZA.Interfaces.Service.Log.Error(exception);
 				return request.ErrorResponse(exception);
 			}
