@@ -104,6 +104,10 @@ public class ApplicationTests(App app)
         var steps = app.SocketToEnd(socketId, TimeSpan.FromSeconds(30)).Where(m => m["Data"] is JObject).ToList();
         Assert.Equal(5, steps.Count);
         Assert.Equal("The offline package has been installed.", (string)steps[^1]["Data"]["Message"]);
+        // With a wrong password the install fails, and the client's socket still ends.
+        string failedSocketId = Guid.NewGuid().ToString();
+        Assert.Equal(500, (int)app.Send("application/installOfflinePackage", new { packagePath = package, password = "wrong-pass-16ch", brandKey = App.Brand, socketId = failedSocketId })["Status"]);
+        app.SocketToEnd(failedSocketId, TimeSpan.FromSeconds(10));
 
         var libraries = (JArray)Ok(app.Send("application/initialize", new { width = 1080, height = 1920 }))["Data"]["Libraries"];
         var library = libraries.Single(l => (string)l["Login"]?["Username"] == user);

@@ -72,49 +72,57 @@ namespace RALROZA.Controllers.ViewHandlers
                 Message = OFFLINE_PACKAGE_INSTALLATION_DECRYPTION
             });
 
-            Crypto.Decrypt(data.PackagePath, encZipPath, data.Password);
-
-            RALROZA.Communication.OfflinePackage offlinePackage;
-            using (ZipArchive archive = ZipFile.OpenRead(encZipPath))
+            try
             {
+                Crypto.Decrypt(data.PackagePath, encZipPath, data.Password);
+
+                RALROZA.Communication.OfflinePackage offlinePackage;
+                using (ZipArchive archive = ZipFile.OpenRead(encZipPath))
+                {
+                    progress.Report(new OfflinePackageInstallationPayload()
+                    {
+                        Message = String.Format(OFFLINE_PACKAGE_INSTALLATION_EXTRACTION, extractedPath)
+                    });
+                    archive.ExtractToDirectory(extractedPath);
+
+                    using (var pkgFs = File.OpenRead(Directory.EnumerateFiles(extractedPath, "*.rtpm").Single()))
+                    {
+                        offlinePackage = ProtoBuf.Serializer.Deserialize<RALROZA.Communication.OfflinePackage>(pkgFs);
+                    }
+                }
+
+                IUser user = eosConfig.GetUser(offlinePackage.UserPackage.UserName, offlinePackage.UserPackage.UserRef, offlinePackage.UserPackage.SessionRef, offlinePackage.UserPackage.SaltedValue == null ? "" : offlinePackage.UserPackage.SaltedValue, true, false, false, data.BrandKey, AppSession.DeviceId, false, true);
+                eosConfig.Initialize(user);
+                AuthorizedSession = AppSession.GetLibrarySession(AppSession.CreateLibrarySession(user));
+
+                ActiveBrand = App.InstalledLibraryConfigurations.FirstOrDefault(x => x.BrandKey == data.BrandKey);
+                AuthorizedSession.SetConfig(ActiveBrand);
+
+                BookPool bookPool = new BookPool(ReaderApplication.Current.PlatformFactory.CreateFileManager(AuthorizedSession.LibraryPath));
+                Presenter = new LoginPresenter(eosConfig, SyncManager);
                 progress.Report(new OfflinePackageInstallationPayload()
                 {
-                    Message = String.Format(OFFLINE_PACKAGE_INSTALLATION_EXTRACTION, extractedPath)
+                    Message = OFFLINE_PACKAGE_INSTALLATION_INSTALL
                 });
-                archive.ExtractToDirectory(extractedPath);
 
-                using (var pkgFs = File.OpenRead(Directory.EnumerateFiles(extractedPath, "*.rtpm").Single()))
+                Presenter.InstallOfflinePackage(offlinePackage, encZipPath, AuthorizedSession.User, bookPool, !(ReaderApplication.Current.Platform == Platform.IOS), out result);
+                progress.Report(new OfflinePackageInstallationPayload()
                 {
-                    offlinePackage = ProtoBuf.Serializer.Deserialize<RALROZA.Communication.OfflinePackage>(pkgFs);
-                }
+                    Message = OFFLINE_PACKAGE_INSTALLATION_CLEANUP
+                });
+                File.Delete(encZipPath);
+                Directory.Delete(extractedPath, true);
+                progress.Report(new OfflinePackageInstallationPayload()
+                {
+                    Message = OFFLINE_PACKAGE_INSTALLATION_COMPLETE
+                });
             }
-
-            IUser user = eosConfig.GetUser(offlinePackage.UserPackage.UserName, offlinePackage.UserPackage.UserRef, offlinePackage.UserPackage.SessionRef, offlinePackage.UserPackage.SaltedValue == null ? "" : offlinePackage.UserPackage.SaltedValue, true, false, false, data.BrandKey, AppSession.DeviceId, false, true);
-            eosConfig.Initialize(user);
-            AuthorizedSession = AppSession.GetLibrarySession(AppSession.CreateLibrarySession(user));
-
-            ActiveBrand = App.InstalledLibraryConfigurations.FirstOrDefault(x => x.BrandKey == data.BrandKey);
-            AuthorizedSession.SetConfig(ActiveBrand);
-
-            BookPool bookPool = new BookPool(ReaderApplication.Current.PlatformFactory.CreateFileManager(AuthorizedSession.LibraryPath));
-            Presenter = new LoginPresenter(eosConfig, SyncManager);
-            progress.Report(new OfflinePackageInstallationPayload()
+            finally
             {
-                Message = OFFLINE_PACKAGE_INSTALLATION_INSTALL
-            });
-
-            Presenter.InstallOfflinePackage(offlinePackage, encZipPath, AuthorizedSession.User, bookPool, !(ReaderApplication.Current.Platform == Platform.IOS), out result);
-            progress.Report(new OfflinePackageInstallationPayload()
-            {
-                Message = OFFLINE_PACKAGE_INSTALLATION_CLEANUP
-            });
-            File.Delete(encZipPath);
-            Directory.Delete(extractedPath, true);
-            progress.Report(new OfflinePackageInstallationPayload()
-            {
-                Message = OFFLINE_PACKAGE_INSTALLATION_COMPLETE
-            });
-            eosSocket.Disconnect();
+                if (File.Exists(encZipPath)) File.Delete(encZipPath);
+                if (Directory.Exists(extractedPath)) Directory.Delete(extractedPath, true);
+                eosSocket.Disconnect();
+            }
 
             response.Status = result;
             #endregion
@@ -405,7 +413,10 @@ namespace RALROZA.Controllers.ViewHandlers
                             while (AppSession.LoggedInSessions[sessionRedirect].ActiveDownloads.ContainsKey(download.Key))
                             {
                                 await Task.Delay(750);
-                                progress.Report(AppSession.LoggedInSessions[sessionRedirect].ActiveDownloads[download.Key].Item1);
+                                if (AppSession.LoggedInSessions[sessionRedirect].ActiveDownloads.TryGetValue(download.Key, out var activeDownload))
+                                {
+                                    progress.Report(activeDownload.Item1);
+                                }
                             }
 
                             socket.Disconnect();
