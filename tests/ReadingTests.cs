@@ -78,6 +78,10 @@ public class ReadingTests(App app)
         JObject range = app.Send("content/navigate", new { Type = "Range", HeadId = 2, NavigationRange = new { StartHeadId = 2, StartTermIndex = 2, EndHeadId = 2, EndTermIndex = 4 } }, session, Book);
         Assert.Equal(".LINK", (string)range["Data"]["Selector"]);
         Assert.Contains("LINK", (string)range["Data"]["Nodes"].First(n => (int)n["HeadId"] == 2)["Content"]);
+        // A link from The Storm into The Logbook: each chapter comes once, The Logbook with its words marked.
+        JObject across = app.Send("content/navigate", new { Type = "Range", HeadId = 2, NavigationRange = new { StartHeadId = 2, StartTermIndex = 2, EndHeadId = 3, EndTermIndex = 3 } }, session, Book);
+        Assert.Equal(new[] { 1, 2, 3 }, Heads(across["Data"]["Nodes"]));
+        Assert.Contains("LINK", (string)across["Data"]["Nodes"][2]["Content"]);
 
         // A note on The Logbook: navigating to it opens its head.
         int type = (int)app.Send("annotationTypes/create", new { Name = "Marked", Colour = "#ffcc00" }, session, Book)["Data"]["AnnotationType"]["Id"];

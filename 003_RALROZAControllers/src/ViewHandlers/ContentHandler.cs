@@ -333,7 +333,7 @@ namespace RALROZA.Controllers.ViewHandlers
             {
                 var prepend = Presenter.GetPreviousDocuments(newDoc.SpineId, 20, AuthorizedSession.CanManageContentReview(AuthorizedSession.DefaultPublisher)).Select(X => Presenter.CreateContentSegment(X) as ContentSegment).ToList();
                 prepend.Reverse();
-                var append = Presenter.GetNextDocuments(newDoc.SpineId, 20, AuthorizedSession.CanManageContentReview(AuthorizedSession.DefaultPublisher), null).Select(X => Presenter.CreateContentSegment(X) as ContentSegment).ToList();
+                var append = Presenter.GetNextDocuments(newDoc.SpineId, 20 + ranges.Count() - 1, AuthorizedSession.CanManageContentReview(AuthorizedSession.DefaultPublisher), null).Skip(ranges.Count() - 1).Select(X => Presenter.CreateContentSegment(X) as ContentSegment).ToList();
                 nodes.AddRange(prepend);
                 nodes.Add(newContent);
                 var middle = Presenter.GetNextDocuments(newDoc.SpineId, ranges.Count() - 1, AuthorizedSession.CanManageContentReview(AuthorizedSession.DefaultPublisher), ranges).Select(X => Presenter.CreateContentSegment(X) as ContentSegment).ToList();
