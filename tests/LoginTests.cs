@@ -21,12 +21,13 @@ public class LoginTests(App app)
     }
 
     /// <summary>
-    /// The server refuses a wrong password or an unknown (empty) user name; without a password the app asks no
-    /// server and answers NoUserName, which the page gets as Unsuccessful. None of them opens a session.
+    /// The server refuses a wrong or an empty password; without a user name the app asks no server and answers
+    /// NoUserName, which the page gets as Unsuccessful. None of them opens a session.
     /// </summary>
     [Theory]
     [InlineData("alice", "wrong", LoginResult.InvalidCredentials)]
-    [InlineData("", "alice-pass", LoginResult.InvalidCredentials)]
+    [InlineData("alice", "", LoginResult.InvalidCredentials)]
+    [InlineData("", "alice-pass", LoginResult.Unsuccessful)]
     [InlineData("", "", LoginResult.Unsuccessful)]
     public void BadCredentialsAreRefused(string user, string password, LoginResult expected)
     {

@@ -68,7 +68,7 @@ namespace RALROZA.Controllers.ViewHandlers
                                         ReaderApplication.Current.AppBranding.ShortAppVersion,
                                         out user);
                 } 
-                else if (string.IsNullOrWhiteSpace(data.Password))
+                else if (string.IsNullOrWhiteSpace(data.Username))
                 {
                     status = StatusCode.NoUserName;
                 }
