@@ -114,6 +114,8 @@ public class SearchTests(App app)
         JObject answer = app.Send("search/getSuggestions", new { CommunicationIndex = 7, Query = "storm lig", IncludeCommunity = true }, session, book);
         Assert.Equal(7, (int)answer["Data"]["CommunicationIndex"]);
         Assert.Equal(new[] { "light", "lighthouse" }, answer["Data"]["Suggestions"].Select(s => (string)s));
+        // Without a query the suggestions fail, and the page gets the error.
+        Assert.Equal(500, (int)app.Send("search/getSuggestions", new { CommunicationIndex = 8, IncludeCommunity = true }, session, book)["Status"]);
     }
 
     [Fact]

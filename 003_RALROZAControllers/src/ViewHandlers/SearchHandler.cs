@@ -52,8 +52,12 @@ namespace RALROZA.Controllers.ViewHandlers {
 								if(ae2.Message.Contains("The search was not of a valid type or format.")) {
 									queryToUse = data.Query;
 									socketResponse.Results = Presenter.EngineDoSearch(data.Filter ?? new List<int>(), queryToUse, token);
+								} else {
+									throw;
 								}
 							}
+						} else {
+							throw;
 						}
 					}
 					socketResponse.TocResults = Presenter.GetTocHitResults();
@@ -101,7 +105,7 @@ namespace RALROZA.Controllers.ViewHandlers {
 				response.CommunicationIndex = data.CommunicationIndex;
 			} catch(Exception t) {
 				Log.Error("Failed to get suggestions.", t);
-				request.ErrorResponse(t);
+				return request.ErrorResponse(t);
 			}
 
 			return request.Response(response);
