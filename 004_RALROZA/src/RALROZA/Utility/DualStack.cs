@@ -114,7 +114,7 @@ namespace RALROZA.Utility
             {
                 foreach (var i in this.forwardStack)
                 {
-                    items.Add(i);
+                    items.Insert(0, i);
                 }
             }
 
