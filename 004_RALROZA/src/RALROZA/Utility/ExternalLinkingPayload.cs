@@ -201,7 +201,9 @@ namespace RALROZA.Utility
 
                 if (reParse)
                 {
-                    RawURL = rawUrlString.Replace(linkingUrlPrefix, "prolibro-" + PayloadDict[ExternalLinkingSection.BRAND] + "://");
+                    RawURL = string.IsNullOrEmpty(linkingUrlPrefix)
+                        ? "prolibro-" + PayloadDict[ExternalLinkingSection.BRAND] + "://" + rawUrlString
+                        : rawUrlString.Replace(linkingUrlPrefix, "prolibro-" + PayloadDict[ExternalLinkingSection.BRAND] + "://");
                     PayloadDict = new Dictionary<ExternalLinkingSection, string>();
                     FormattedURI = new Uri(RawURL);
                     ParseURL(linkingUrlPrefix);
@@ -321,7 +323,7 @@ namespace RALROZA.Utility
                     }
                     else if (!SupportedActions.Contains(parts[3].ToLower()))
                     {
-                        ParseError = ExternalLinkingError.INVALID_VERSION;
+                        ParseError = ExternalLinkingError.INVALID_ACTION;
                     }
                     else
                     {
@@ -475,8 +477,11 @@ namespace RALROZA.Utility
         {
             try
             {
-                WebClient wc = new WebClient();
-                JObject requestObject = Newtonsoft.Json.Linq.JObject.Parse(wc.DownloadString(prefixURL + TITLE_CHECK_PART + brand + "/" + titleRef.ToString()));
+                JObject requestObject;
+                using (WebClient wc = new WebClient())
+                {
+                    requestObject = Newtonsoft.Json.Linq.JObject.Parse(wc.DownloadString(prefixURL + TITLE_CHECK_PART + brand + "/" + titleRef.ToString()));
+                }
 
                 //title was found, so need to redirect, return the rediret URL
                 if (requestObject.ContainsKey("url"))
