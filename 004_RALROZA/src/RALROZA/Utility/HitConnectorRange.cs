@@ -63,7 +63,13 @@ namespace RALROZA.Utility
 
         public override object Clone()
         {
-            return new HitConnectorRange(ItemId, Start.Clone(), End.Clone(), ConnectorType);
+            return new HitConnectorRange(ItemId, Start.Clone(), End.Clone(), ConnectorType)
+            {
+                HitCount = HitCount,
+                ItemLength = ItemLength,
+                SubmissionLength = SubmissionLength,
+                SubmissionId = SubmissionId
+            };
         }
     }
 }
