@@ -35,13 +35,25 @@ namespace RALROZA.Utility
         public bool IsEqualTo(NavigationRequest other)
         {
             return (other != null &&
-                    (HeadId == other.HeadId &&
+                    (Type == other.Type &&
+                        HeadId == other.HeadId &&
                         AnnoId == other.AnnoId &&
                         HitDirection == other.HitDirection &&
                         FavId == other.FavId &&
                         RelativeOffset == other.RelativeOffset &&
-                        ContentSelector == other.ContentSelector
+                        ContentSelector == other.ContentSelector &&
+                        RangesEqual(NavigationRange, other.NavigationRange)
                     ));
+        }
+
+        private static bool RangesEqual(NavigationRange a, NavigationRange b)
+        {
+            if (a == null || b == null)
+                return ReferenceEquals(a, b);
+            return a.StartHeadId == b.StartHeadId &&
+                   a.StartTermIndex == b.StartTermIndex &&
+                   a.EndHeadId == b.EndHeadId &&
+                   a.EndTermIndex == b.EndTermIndex;
         }
 
         public static NavigationRequest ToHeader(int headId)
