@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -78,7 +79,11 @@ namespace RALROZA.Utility
 
             // Grab the modified text and the cut index
             string modifiedText = sb.ToString();
-            cutIndex = (modifiedText.Length - 4) + delta;
+            if (delta <= 0 || count < 3)
+            {
+                return locationText;
+            }
+            cutIndex = Math.Min(modifiedText.Length + delta, locationText.Length);
 
             // Build the final string
             string finalText = modifiedText + locationText.Substring(cutIndex, locationText.Length - cutIndex);
