@@ -28,11 +28,24 @@ public class EnumDictionaryConverter : JsonConverter
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
-        var jobj = JObject.Load(reader);
+        var token = JToken.Load(reader);
         var input = existingValue as List<KeyValuePair<ExternalLinkingSection, string>> ?? new List<KeyValuePair<ExternalLinkingSection, string>>();
+        if (token is JArray array)
+        {
+            foreach (var item in array)
+            {
+                input.Add(new KeyValuePair<ExternalLinkingSection, string>((ExternalLinkingSection)(int)item["key"], (string)item["value"]));
+            }
+            return input.ToDictionary(x => x.Key, x => x.Value);
+        }
+        var jobj = (JObject)token;
         foreach (var l in Enum.GetValues(typeof(ExternalLinkingSection)).Cast<ExternalLinkingSection>())
         {
-            input.Add(new KeyValuePair<ExternalLinkingSection, string>(l, jobj[((int)l).ToString()].ToString()));
+            var entry = jobj[((int)l).ToString()];
+            if (entry != null)
+            {
+                input.Add(new KeyValuePair<ExternalLinkingSection, string>(l, entry.ToString()));
+            }
         }
         return input.ToDictionary(x => x.Key, x => x.Value);
     }
