@@ -411,6 +411,7 @@ namespace RALROZA.Search.Implementation
                         {
                             target[rangeGroup].Add(contentSegment, new());
                         }
+                        if (target[rangeGroup][contentSegment] == null) target[rangeGroup][contentSegment] = new();
                         target[rangeGroup][contentSegment].Add(range);
                     }
                 }
@@ -569,7 +570,7 @@ namespace RALROZA.Search.Implementation
         {
             return new ComplexToken(queryTokens, ParseState)
             {
-                RangesByRangeGroupingThenHeaders = RangesByRangeGroupingThenHeaders.ToDictionary(X => X.Key, X => X.Value.ToDictionary(Z => Z.Key, Z => Z.Value.Select(X => ((ICloneable)X).Clone()).OfType<IHitConnectorRange>().ToList())),
+                RangesByRangeGroupingThenHeaders = RangesByRangeGroupingThenHeaders.ToDictionary(X => X.Key, X => X.Value.ToDictionary(Z => Z.Key, Z => Z.Value?.Select(X => ((ICloneable)X).Clone()).OfType<IHitConnectorRange>().ToList())),
                 RelatedTermsForRangeGrouping = RelatedTermsForRangeGrouping.ToDictionary(X => X.Key, X => X.Value.ToDictionary(Z => Z.Key, Z => Z.Value)),
                 ScoreDataByHeader = ScoreDataByHeader.ToDictionary(X => X.Key, X => (X.Value.Clone()) as IScoreData),
                 Terms = new HashSet<int>(Terms),
