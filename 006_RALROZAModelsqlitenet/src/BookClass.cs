@@ -76,6 +76,7 @@ namespace RALROZA.Model.sqlitenet
             // again against the now missing file.
             if (userContentSqLiteConnection == null)
             {
+                this.DisposeBook();
                 throw new DatabaseCorruptedException("Could not load user content database.");
             }
 
@@ -87,11 +88,22 @@ namespace RALROZA.Model.sqlitenet
                 this.MetaUserContent,this.Content, logManager);
 
             //Community loading.
-            SQLiteConnection communitySqLiteConnection = SqliteHelper.CreateConnection(communityPath, communityKey + "Community");
-            // The community database uses communityKey with Community appended rather than the
-            // book key. BookClassFactory passes the title GUID text as communityKey, so every
-            // version of a title shares one community key.
-            this.Community = new Community.Community(communitySqLiteConnection, this.MetaContent,this.Content, logManager);
+            SQLiteConnection communitySqLiteConnection = null;
+            try
+            {
+                communitySqLiteConnection = SqliteHelper.CreateConnection(communityPath, communityKey + "Community");
+                // The community database uses communityKey with Community appended rather than the
+                // book key. BookClassFactory passes the title GUID text as communityKey, so every
+                // version of a title shares one community key.
+                this.Community = new Community.Community(communitySqLiteConnection, this.MetaContent,this.Content, logManager);
+            }
+            catch
+            {
+                communitySqLiteConnection?.Close();
+                communitySqLiteConnection?.Dispose();
+                this.DisposeBook();
+                throw;
+            }
 
             // The search manager is loaded with this book last, after every database property has
             // been set.
@@ -297,9 +309,24 @@ namespace RALROZA.Model.sqlitenet
                     logManager.Error("Could not delete community.  Exception: " + ex2.Message);
                 }
 
-                communitySqLiteConnection = SqliteHelper.CreateConnection(communityPath, communityKey + "Community");
-                // No catch surrounds this retry, so a second failure reaches the caller.
-                this.Community = new Community.Community(communitySqLiteConnection, metaContent, content, logManager);
+                try
+                {
+                    communitySqLiteConnection = SqliteHelper.CreateConnection(communityPath, communityKey + "Community");
+                    // A second failure releases the connections opened here and then reaches the caller.
+                    this.Community = new Community.Community(communitySqLiteConnection, metaContent, content, logManager);
+                }
+                catch
+                {
+                    communitySqLiteConnection?.Close();
+                    communitySqLiteConnection?.Dispose();
+                    this.UserContent.Close();
+                    this.UserContent.Dispose();
+                    this.UserContent = null;
+                    this.MetaUserContent.Close();
+                    this.MetaUserContent.Dispose();
+                    this.MetaUserContent = null;
+                    throw;
+                }
             }
 
 
