@@ -271,8 +271,8 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                     totalwatch.ElapsedMilliseconds, key);
         }
 		/// <summary>
-		/// Opens a fresh connection on newDBPath and makes it this instance's connection, so every
-		/// later call works against it. It then attaches that path with the given key and uses
+		/// Opens a fresh connection on oldDBPath and makes it this instance's connection, so every
+		/// later call works against it. It then attaches newDBPath with the given key and uses
 		/// sqlcipher_export to copy the schema and data of the main database into the attached one.
 		/// The Spine table is created first, so the copy includes at least that table.
 		/// </summary>
@@ -280,7 +280,8 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
 		{
 			
 			Stopwatch totalwatch = new Stopwatch();
-			var newdb = SqliteHelper.CreateConnection(newDBPath, "");
+			var newdb = SqliteHelper.CreateConnection(oldDBPath, "");
+			this.db?.Close();
 			this.db = newdb;
 			db.CreateTable<Spine>();
 
@@ -427,7 +428,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                 {
                     if (term == TableRef.Document)
                     {
-                        BasicBatchInsertions<Document>(table, rowDatas);
+                        BasicBatchInsertions<Document>(term, rowDatas);
                         continue;
                     }
 
@@ -712,7 +713,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
 							// Records the number of terms in the document as its last position,
 							// which is the same figure ClearLastPositions computes from the stored
 							// TermToDoc rows.
-							db.Insert(new LastPositionForDoc(md.Id, md._TermToDocs.Count));
+							db.Insert(new LastPositionForDoc(md.Id, md._TermToDocs?.Count ?? 0));
 							if (db.IsInTransaction && md._TermToDocs != null)
 							{
 								foreach (var blah in md._TermToDocs)
