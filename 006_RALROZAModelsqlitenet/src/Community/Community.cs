@@ -183,14 +183,21 @@ namespace RALROZA.Model.sqlitenet.Community
             {
                 if (_fullList == null)
                 {
-                    _fullList = new ConcurrentDictionary<string, int>();
-                    db.Table<UserTerm>().ToList().ForEach(X =>
+                    lock (db)
                     {
-                        if (!_fullList.ContainsKey(X.Value))
+                        if (_fullList == null)
                         {
-                            _fullList.TryAdd(X.Value, X.Id);
+                            var loaded = new ConcurrentDictionary<string, int>();
+                            db.Table<UserTerm>().ToList().ForEach(X =>
+                            {
+                                if (!loaded.ContainsKey(X.Value))
+                                {
+                                    loaded.TryAdd(X.Value, X.Id);
+                                }
+                            });
+                            _fullList = loaded;
                         }
-                    });
+                    }
                 }
                 return _fullList;
             }
@@ -214,8 +221,8 @@ namespace RALROZA.Model.sqlitenet.Community
 
         /// <summary>
         /// CreateTable creates each table when it is absent and leaves existing rows in place, so
-        /// Load is safe on an existing file. Any exception, including the positions check below, is
-        /// logged and rethrown, so the constructor fails.
+        /// Load is safe on an existing file. Any exception is logged and rethrown, so the
+        /// constructor fails.
         /// </summary>
         private void Load()
         {
@@ -256,11 +263,10 @@ namespace RALROZA.Model.sqlitenet.Community
                 // HeadId keys the dictionary, so two rows for the same submission would make
                 // ToDictionary throw.
                 AllLastDocPositions = db.Table<LastPositionForDoc>().ToDictionary(X => X.HeadId, X => X.LastPosition);
-                // Stored submissions with no position rows are treated as an inconsistent
-                // database, and construction fails.
+                // Stored submissions with no position rows get their position counts rebuilt.
                 if (AllLastDocPositions.Count == 0 && db.Table<UserFormSubmission>().Any())
                 {
-                    throw new Exception("The last doc positions were not set.");
+                    ClearLastPositions();
                 }
             }
             catch(Exception ex)
@@ -507,7 +513,7 @@ namespace RALROZA.Model.sqlitenet.Community
                     return db.Get<CommunityConfig>(x => x.Key == key && x.VersionId == versionId);
                 }
                 //if provided versionId is not any found in local table, but there exists config that has no verisonId
-                else if (full.Any(x => x.Key == key && !versionId.HasValue))
+                else if (full.Any(x => x.Key == key && x.VersionId == null))
                 {
                     return db.Get<CommunityConfig>(x => x.Key == key && x.VersionId == null);
                 }
@@ -538,7 +544,7 @@ namespace RALROZA.Model.sqlitenet.Community
                 {
                     toUpdate = db.Get<CommunityConfig>(x => x.Key == key && x.VersionId == versionId);
                 }
-                else if (full.Any(x => x.Key == key && !versionId.HasValue))
+                else if (full.Any(x => x.Key == key && x.VersionId == null))
                 {
                     toUpdate = db.Get<CommunityConfig>(x => x.Key == key && x.VersionId == null);                 
                 }
@@ -608,6 +614,7 @@ namespace RALROZA.Model.sqlitenet.Community
                         // so the stale index row does not survive the replacement.
                         db.Delete(exist);
                         DeleteMetaSubmission(exist);
+                        db.Execute("DELETE FROM SubmissionTerm WHERE HeadId = ?", exist.TableId);
                     }
                 }
             }
@@ -863,6 +870,7 @@ namespace RALROZA.Model.sqlitenet.Community
                     }
                     db.Delete(exist);
                     DeleteMetaSubmission(exist);
+                    db.Execute("DELETE FROM SubmissionTerm WHERE HeadId = ?", exist.TableId);
                 }
             }
         }
@@ -1134,14 +1142,18 @@ namespace RALROZA.Model.sqlitenet.Community
                                 // An unseen term takes the next id from the shared counter, goes
                                 // into the map so later submissions reuse it, and is queued for
                                 // insertion as a UserTerm.
-                                if (!fullList.TryGetValue(current2, out var TTermId))
+                                int TTermId;
+                                lock (fullList)
                                 {
-                                    UserTerm UT = new UserTerm();
-                                    UT.Value = current2;
-                                    UT.Id = Interlocked.Increment(ref lastUnsyncedUserTerm);
-                                    TTermId = UT.Id;
-                                    fullList.TryAdd(current2, TTermId);
-                                    results.Add(UT);
+                                    if (!fullList.TryGetValue(current2, out TTermId))
+                                    {
+                                        UserTerm UT = new UserTerm();
+                                        UT.Value = current2;
+                                        UT.Id = Interlocked.Increment(ref lastUnsyncedUserTerm);
+                                        TTermId = UT.Id;
+                                        fullList.TryAdd(current2, TTermId);
+                                        results.Add(UT);
+                                    }
                                 }
                                 foreach (var index in indexer.ContentMeta[current2])
                                 {
@@ -1332,9 +1344,10 @@ namespace RALROZA.Model.sqlitenet.Community
             {
                 if (db.Table<GlobalNote>().Any(x => x.TableId == note.TableId))
                 {
-                    // Delete by primary key; the matching ranges are removed next, so the note is
-                    // stored again with only the received ranges.
+                    // Delete by primary key, with all its stored ranges, so the note is stored
+                    // again with only the received ranges.
                     db.Delete<GlobalNote>(note.TableId);
+                    db.Execute("DELETE FROM GlobalNoteRange WHERE GlobalNoteId = ?", note.TableId);
                 }
                 foreach (var range in getGlobalNotesForVersion.Ranges.Where(x => x.GlobalNoteId == note.TableId))
                 {
@@ -1464,10 +1477,11 @@ namespace RALROZA.Model.sqlitenet.Community
 
         public IEnumerable<long> GlobalNotesForDoc(int headId)
         {
-            // The document id is formatted straight into the SQL text. Notes whose text is empty
-            // are dropped from the ids returned.
-            var notes = db.Query<GlobalNote>(string.Format(GetGlobalNotesForDoc, headId));
-            return notes.Where(X => X.Note != string.Empty).Select(X => X.TableId);
+            // The document id is formatted straight into the SQL text. The query gives the ids
+            // only, so each note is read whole by its id; one that a global note sync has removed
+            // meanwhile, and one whose text is empty, are dropped from the ids returned.
+            var notes = db.Query<GlobalNote>(string.Format(GetGlobalNotesForDoc, headId)).Select(X => db.Find<GlobalNote>(X.TableId));
+            return notes.Where(X => X != null && X.Note != string.Empty).Select(X => X.TableId);
         }
 
         /// <summary>
