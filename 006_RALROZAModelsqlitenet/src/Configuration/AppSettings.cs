@@ -134,6 +134,8 @@ namespace RALROZA.Model.sqlitenet.Configuration
             try
             {
                 error = "";
+                if (!ReferenceEquals(newSettings, this))
+                    return newSettings.ValidateSettings(newSettings, out error);
 
                 if (!Enum.IsDefined(typeof(FontSizes), ReaderFontSize))
                 {
