@@ -121,6 +121,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
         }
         public string FromVersion { get; set; }
         public int downloadType { get; set; }
+        [Ignore]
         public DownloadType DownloadType { 
             get { return (DownloadType)this.downloadType; }
             set { this.downloadType = (int)value; }
