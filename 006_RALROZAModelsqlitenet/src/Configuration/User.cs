@@ -43,7 +43,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
             this.lastOpenedVersions = lastOpenedVersions;            
             this.LibraryKey = libraryKey;
             this.LogsInWithSso = isSso;
-            this.LastOpenedVersionIDs = new HashSet<int>();
+            this.LastOpenedVersions = lastOpenedVersions;
         }
 
         /// <summary>
