@@ -38,7 +38,7 @@ namespace RALROZA.Model.sqlitenet.Content
 
         #region Construction
 
-        public ContentGen() : this((SQLiteConnection)null!)
+        public ContentGen() : this(new SQLiteConnection(":memory:"))
         {
             connectionOwner = true;
         }
