@@ -275,7 +275,7 @@ namespace RALROZA.Model.sqlitenet.MetaContent
 		/// <summary>
 		/// Constructor that opens the db connection from a file
 		/// </summary>
-		public MetaContent(string filePath, string key, ILogManager logger, bool loadAll = true) : this(SqliteHelper.CreateConnection(filePath, key),logger, true)
+		public MetaContent(string filePath, string key, ILogManager logger, bool loadAll = true) : this(SqliteHelper.CreateConnection(filePath, key),logger, loadAll)
 		{
 		}
 
