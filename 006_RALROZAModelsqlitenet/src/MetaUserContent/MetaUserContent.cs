@@ -326,6 +326,7 @@ namespace RALROZA.Model.sqlitenet.MetaUserContent
             #region MetaAnnotation lookup
 
             IMetaAnnotation metaAnnotation = GetMetaAnno(annotation.Id);
+            if (metaAnnotation == null) return new ITerm[0];
             IEnumerable<ITerm> terms = db.Table<Term>().Where(term => (metaAnnotation.Content.Contains(term.Id))).Select(term => term as ITerm);
             return terms;
 
@@ -394,6 +395,7 @@ namespace RALROZA.Model.sqlitenet.MetaUserContent
             #region Inverted lookup
 
             ITermToAnnotation termToAnno = GetTermToAnno(term.Id);
+            if (termToAnno == null) return new IAnnotation[0];
             return ((System.Collections.IEnumerable)db.Table<Annotation>().Where(annotation => (termToAnno.AnnotationIds.Contains(annotation.Id))).Process()).Cast<IAnnotation>();
             #endregion
         }
@@ -430,7 +432,7 @@ namespace RALROZA.Model.sqlitenet.MetaUserContent
             foreach (int termId in termsToOrphan)
             {
                 TermToAnnotation orphan = GetTermToAnno(termId);
-                if(orphan.AnnotationIds.Contains(annotationId))
+                if(orphan != null && orphan.AnnotationIds.Contains(annotationId))
                 {
                     orphan.AnnotationIds.Remove(annotationId);
                     orphan.Encode();
