@@ -94,7 +94,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
 
             Load();
 
-            if (SelfReference == null)
+            if (SelfReference == null || SelfReference.db == null)
             {
                 SelfReference = this;
             }
@@ -125,7 +125,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
         private ILogManager _logger = null;
         /// <summary>
         /// Static, so it is shared by every UserContent; the constructor sets it only when it is
-        /// still null, so it keeps the first instance built. The static guid-update handlers always
+        /// null or its connection was disposed, so it keeps the first live instance built. The static guid-update handlers always
         /// write through that instance's connection, even when UpdateUserModelGuid is called on a
         /// later instance.
         /// </summary>
@@ -501,7 +501,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
         /// The annotation must be an Annotation instance. annotation and anno are then the same
         /// object, so the ranges take the new Id from annotation.Id after the insert. The insert,
         /// the ranges, the meta note and the highlight counts run in one transaction. Failures are
-        /// logged and rolled back but not rethrown, and the code after the catch runs either way.
+        /// logged and rolled back but not rethrown, and null is returned.
         /// </summary>
         public IAnnotation AddAnnotation(IAnnotation annotation, IEnumerable<AnnotationContentRange> ranges, bool saveAction = true)
         {
@@ -559,6 +559,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
                 }
                
                 db.Rollback();
+                return null;
             }
 
             // The transport bundles the annotation bytes with each range's bytes, so a single meta
@@ -576,7 +577,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
 
         /// <summary>
         /// Decides what happens to the annotation types whose Guids are in value. With saveAnnot
-        /// true, each type found locally gets a new Guid and goes to UpdateAnnotationType with no
+        /// true, each type found locally gets a new Guid and its row is updated directly, with no
         /// meta action. Its annotations are repointed to that Guid and updated with meta actions,
         /// and an ADD action is recorded for the type under the new Guid. With saveAnnot false,
         /// each type found is deleted through DeleteAnnotationType, which also deletes its
@@ -593,7 +594,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
                     if (newAnnotType != null)
                     {
                         newAnnotType.Guid = Guid.NewGuid();
-                        UpdateAnnotationType(newAnnotType, false);
+                        db.Update(new AnnotationType(newAnnotType));
 
                         // Go through Annotations
                         foreach (IAnnotation annot in GetAnnotationsForAnnotationType(newAnnotType.Id))
@@ -636,7 +637,8 @@ namespace RALROZA.Model.sqlitenet.UserContent
         /// Each range object passed in is changed: its AnnoId is set to the new annotation's Id
         /// before insert. ranges is enumerated again for the meta note, the counts and
         /// serialisation, so those passes see the new AnnoId only when ranges is a materialised
-        /// collection. The serialisation loop also casts each element to AnnotationRange.
+        /// collection. The serialisation loop also casts each element to AnnotationRange. A failure
+        /// is logged and rolled back, and null is returned.
         /// </summary>
         public IAnnotation AddAnnotation(string note, int annotationTypeId, IEnumerable<IAnnotationRange> ranges, bool saveAction = true)
         {
@@ -687,6 +689,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
                 }
 
                 db.Rollback();
+                return null;
             }
 
             AnnotationTransport annotTransport = new AnnotationTransport();
@@ -1023,6 +1026,10 @@ namespace RALROZA.Model.sqlitenet.UserContent
                 AnnotationTransport annotTransport = new AnnotationTransport();
                 annotTransport.Annotation = SerializerTool.Serialize(TableRef.Annotation, anno);
                 annotTransport.Ranges = annotRanges;
+                if (saveAction)
+                {
+                    metaUserContent.SetMetaAction(anno.Id, TableRef.Annotation, ModificationType.UPDATE, anno.Guid, SerializerTool.Serialize(TableRef.AnnotationTransport, annotTransport));
+                }
             }
             catch (Exception ex)
             {
@@ -1075,7 +1082,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
                 // Remove meta for annotation
                 ResolveAnnotationMeta(true, ranges, anno.AnnotationTypeId);
 
-                metaUserContent.DeleteMetaNote(metaUserContent.GetMetaNote(annotation.Id), annotation);
+                metaUserContent.DeleteMetaNote(metaUserContent.GetMetaNote(anno.Id), annotation);
 
                 foreach (AnnotationRange range in ranges)
                 {
@@ -1440,11 +1447,12 @@ namespace RALROZA.Model.sqlitenet.UserContent
         /// Adds (isNegative false) or removes (true) one annotation's share of the highlight counts
         /// for annotationTypeId. Each range changes the per-document count by one. Every term index
         /// it covers in metaContent's term list for that document is tallied, so a term covered
-        /// twice counts two. Term totals are written once per term after all ranges. It ends with
-        /// db.Commit, which commits whatever transaction the caller opened.
+        /// twice counts two. Term totals are written once per term after all ranges. Its writes run
+        /// under a savepoint released at the end, so a caller's transaction stays open.
         /// </summary>
         private void ResolveAnnotationMeta(bool isNegative, IEnumerable<IAnnotationRange> annotationRanges, int annotationTypeId)
         {
+            string savepoint = db.SaveTransactionPoint();
             Dictionary<int,int> uniqueCountTerms = new Dictionary<int, int>();
             foreach (IAnnotationRange range in annotationRanges)
             {
@@ -1495,7 +1503,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
                                                      	),'0')	+ '{2}')
                                     );", annotationTypeId, key, isNegative ? -uniqueCountTerms[key]: uniqueCountTerms[key]), nullObjectArray);
                 }
-            db.Commit();
+            db.Release(savepoint);
         }
         /// <summary>
         /// Maps each syncable table to its handler; a table missing here makes UpdateUserModelGuid
