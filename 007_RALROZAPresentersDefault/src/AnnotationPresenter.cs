@@ -211,7 +211,7 @@ namespace RALROZA.Presenters.Default
                                                                                                new Position(
                                                                                                    termCount, 0)),
                                                                     wordPadding, false);
-                int wordsCollected = termCount + 1 - lastRange.End.TermIndex + 1;
+                int wordsCollected = termCount - lastRange.End.TermIndex;
                 int lastSpine = lastRange.Spine;
                 var lastHeaderId = lastRange.DocId;
                 while (wordsCollected < wordPadding) {
