@@ -49,7 +49,7 @@ namespace RALROZA.Presenters.Default
 
         public void RefreshMarksTypeDictionary()
         {
-            if (book.Content != null)
+            if (book != null && book.UserContent != null)
             {
                 annotationTypeDictionary = book.UserContent.AnnotationTypes.ToDictionary(x => x.Id);
             }
