@@ -35,6 +35,7 @@ namespace RALROZA.Presenters.Default
         {
             try
             {
+                var syncStart = DateTime.UtcNow;
                 var lastDownloadTime = book.Community.GetLastCommunitySync();
 
                 var resp = syncManager.DownloadUserFormSubmissions(configuration.VersionInfo[book.VersionId].TitleRef, lastDownloadTime);
@@ -62,7 +63,7 @@ namespace RALROZA.Presenters.Default
                 download.RowCTR = 7;
                 configuration.SetLocalDownloadState(download, progress, socket, false);
                 await book.Community.SaveSubmissions(resp.Submissions, resp.Definitions, subDefPair, download, progress);
-                book.Community.UpdateCommunityConfig(CommunityConfigKey.LastCommunitySync, DateTime.UtcNow.ToString("o"));
+                book.Community.UpdateCommunityConfig(CommunityConfigKey.LastCommunitySync, syncStart.ToString("o"));
                 
                 //removing submissions that are marked to be rejected by server or customerAdmin
                 book.Community.RemoveRejects(resp.Rejections);
@@ -121,7 +122,7 @@ namespace RALROZA.Presenters.Default
                             book.Community.SaveAttachments(attach.Value, attach.Key);
                             book.Community.AddFirstAttachmentDownloadDone(attach.Key);
                         }
-                        download.RowCTR = (long)Math.Floor(((decimal)i / fullresp.Submissions.Count() * 30)) + 70;
+                        download.RowCTR = (long)Math.Floor(((decimal)Math.Min(i + 10, fullresp.Submissions.Count()) / fullresp.Submissions.Count() * 30)) + 70;
 
                         progress.Report(download);
                     }
@@ -288,7 +289,7 @@ namespace RALROZA.Presenters.Default
             }
             catch(Exception ex)
             {
-                Log.WarnFormat("Could not fetch community attachments.", ex);
+                Log.WarnFormat("Could not fetch community attachments. {0}", ex);
             }
 
 			return book.Community.GetAttachments(userFormSubmissionRef);
@@ -300,8 +301,9 @@ namespace RALROZA.Presenters.Default
             {
                 return book.Community.GetActiveUserFormDefinition(formType);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(ex);
                 return null;
             }
         }
@@ -316,8 +318,9 @@ namespace RALROZA.Presenters.Default
             {
                 return book.Community.GetUserFormSubmission(userFormSubmissionId);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(ex);
                 return null;
             }
         }
