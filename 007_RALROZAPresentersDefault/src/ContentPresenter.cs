@@ -97,7 +97,7 @@ namespace RALROZA.Presenters.Default
                 globalNoteIdsWithHighlight = globalNotes.Select(x => new KeyValuePair<long, bool>(x, false));
 
 
-            return book.Community.CreateContentGlobalNotes(globalNoteIdsWithHighlight);
+            return book.Community?.CreateContentGlobalNotes(globalNoteIdsWithHighlight) ?? new List<IContentGlobalNote>();
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace RALROZA.Presenters.Default
             if (annos != null)
                 annoIdsWithHighlight = annos.Select(x => new KeyValuePair<int, bool>(x, book.SearchResultsManager.IsNoteHit(headId, x)));
 
-            return book.MetaUserContent.CreateContentNotes(annoIdsWithHighlight);
+            return book.MetaUserContent?.CreateContentNotes(annoIdsWithHighlight) ?? new List<IContentNote>();
         }
 
         /// <summary>
