@@ -291,7 +291,7 @@ namespace RALROZA.Presenters.Default
                         break;
                     case XmlNodeType.EntityReference:
                         if (termCount > range.Start.TermIndex && (termCount <= range.End.TermIndex || range.End.TermIndex == Position.AbsoluteEnd.TermIndex) && extractedTermCount < maxTermCount)
-                            writer.Write(regexEntRef.Replace(xReader.Name, HtmlNamedEntityReplaceHandler));
+                            writer.Write(HtmlNamedEntityReferenceReplaceHandler(xReader.Name));
                         break;
                     default:
                         break;
@@ -335,7 +335,7 @@ namespace RALROZA.Presenters.Default
                             }
                         }
                     }
-                    if (range.End.TermIndex == termCount)
+                    if (range.End.TermIndex == termCount && range.Start.TermIndex != termCount)
                     {
                         read = sReader.Read(readBuffer, 0, (range.End.TermCharacterIndex) < 0 ? 0 : (range.End.TermCharacterIndex));
                         if (read > 0)
@@ -361,7 +361,7 @@ namespace RALROZA.Presenters.Default
                                 char[] readOpeningBuffer = new char[indx];
                                 int start = greedyReader.Read(readOpeningBuffer, 0, indx) - 1;
                                 string greedyContent = string.Empty;
-                                while (start > 0 && Regex.Match(readOpeningBuffer[start].ToString(), @"\W", RegexOptions.CultureInvariant).Success)
+                                while (start >= 0 && Regex.Match(readOpeningBuffer[start].ToString(), @"\W", RegexOptions.CultureInvariant).Success)
                                 {
                                     greedyContent = readOpeningBuffer[start].ToString() + greedyContent;
                                     start--;
@@ -961,10 +961,11 @@ namespace RALROZA.Presenters.Default
 
         private static void WriteAttribute(XmlReader xReader, TextWriter writer)
         {
+            string value = xReader.Value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(xReader.QuoteChar.ToString(), xReader.QuoteChar == '"' ? "&quot;" : "&#39;");
             if (!string.IsNullOrEmpty(xReader.Prefix))
-                writer.Write(@" {1}={3}{2}{3}", xReader.Prefix, xReader.Name, xReader.Value, xReader.QuoteChar);
+                writer.Write(@" {1}={3}{2}{3}", xReader.Prefix, xReader.Name, value, xReader.QuoteChar);
             else
-                writer.Write(@" {0}={2}{1}{2}", xReader.Name, xReader.Value, xReader.QuoteChar);
+                writer.Write(@" {0}={2}{1}{2}", xReader.Name, value, xReader.QuoteChar);
         }
 
         static void ElementFinish(XmlReader xReader, TextWriter writer)
@@ -1026,7 +1027,7 @@ namespace RALROZA.Presenters.Default
 
         static string HtmlNamedEntityReplaceHandler(Match m)
         {
-            string ent = m.Groups["ent"].Value;
+            string ent = m.Value.Substring(1, m.Value.Length - 2);
             string namedEnt = ReplaceNamedEnt(ent);
             if (!string.IsNullOrEmpty(namedEnt))
                 return namedEnt;
@@ -1395,9 +1396,9 @@ namespace RALROZA.Presenters.Default
                 case "sigma":
                     return 'σ'.ToString();
                 case "scaron":
-                    return '\x0098'.ToString();
+                    return '\u0161'.ToString();
                 case "Scaron":
-                    return '\x008A'.ToString();
+                    return '\u0160'.ToString();
                 case "sum":
                     return '∑'.ToString();
                 case "thorn":
@@ -1427,7 +1428,7 @@ namespace RALROZA.Presenters.Default
                 case "yuml":
                     return 'ÿ'.ToString();
                 case "Yuml":
-                    return '\x009F'.ToString();
+                    return '\u0178'.ToString();
                 case "nbsp":
                     return " ";
                 default:
