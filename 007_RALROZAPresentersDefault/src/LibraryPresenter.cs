@@ -135,6 +135,11 @@ namespace RALROZA.Presenters.Default
         {
             dwnload.DownloadType = Enums.DownloadType.Download;
             StatusCode status = this.syncManager.DownloadTitle(ref dwnload, path, this.configuration, this.fileManager, progress, socket);
+            if (status != StatusCode.Success)
+            {
+                return status;
+            }
+
             var version = this.configuration.VersionInfo[dwnload.VersionId];
             JObject jsonArg = new JObject();
             jsonArg.Add("titleRef", version.TitleRef.ToString());
@@ -624,6 +629,7 @@ namespace RALROZA.Presenters.Default
             Stopwatch stopWatch = new Stopwatch();
             try
             {
+                stopWatch.Start();
                 this.HandleMoreInfos(versionId);
                 GC.Collect();
                 stopWatch.Stop();
@@ -952,7 +958,7 @@ namespace RALROZA.Presenters.Default
             }
             else if (batch.Action == ObdevexAction.Prev)
             {
-                counter = batch.TargetMainId - batch.BatchSize;
+                counter = Math.Max(0, batch.TargetMainId - batch.BatchSize);
             }
 
             List<ILibraryCell> criteria = cells.ToList();
