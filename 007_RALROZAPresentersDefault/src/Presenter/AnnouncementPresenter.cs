@@ -78,7 +78,14 @@ namespace Presenter
 	                configuration.RemoveRejectedComments(response.Comments.Where(c => c.CommentState == (int)AnnouncementCommentState.Rejected));
                 }
 
-                FetchScores(publisher);
+                try
+                {
+	                FetchScores(publisher);
+                }
+                catch (Exception e)
+                {
+	                Service.Log.Warn("Could not fetch announcement scores.", e);
+                }
 
                 foreach (var announcement in response.Announcements)
                 {
