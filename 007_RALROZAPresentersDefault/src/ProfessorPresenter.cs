@@ -65,9 +65,11 @@ namespace RALROZA.Presenters.Default
 
         public async Task<(Stream? result, StatusCode status)> PostChat(IChatRequest data)
         {
+            var postStatus = StatusCode.NO_ATTEMPT;
             try
             {
                 (var result, var status) = await syncManager.PostChat(data, this.professorClient);
+                postStatus = status;
 
                 if (result is not null && status == StatusCode.OK)
                 {
@@ -78,7 +80,7 @@ namespace RALROZA.Presenters.Default
             catch (Exception E)
             {
                 Log.Error(E);
-                return (result: null, status: StatusCode.NO_ATTEMPT);
+                return (result: null, status: postStatus == StatusCode.OK ? StatusCode.NO_ATTEMPT : postStatus);
             }
         }
 
