@@ -12,8 +12,8 @@ namespace RALROZA.Presenters.Default
         public const int DEFAULT_FLOAT = 0;
         public const String DEFAULT_STRING = null;
 
-        private static int _firstContent;
-        private static int _lastContent;
+        private int _firstContent;
+        private int _lastContent;
 
         [DataMember]
         public int HeadId { get; set; }
@@ -95,7 +95,7 @@ namespace RALROZA.Presenters.Default
 
         public int CompareTo(string other)
         {
-            return Content.CompareTo(other);
+            return String.Compare(Content, other);
         }
 
         public int CompareTo(int other)
