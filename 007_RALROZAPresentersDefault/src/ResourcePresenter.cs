@@ -68,7 +68,7 @@ namespace RALROZA.Presenters.Default
                 case ResourceType.Base64:
                 {
                     var b64EncodedHtml = Convert.ToBase64String(value);
-                    return "<p>" + b64EncodedHtml + "</p>".Replace("</", "").Replace("<", "").Replace(">", "");
+                    return "<p>" + b64EncodedHtml.Replace("</", "").Replace("<", "").Replace(">", "") + "</p>";
                 }
 
                 default:
