@@ -200,7 +200,7 @@ namespace RALROZA.Presenters.Default
                     sw.Start();
                     response = channel.FileRequestDL(channel.ProtocolId, config.VersionInfo[download.VersionId].VersionRef, Session,
                 0, bytes_dl, -1);
-                    _dbCompressedByteCount = response.ContentLength + bytes_dl;
+                    _dbCompressedByteCount = (response?.ContentLength ?? 0) + bytes_dl;
                     if (response == null || response.ContentLength <= 0 && bytes_dl != _dbCompressedByteCount)
                     {
                         config.DeleteDownloadState(download.VersionId);
@@ -314,6 +314,8 @@ namespace RALROZA.Presenters.Default
                         else if (bytesRead == 0 && _dbCompressedByteCount != bytes_dl)
                         {
                             logger.Error("The server response was zero length. Exiting process.");
+                            responseStream?.Close();
+                            response.Close();
                             download.IsPaused = true;
                             return StatusCode.NetworkError; //Critical connection failure. Cannot continue without data.
                         }
