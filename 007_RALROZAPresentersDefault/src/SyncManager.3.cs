@@ -154,6 +154,7 @@ public partial class SyncManager: ISyncManager
         IRequestChunkResponse chunk = null;
         ITableShell currentTable = null;
         int multiplier = 0;
+        bool rowsStored = false;
         try
         {
             ITableShells metaDocumentTables = (ITableShells) channel.SerializerTool.Deserialize(TableRef.META, download.ServerByteInstructions);
@@ -224,6 +225,7 @@ public partial class SyncManager: ISyncManager
                 logger.Info("Beginning chunk insertion");
                 tTimer.Restart();
                 com.SetRows(currentTable.TableId, chunk.Rows);
+                rowsStored = true;
                 tTimer.Stop();
                 logger.InfoFormat("Chunk insertion took {0} milliseconds", tTimer.ElapsedMilliseconds);
             }
@@ -250,12 +252,13 @@ public partial class SyncManager: ISyncManager
                 if(currentTable != null && chunk != null)
                 {
                     com.SetConflictedRows(currentTable.TableId, chunk.Rows);
+                    rowsStored = true;
                 }
                 status = StatusCode.OK;
             }
             else if (chunk != null)
             {
-                status = chunk.Status;
+                status = chunk.Status == StatusCode.OK ? StatusCode.FAILED : chunk.Status;
             } else
             {
                 status = StatusCode.TIMEOUT;
@@ -266,7 +269,7 @@ public partial class SyncManager: ISyncManager
             if(chunk == null)
             {
                 GC.Collect();
-                if(currentTable != null)
+                if(currentTable != null && currentTable.TableId != TableRef.DOCUMENT)
                 {
                     rowCTR = currentTable.TableMax;
                     download.RowCTR = rowCTR;
@@ -275,7 +278,7 @@ public partial class SyncManager: ISyncManager
                 }
 
             }
-            if(chunk != null && chunk.Status != StatusCode.ACCESS_REJECTED)
+            if(chunk != null && chunk.Status != StatusCode.ACCESS_REJECTED && rowsStored)
             {
                 GC.Collect();
                 rowCTR += ((chunk.EndRange - chunk.StartRange) + 1) * multiplier;
