@@ -166,7 +166,7 @@ namespace RALROZA.Presenters.Default
                                     rows = channel.RequestRows(channel.ProtocolId, serverId, Session, allItemCollectionsToSend, requestedTable, out statusCode, out sc);
                                     chReqRowsSw.Stop();
                                     logger.Info($"Call to command RequestRows took {chReqRowsSw.ElapsedMilliseconds}");
-                                    checkSum = PasswordHash.GetHashMD5(rows.Rows.ToList().SelectMany(x => x[requestedTable]).ToArray());
+                                    checkSum = PasswordHash.GetHashMD5(rows.Rows?.ToList().SelectMany(x => x[requestedTable]).ToArray() ?? new byte[0]);
                                     checksumCheck++;
                                     if (rows.ExpectedChecksum != checkSum)
                                     {
@@ -196,7 +196,7 @@ namespace RALROZA.Presenters.Default
                                 }
                                 var tableDownload = allItemCollectionsToSend.Count();
                                 finalRowCTR = finalRowCTR + (tableDownload * 10);
-                                deletedRowsToResume = deletedRowsToResume + (tableDownload * 10);
+                                deletedRowsToResume = finalRowCTR;
                                 download.RowCTR = finalRowCTR;
                                 config.SetLocalDownloadState(download, progress, socket, false);
                             }
@@ -257,7 +257,7 @@ namespace RALROZA.Presenters.Default
                                     rows = channel.RequestRows(channel.ProtocolId, serverId, Session, allItemCollectionsToSend, requestedTable, out statusCode, out sc);
                                     chRequestRowsSw.Stop();
                                     logger.Info($"Call to command RequestRows took {chRequestRowsSw.ElapsedMilliseconds}");
-                                    checkSum = PasswordHash.GetHashMD5(rows.Rows.ToList().SelectMany(x => x[requestedTable]).ToArray());
+                                    checkSum = PasswordHash.GetHashMD5(rows.Rows?.ToList().SelectMany(x => x[requestedTable]).ToArray() ?? new byte[0]);
                                     checksumCheck++;
                                     if (rows.ExpectedChecksum != checkSum)
                                     {
