@@ -16,6 +16,8 @@ namespace RALROZA.Presenters.Default
 {
     public partial class SyncManager : ISyncManager
     {
+        private bool downloadBeforeUploadInProgress;
+
         #region Private methods
 
         #region Upload
@@ -138,11 +140,34 @@ namespace RALROZA.Presenters.Default
                 return response.Status;
             }
             //if there is Actions not found, then proceed to upload the new ones
-            else if (response.Status == StatusCode.MetaActionNotFound)
+            else if (response.Status == StatusCode.MetaActionNotFound && !this.downloadBeforeUploadInProgress)
             {
-                return UploadNewActions(downloadInfo, progress, config, metaUserContent, userContent, user, newList, modList, delList, modifiedTables);
+                this.downloadBeforeUploadInProgress = true;
+                try
+                {
+                    return UploadNewActions(downloadInfo, progress, config, metaUserContent, userContent, user, newList, modList, delList, modifiedTables);
+                }
+                finally
+                {
+                    this.downloadBeforeUploadInProgress = false;
+                }
             }
-            else return response.Status;
+            else
+            {
+                foreach (var itm in delList.Values)
+                {
+                    RevertMetaActions(itm, metaUserContent);
+                }
+                foreach (var itm in modList.Values)
+                {
+                    RevertMetaActions(itm, metaUserContent);
+                }
+                foreach (var itm in newList.Values)
+                {
+                    RevertMetaActions(itm, metaUserContent);
+                }
+                return response.Status;
+            }
         }
         #endregion
         #endregion
