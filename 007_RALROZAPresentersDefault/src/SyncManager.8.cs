@@ -376,6 +376,7 @@ namespace RALROZA.Presenters.Default
                 {
                     Service.Log?.Error("Could not get the chat messages for the chat with the id " + chatRequest.Id.ToString() + ". Status was " + status.ToString());
                 }
+                return (message ?? Stream.Null, status);
             }
             catch (Exception e)
             {
