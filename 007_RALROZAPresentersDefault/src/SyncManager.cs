@@ -240,6 +240,7 @@ namespace RALROZA.Presenters.Default
                 logger.Info("File access received. Getting download stream.");
                 if (returnMetaP == StatusCode.InvalidAccess)
                 {
+                    theFullSize.GetResponseStream()?.Close();
                     return StatusCode.InvalidAccess;
                 }
                 config?.InsertA(download.VersionId, secret);
@@ -408,7 +409,7 @@ namespace RALROZA.Presenters.Default
                                 if (localTracker != null)
                                 {
                                     var keyObject = localTracker.KeyValuePairs.GetOrAdd(ie, new JObject());
-                                    keyObject["position"] = (keyObject["position"] == null ? 0 : (long)keyObject["position"]) + data.Length;
+                                    keyObject["position"] = (long)chunk * ie;
                                 }
 
                             }
@@ -417,8 +418,9 @@ namespace RALROZA.Presenters.Default
                         {
                             if (ex.Message.Contains("because it is being used by another process"))
                             {
-                                logger.Warn("File in use, skipping chunk.");
-                                break;//<-- leaving pieces unhandled/in limbo when this kind of exception hits.
+                                logger.Warn("File in use, retrying chunk.");
+                                pieces.Add(ie);
+                                continue;//<-- returning the piece to the bag so it is taken again.
                             }
                             logger.Warn("Chunk failure.", ex);
                             throw;
@@ -575,12 +577,23 @@ namespace RALROZA.Presenters.Default
                         try
                         {
                             read = stream.Read(read2, 0, 81920);
+                            if (read == 0 && accumulated < end)
+                            {
+                                throw new IOException("Response stream ended before the requested range was complete.");
+                            }
                             start += read;
                             break;
                         }
                         catch (Exception)
                         {
                             retries++;
+                            try
+                            {
+                                stream?.Close();
+                            }
+                            catch (Exception)
+                            {
+                            }
                             if (retries >= 10)
                             {
                                 throw;
@@ -626,7 +639,10 @@ namespace RALROZA.Presenters.Default
                     accumulated += read;
                     if (progress != null)
                     {
-                        download.RowCTR += read;
+                        lock (download)
+                        {
+                            download.RowCTR += read;
+                        }
                         if (config != null)
                             config.SetLocalDownloadState(download, progress, socket, true);
                     }
