@@ -1,8 +1,8 @@
 /*
  * Turns the book's parent-to-child header lookups into a tree of TocNode objects. GetInitialTOC
  * fetches the top-level headers under parent id 0, and BuildDepth fetches each node's children
- * recursively, numbering depths from 0. When hit ids and hit headers are given, the top-level
- * headers get the search fields copied from the matching hit header. The other methods pass
+ * recursively, numbering depths from 0. When hit ids and hit headers are given, headers at every
+ * level get the search fields copied from the matching hit header. The other methods pass
  * straight through to the book's metadata and search results.
  */
 using System;
@@ -41,7 +41,7 @@ namespace RALROZA.Presenters.Default
                 // Top-level nodes start at depth 0, and their children are built with the caller's
                 // maxDepth.
                 var currNode = new RALROZA.Model.sqlitenet.MetaContent.TocNode(head, 0);
-                currNode.Children = BuildDepth(currNode, maxDepth);
+                currNode.Children = BuildDepth(currNode, maxDepth, hitDocs, hitHeads);
                 bookChildren.Add(currNode);
             }
             GC.Collect();
@@ -74,7 +74,7 @@ namespace RALROZA.Presenters.Default
                 if (currNode.Depth <= maxDepth || maxDepth == -1)
                 {
                     currNode.Children = new List<RALROZA.Model.sqlitenet.MetaContent.TocNode>();
-                    currNode.Children = BuildDepth(currNode);
+                    currNode.Children = BuildDepth(currNode, maxDepth, hitDocs, hitHeads);
                 }
                 bookChildren.Add(currNode);
             }
