@@ -73,12 +73,14 @@ namespace RALROZA.Model
             _Id = value;
             if ( _TermToDocs == null )
                _TermToDocs = new List<TermToDoc>();
+            else
+               _TermToDocs.Clear();
             if ( Content != null )
             {
                int index = 0;
                // Each term becomes one row with its position: Content [7, 3, 7] with Id 5 gives
-               // rows built from (5, 7, 0), (5, 3, 1) and (5, 7, 2). Existing rows are kept, so
-               // setting Id twice adds a second full set.
+               // rows built from (5, 7, 0), (5, 3, 1) and (5, 7, 2). Existing rows are replaced, so
+               // setting Id again rebuilds the set.
                foreach ( Int32 orderedTerm in Content )
                {
                   _TermToDocs.Add( new TermToDoc( value, orderedTerm, index ) );
