@@ -41,6 +41,8 @@ namespace RALROZA.Model
          // Ids are taken from array positions and appended to the current lookups, so the target
          // should be empty; a string already present, or repeated in the array, makes
          // Dictionary.Add throw.
+         if ( compressed == null )
+            return;
          for ( int index = 0; index < compressed.Count(); index++ )
          {
             stringLookup.Add( compressed[index], index + 1 );
