@@ -36,9 +36,9 @@ namespace RALROZA.Model
                     _Infos.Clear();
                     return;
                 }
-                // Only TablShel instances are kept. A list holding one TablShel and one other
-                // ITableShell implementation leaves Infos with a single entry.
-                _Infos = value.OfType<TablShel>().ToList();
+                // TablShel instances are kept as they are; other ITableShell implementations are
+                // copied into new TablShel entries.
+                _Infos = value.OfType<ITableShell>().Select(i => i as TablShel ?? new TablShel(i)).ToList();
             }
         }
 
