@@ -281,7 +281,7 @@ namespace RALROZA.Controllers.ViewHandlers
                 {
                     //new session case - means it's an anonymous user or the user has done a successful remember me check internally
 
-                    var hasInternet = App.Reachability.InternetConnectionStatus() == NetworkStatus.NotReachable;
+                    var isOffline = App.Reachability.InternetConnectionStatus() == NetworkStatus.NotReachable;
                     try
                     {
                         var libraryConfig = App.InstalledLibraryConfigurations.FirstOrDefault(x => x.BrandKey == user.LibraryKey);
@@ -335,7 +335,7 @@ namespace RALROZA.Controllers.ViewHandlers
                                     } //else the title ref will be correct so we can proceed without issue.
                                 }
 
-                                loginResult = Presenter.LoginRememberedUser(user, width, height, App.AppBranding.DeviceDescription, hasInternet, (AuthMethodType)libraryConfig.AuthorizationMethod, (AuthProviderType)libraryConfig.AuthorizationId, AppSession.DeviceId, heldToken, libraryConfig.GetPublisherRef(), libraryConfig.MicrosoftTenantOverride, ReaderApplication.Current.Platform.ToString(), ReaderApplication.Current.AppBranding.ShortAppVersion);
+                                loginResult = Presenter.LoginRememberedUser(user, width, height, App.AppBranding.DeviceDescription, isOffline, (AuthMethodType)libraryConfig.AuthorizationMethod, (AuthProviderType)libraryConfig.AuthorizationId, AppSession.DeviceId, heldToken, libraryConfig.GetPublisherRef(), libraryConfig.MicrosoftTenantOverride, ReaderApplication.Current.Platform.ToString(), ReaderApplication.Current.AppBranding.ShortAppVersion);
                             }
                             catch (Exception) //in case a login exception is thrown, set login result to login failed to inform front end to login
                             {
