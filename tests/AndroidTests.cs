@@ -6,7 +6,7 @@ using Xunit.Abstractions;
 
 namespace RALROZA.Tests;
 
-/// <summary>The Android app's own jobs beside forwarding page messages (issue 18).</summary>
+/// <summary>The Android app's own jobs beside forwarding page messages.</summary>
 [Collection("App")]
 public class AndroidTests(App app, ITestOutputHelper output)
 {

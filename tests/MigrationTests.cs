@@ -4,7 +4,7 @@ using Xunit;
 namespace RALROZA.Tests;
 
 /// <summary>
-/// Issue 14: notes made on the first edition of "The Lighthouse Keeper" carried over to the second. Between the two,
+/// Notes made on the first edition of "The Lighthouse Keeper" carried over to the second. Between the two,
 /// chapter 1 "The Keeper" changed ("one hundred", "of tides"), chapters 2 and 3 stayed, and chapter 4 "Epilogue" is new.
 /// </summary>
 [Collection("App")]

@@ -4,7 +4,7 @@ using Xunit;
 namespace RALROZA.Tests;
 
 /// <summary>
-/// Issue 12: printing and copying from an opened book within the limits of the brand and the title licence. The page
+/// Printing and copying from an opened book within the limits of the brand and the title licence. The page
 /// first takes the library's configuration from the server (application/addLibraryConfig): the brand prints at most
 /// 50 words at once and copies 30 a day. alice may print and copy The Lighthouse Keeper, bob only print it, and the
 /// Almanac may not be printed. The book (second edition) has document 1 "The Keeper" (40 words), 2 "The Storm" (41),
@@ -112,7 +112,7 @@ public class PrintTests(App app)
         Assert.Equal(500, (int)app.Send("print/printAnnotations", new { FormattedPrintPayload = "<html>B</html>", AnnotationIDs = new[] { tooLong } }, session, book)["Status"]);
     }
 
-    /// <summary>Issue 31: at a chapter's edge the excerpt goes on into the chapter after or before it.</summary>
+    /// <summary>At a chapter's edge the excerpt goes on into the chapter after or before it.</summary>
     [Fact]
     public void AnnotationExcerptsAtAChaptersEdgeReadTheNeighbouringChapters()
     {

@@ -7,7 +7,7 @@ using Xunit.Abstractions;
 
 namespace RALROZA.Tests;
 
-/// <summary>The AI professor and the user's own uploaded books (issue 17).</summary>
+/// <summary>The AI professor and the user's own uploaded books.</summary>
 [Collection("App")]
 public class ProfessorTests(App app, ITestOutputHelper output)
 {

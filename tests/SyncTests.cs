@@ -5,7 +5,7 @@ using Xunit;
 namespace RALROZA.Tests;
 
 /// <summary>
-/// Issue 9: syncing and deleting my notes, a book's info and splash pages, buying (never paid here), and the admin
+/// Syncing and deleting my notes, a book's info and splash pages, buying (never paid here), and the admin
 /// title listing. The book tests use bob's A Short Garden Almanac (title 2).
 /// </summary>
 [Collection("App")]

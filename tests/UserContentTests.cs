@@ -5,7 +5,7 @@ using Xunit;
 namespace RALROZA.Tests;
 
 /// <summary>
-/// Issue 13: highlight types, highlights with notes, and favourites (bookmarks) on an opened sample book, each change
+/// Highlight types, highlights with notes, and favourites (bookmarks) on an opened sample book, each change
 /// queued for the user-content sync. The book is the current (second) edition of "The Lighthouse Keeper": document 1
 /// "The Keeper" (words from 0: "the keeper every evening at dusk ..."), 2 "The Storm", 3 "The Logbook", 4 "Epilogue".
 /// </summary>

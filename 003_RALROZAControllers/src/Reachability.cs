@@ -21,7 +21,7 @@ namespace RALROZA.Controllers
 
             try
             {
-                //League-286: Align with mobile rule…if last success
+                //Align with mobile rule…if last success
                 //was in the last 3 secs return reachable wifi and
                 //don't bother checking.
                 if (DateTime.UtcNow - lastSuccess < new TimeSpan(0, 0, 3))

@@ -761,7 +761,7 @@ namespace RALROZA.Presenters.Default
                 // that head's parent with no annotation ranges, and the annotated document is
                 // rendered separately as a popup with the annotation highlighted; otherwise popup
                 // stays null.
-                if (!book.MetaContent.HeaderToSpine.ContainsKey(ranges.First().DocId))  //Workaround for missing spine mapping bug that results in an exception (R-10403)
+                if (!book.MetaContent.HeaderToSpine.ContainsKey(ranges.First().DocId))  //Workaround for missing spine mapping bug that results in an exception
                 {
                     var head = book.MetaContent.GetHeader(ranges.First().DocId);    //Get the header of the first document
                     var parentHead = head.Parent;
@@ -783,7 +783,7 @@ namespace RALROZA.Presenters.Default
                 var firstDoc = fave.DocumentId;    //The first document containing the fave
                 var lastDoc = fave.DocumentId;     //The last document containing the fave
 
-                if (!book.MetaContent.HeaderToSpine.ContainsKey(fave.DocumentId))    //Workaround for missing spine mapping bug that results in an exception (R-10403)
+                if (!book.MetaContent.HeaderToSpine.ContainsKey(fave.DocumentId))    //Workaround for missing spine mapping bug that results in an exception
                 {
                     var head = book.MetaContent.GetHeader(fave.DocumentId);   //Get the header of the first document
                     var parentHead = head.Parent;
