@@ -138,7 +138,7 @@ namespace RALROZA.Presenters.Default
                 obj.Property("userString").Remove();
                 if (obj.Property("filter") == null || obj.Property("filter").Value.ToString().Trim().Length == 0)
                 {
-                    obj.Add("filter", (string) currentFilter);
+                    obj.Add("filter", currentFilter);
                 }
 
                 result = obj.ToString();

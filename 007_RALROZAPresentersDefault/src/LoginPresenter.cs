@@ -195,7 +195,7 @@ namespace RALROZA.Presenters.Default
                 {
                     // find the loaded book and save
                     var book = pool.GetBook(id, configuration);
-                    await book.Community.SaveSubmissions((IEnumerable<IUserFormSubmission>)item.Submissions.Submissions,
+                    await book.Community.SaveSubmissions(item.Submissions.Submissions,
                         item.Submissions.Definitions, pairs,
                         new DownloadState(), null);
                     book.Community.SaveAttachments(item.AttachmentResponses,

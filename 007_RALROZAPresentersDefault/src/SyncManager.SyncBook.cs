@@ -50,7 +50,7 @@ namespace RALROZA.Presenters.Default
 
                 Stopwatch booksStopWatch = new Stopwatch();
                 booksStopWatch.Start();
-                var response = (IRequestBookResponse)channel.BookRequest(channel.ProtocolId, newBookRef, Session, out errCode, out status);
+                var response = channel.BookRequest(channel.ProtocolId, newBookRef, Session, out errCode, out status);
                 booksStopWatch.Stop();
                 logger.Info($"Call to command BookRequest took {booksStopWatch.ElapsedMilliseconds}");
                 logger.Info($"Book request for version {newBookRef.ToString()} complete.");

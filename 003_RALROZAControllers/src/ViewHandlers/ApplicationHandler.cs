@@ -655,7 +655,7 @@ namespace RALROZA.Controllers.ViewHandlers
         {
             var response = new GetLibraryConfigsR();
             var data = request.Data;
-            var libraryConfigs = App.InstalledLibraryConfigurations.Cast<LibraryConfigComm>().ToList();
+            var libraryConfigs = App.InstalledLibraryConfigurations.ToList();
 
             var installedConfigs = new List<ILibraryConfig>();
             var installedInternationalizaitons = new List<ILibraryInternationalization>();

@@ -22,8 +22,8 @@ namespace RALROZA.Controllers.ViewHandlers
         public override void Initialize(Interfaces.IRequest request)
         {
             base.Initialize(request);
-            Configuration = (Model.Interfaces.Configuration.IConfiguration)ReaderApplication.Current.CommonFactory.CreateConfiguration(AuthorizedSession.User);
-            sync = (Communication.ISyncManager)App.CommonFactory.CreateSyncManager(ReaderApplication.Current.Platform == Utility.Enums.Platform.iOS, System.Guid.Parse(((RALROZA.Common.IUserData)AuthorizedSession.User).SessionUID));
+            Configuration = ReaderApplication.Current.CommonFactory.CreateConfiguration(AuthorizedSession.User);
+            sync = App.CommonFactory.CreateSyncManager(ReaderApplication.Current.Platform == Utility.Enums.Platform.iOS, System.Guid.Parse(((RALROZA.Common.IUserData)AuthorizedSession.User).SessionUID));
 
             Presenter = new LibraryPresenter(
                 Configuration,

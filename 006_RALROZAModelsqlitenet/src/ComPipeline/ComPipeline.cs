@@ -362,7 +362,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                 // Splits a combined flags value into the enum members that it contains. For
                 // example, Resource | ResourceMeta visits Resource and then ResourceMeta in enum
                 // order.
-                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && table.HasFlag(X)))
+                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).Distinct().Where(X => X != TableRef.NONE && table.HasFlag(X)))
                 {
                     foreach (var row in rowDatas)
                     {
@@ -424,7 +424,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
             {
                
                 db.BeginTransaction();
-                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && table.HasFlag(X)))
+                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).Distinct().Where(X => X != TableRef.NONE && table.HasFlag(X)))
                 {
                     if (term == TableRef.Document)
                     {
@@ -464,7 +464,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
             try
             {
                 db.BeginTransaction();
-                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && table.HasFlag(X)))
+                foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).Distinct().Where(X => X != TableRef.NONE && table.HasFlag(X)))
                 {
                     foreach (var row in rowDatas)
                     {
@@ -504,7 +504,7 @@ namespace RALROZA.Model.sqlitenet.ComPipeline
                 foreach(var row in rowDatas)
                     {
                    
-                    foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).OfType<TableRef>().Distinct().Where(X => X != 0 && row.TableId.HasFlag(X)))
+                    foreach (var term in ((TableRef[])Enum.GetValues(typeof(TableRef))).Distinct().Where(X => X != TableRef.NONE && row.TableId.HasFlag(X)))
                         {
                            
                             this.DeleteRow(term, row);

@@ -484,7 +484,7 @@ namespace RALROZA.Model.sqlitenet.MetaUserContent
         public IAnnotationType GetAnnotationTypeByGuid(Guid ident)
         {
             // Looks the type up by PsudoGuid and returns the first processed match, or null.
-            return ((db.Query<AnnotationType>(string.Format(GetObjectByGUID, "AnnotationType", ident.ToString())) as List<AnnotationType>).Process() as IEnumerable<AnnotationType>).FirstOrDefault();
+            return db.Query<AnnotationType>(string.Format(GetObjectByGUID, "AnnotationType", ident.ToString())).Process().FirstOrDefault();
         }
 
 

@@ -118,7 +118,7 @@ namespace RALROZA.Model.sqlitenet.UserContent
                     UpdateAnnotation(annotation, annotation.Guid, false);
                     break;
                 case TableRef.Favourite:
-                    UpdateFavourite((IModel)SerializerTool.Deserialize(TableRef.Favourite, row.Data), false);
+                    UpdateFavourite(SerializerTool.Deserialize(TableRef.Favourite, row.Data), false);
                     break;
                 case TableRef.GenericHistoryItem:
                     UpdateHistory((IGenericHistoryItem)SerializerTool.Deserialize(TableRef.GenericHistoryItem, row.Data));

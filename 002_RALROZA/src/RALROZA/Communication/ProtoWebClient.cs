@@ -41,7 +41,7 @@ namespace RALROZA.Communication
 				// straight into one.
 				using (MemoryStream itemtoreturn = new MemoryStream(client.UploadData(address, ms.ToArray())))
 				{
-					return (T)Serializer.Deserialize<T>(itemtoreturn);
+					return Serializer.Deserialize<T>(itemtoreturn);
 				}
 			}
 

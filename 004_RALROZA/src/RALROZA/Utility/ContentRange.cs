@@ -92,8 +92,8 @@ namespace RALROZA.Utility
         public virtual object Clone()
         {
             ContentRange c = new ContentRange();
-            c.Start = (this.Start != null) ? (Position)this.Start.Clone() : Position.AbsoluteStart.Clone() as Position;
-            c.End = (this.End != null) ? (Position)this.End.Clone() : Position.AbsoluteEnd.Clone() as Position;
+            c.Start = (this.Start != null) ? this.Start.Clone() : Position.AbsoluteStart.Clone();
+            c.End = (this.End != null) ? this.End.Clone() : Position.AbsoluteEnd.Clone();
             return c;
         }
 
