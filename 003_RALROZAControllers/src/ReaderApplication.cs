@@ -466,14 +466,12 @@ namespace RALROZA.Controllers
         public bool GetIsLibraryDragAndDropAllowed(IUser user)
         {
 
-            bool allowDragDrop = this.Platform != Platform.Desktop || (
+            return this.Platform != Platform.Desktop || (
                 user != null &&
                 this.Platform == Platform.Desktop &&
                 this.administrators.ContainsKey(user.LibraryKey.ToLower()) &&
                 this.administrators[user.LibraryKey.ToLower()].Contains(user.Value.ToLower())
                 );
-
-            return allowDragDrop;
         }
     }
 }

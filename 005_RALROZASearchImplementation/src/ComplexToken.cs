@@ -293,8 +293,7 @@ namespace RALROZA.Search.Implementation
           
 
             // Score entries are dropped by the same widened exclusion set.
-            var newScoreData = ScoreDataByHeader.Where(x => !excludeHeaders.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
-            ScoreDataByHeader = newScoreData;
+            ScoreDataByHeader = ScoreDataByHeader.Where(x => !excludeHeaders.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value);
 
         }
         /// <summary>

@@ -56,8 +56,7 @@ namespace RALROZA.Presenters.Default
         }
         public Dictionary<int, RALROZA.Model.Interfaces.UserContent.IFavourite> GetFavourites()
         {
-            Dictionary<int, RALROZA.Model.Interfaces.UserContent.IFavourite> favourites = new List<RALROZA.Model.Interfaces.UserContent.IFavourite>( book.UserContent.Favourites).ToDictionary(x => ((IIntValuePair)x).Id, CompleteFavourite);
-            return favourites;
+            return new List<RALROZA.Model.Interfaces.UserContent.IFavourite>( book.UserContent.Favourites).ToDictionary(x => ((IIntValuePair)x).Id, CompleteFavourite);
         }
         public void UpdateFavourite(RALROZA.Model.Interfaces.UserContent.IFavourite favourite)
         {
@@ -66,8 +65,7 @@ namespace RALROZA.Presenters.Default
         }
         public IEnumerable<ContentExcerpt> GetFavouriteExcerpts(RALROZA.Model.Interfaces.UserContent.IFavourite favourite, int wordPadding)
         {
-            List<ContentExcerpt> excerpts = new List<ContentExcerpt>() { new ContentExcerpt() { Content = HighlightManager.ExtractHighlightContent(book.Content.GetDocumentContent(favourite.DocumentId), new ContentRange(new RALROZA.Common.Position(0, 0), new RALROZA.Common.Position(250, 0)), wordPadding, false), IsHighlight = true } };
-            return excerpts;
+            return new List<ContentExcerpt>() { new ContentExcerpt() { Content = HighlightManager.ExtractHighlightContent(book.Content.GetDocumentContent(favourite.DocumentId), new ContentRange(new RALROZA.Common.Position(0, 0), new RALROZA.Common.Position(250, 0)), wordPadding, false), IsHighlight = true } };
         }
     }
 }

@@ -473,9 +473,7 @@ namespace RALROZA.Presenters.Default
 
             xReader.Close();
             sw.Close();
-            var res = sb.ToString();
-
-            return res;
+            return sb.ToString();
         }
 
         static void ApplyHighlights(XmlReader xReader, TextWriter writer, IEnumerable<IHighlightZone> highlights, HashSet<int> navOrPopHit)
@@ -1447,8 +1445,7 @@ namespace RALROZA.Presenters.Default
 
         public static IEnumerable<global::Interfaces.Views.IContentExcerpt> FormatSearchExcerpts(string cmltext, IEnumerable<RALROZA.Presenters.Interfaces.IHighlightZone> highlightZones)
         {
-            List<ContentExcerpt> CntntExcrpts = new List<ContentExcerpt>();
-            return CntntExcrpts;
+            return new List<ContentExcerpt>();
         }
     }
 }

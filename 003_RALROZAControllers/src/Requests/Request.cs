@@ -66,13 +66,12 @@ return response;
 /// </summary>
 public object Clone()
 {
-var clone = new Request(this.Sequence, this.Url)
+return new Request(this.Sequence, this.Url)
 {
 Timestamp = this.Timestamp,
 Session = this.Session,
 Extras = new Dictionary<string, JToken>(this.Extras)
 };
-return clone;
 }
 }
 }

@@ -104,8 +104,7 @@ namespace RALROZA.Controllers.ViewHandlers
 
             #endregion Input Validation
 
-            IAnnotationType annotationType = Presenter.AddAnnotationType(DTO.Name, DTO.Colour, true);
-            response.AnnotationType = annotationType;
+            response.AnnotationType = Presenter.AddAnnotationType(DTO.Name, DTO.Colour, true);
 
             return request.Response(response);
         }

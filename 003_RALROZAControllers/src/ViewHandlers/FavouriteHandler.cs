@@ -74,8 +74,7 @@ public class FavouriteHandler : BookRouteHandler
                 Log.Error(exc);
                 return request.ErrorResponse(exc);
             }
-            var favorite = Presenter.AddFavourite(rq.Title, rq.DocId, rq.YDocHeight, rq.YOffset, rq.Folder ?? "");
-            rs.Favourite = favorite;
+            rs.Favourite = Presenter.AddFavourite(rq.Title, rq.DocId, rq.YDocHeight, rq.YOffset, rq.Folder ?? "");
         }
         catch (Exception ex)
         {

@@ -142,9 +142,7 @@ namespace RALROZA.Controllers.ViewHandlers
                     break;
             }
 
-            MigrationConflict newConflict = this.Presenter.GetCurrentConflict();
-
-            result.NewConflict = newConflict;
+            result.NewConflict = this.Presenter.GetCurrentConflict();
             return request.Response(result);
         }
 
@@ -172,9 +170,7 @@ namespace RALROZA.Controllers.ViewHandlers
             this.Presenter.UpdateNewAnnotationRanges(data.FirstDocId, data.FirstWordCount, data.FirstOffset,
                                                         data.SecondDocId, data.SecondWordCount, data.SecondOffset);
 
-            MigrationConflict newConflict = this.Presenter.GetCurrentConflict();
-
-            result.NewConflict = newConflict;
+            result.NewConflict = this.Presenter.GetCurrentConflict();
             return request.Response(result);
         }
 
@@ -198,9 +194,7 @@ namespace RALROZA.Controllers.ViewHandlers
 
             this.Presenter.UpdateNewFavourite(data.YDocHeight, data.YOffset, data.DocId);
 
-            MigrationConflict newConflict = this.Presenter.GetCurrentConflict();
-
-            result.NewConflict = newConflict;
+            result.NewConflict = this.Presenter.GetCurrentConflict();
             return request.Response(result);
         }
 

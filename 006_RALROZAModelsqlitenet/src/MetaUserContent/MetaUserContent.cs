@@ -327,8 +327,7 @@ namespace RALROZA.Model.sqlitenet.MetaUserContent
 
             IMetaAnnotation metaAnnotation = GetMetaAnno(annotation.Id);
             if (metaAnnotation == null) return new ITerm[0];
-            IEnumerable<ITerm> terms = db.Table<Term>().Where(term => (metaAnnotation.Content.Contains(term.Id))).Select(term => term as ITerm);
-            return terms;
+            return db.Table<Term>().Where(term => (metaAnnotation.Content.Contains(term.Id))).Select(term => term as ITerm);
 
             #endregion
         }

@@ -86,9 +86,7 @@ namespace RALROZA.Utility
             cutIndex = Math.Min(modifiedText.Length + delta, locationText.Length);
 
             // Build the final string
-            string finalText = modifiedText + locationText.Substring(cutIndex, locationText.Length - cutIndex);
-
-            return finalText;
+            return modifiedText + locationText.Substring(cutIndex, locationText.Length - cutIndex);
         }
     }
 }
