@@ -20,8 +20,8 @@ namespace RALROZA.Search.Implementation
     public class ComplexToken : IComplexToken
     {
         /// <summary>
-        /// Upper bound used by AddPositionInHeader and AddNoteInHeader; CombineScore trims with the
-        /// literal 5, so the two values must change together.
+        /// Upper bound used by AddPositionInHeader and AddNoteInHeader; CombineScore trims with it
+        /// too.
         /// </summary>
         public const int MAX_HITINDEXES = 5;
         /// <summary>
@@ -500,8 +500,8 @@ namespace RALROZA.Search.Implementation
         {
             target.MergeWith(other);
 
-            target.HitIndexes = new HashSet<int>(target.HitIndexes.OrderBy(X => X).Take(5));
-            target.Notes = new List<ScorableNote>(target.Notes.OrderBy(X => X.AnchorTerm).Take(5));
+            target.HitIndexes = new HashSet<int>(target.HitIndexes.OrderBy(X => X).Take(MAX_HITINDEXES));
+            target.Notes = new List<ScorableNote>(target.Notes.OrderBy(X => X.AnchorTerm).Take(MAX_HITINDEXES));
             return target;
         }
 

@@ -51,7 +51,7 @@ namespace RALROZA.Presenters.Default
 
         public IEnumerable<long> GlobalNotes { get; set; }
 
-        public ReaderStat(int newHeadId, int firstContent, int lastContent) : this(newHeadId, 0f, firstContent, lastContent)
+        public ReaderStat(int newHeadId, int firstContent, int lastContent) : this(newHeadId, DEFAULT_FLOAT, firstContent, lastContent)
         {
         }
 

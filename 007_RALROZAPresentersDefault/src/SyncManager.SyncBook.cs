@@ -61,7 +61,7 @@ namespace RALROZA.Presenters.Default
 
                 ITableShells ts = (ITableShells)channel.SerializerTool.Deserialize(TableRef.BOOK, response.BookShell);
 
-                var spineTable = ts.Infos.Where(x => (long)x.TableId == 8192).First();
+                var spineTable = ts.Infos.Where(x => x.TableId == TableRef.Spine).First();
 
                 int TOTAL_UPDATES = updateInstructions[UpdateAction.Delete].Count() + ((updateInstructions[UpdateAction.Insert].Count() - updateInstructions.Fetch(UpdateAction.Insert, TableRef.HEADER).Count()) * 10) +
                     ((updateInstructions[UpdateAction.Update].Count() - updateInstructions.Fetch(UpdateAction.Update, TableRef.HEADER).Count()) * 10) +

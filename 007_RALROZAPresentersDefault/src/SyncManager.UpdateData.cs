@@ -88,14 +88,14 @@ namespace RALROZA.Presenters.Default
 			}
 			foreach (byte[] instructionSet in requestUpdateResponse.InstructionSets)
 			{
-				IUpdateInstructionCollection instructions = channel.SerializerTool.Deserialize((TableRef)524288, instructionSet) as IUpdateInstructionCollection;
+				IUpdateInstructionCollection instructions = channel.SerializerTool.Deserialize(TableRef.UpdateInstructionCollection, instructionSet) as IUpdateInstructionCollection;
 				if (instructions == null)
 				{
 					continue;
 				}
 				foreach (IUpdateInstruction insertInstruction in instructions[insertAction])
 				{
-					if ((long)insertInstruction.TableId != 8192)
+					if (insertInstruction.TableId != TableRef.Spine)
 					{
 						if (deleted.ContainsKey(insertInstruction.rowTargetId) && deleted[insertInstruction.rowTargetId].ContainsKey(insertInstruction.TableId))
 						{
@@ -113,7 +113,7 @@ namespace RALROZA.Presenters.Default
 				}
 				foreach (IUpdateInstruction resurrectInstruction in instructions[UpdateAction.Resurrect])
 				{
-					if ((long)resurrectInstruction.TableId != 8192)
+					if (resurrectInstruction.TableId != TableRef.Spine)
 					{
 						if (!deleted.ContainsKey(resurrectInstruction.rowTargetId) || !deleted[resurrectInstruction.rowTargetId].ContainsKey(resurrectInstruction.TableId))
 						{
@@ -127,7 +127,7 @@ namespace RALROZA.Presenters.Default
 				}
 				foreach (IUpdateInstruction deleteInstruction in instructions[deleteAction])
 				{
-					if ((long)deleteInstruction.TableId == 8192)
+					if (deleteInstruction.TableId == TableRef.Spine)
 					{
 						continue;
 					}
@@ -146,7 +146,7 @@ namespace RALROZA.Presenters.Default
 					}
 				}
 			}
-			IUpdateInstructionCollection mergedInstructions = channel.SerializerTool.Deserialize((TableRef)524288, new byte[0]) as IUpdateInstructionCollection;
+			IUpdateInstructionCollection mergedInstructions = channel.SerializerTool.Deserialize(TableRef.UpdateInstructionCollection, new byte[0]) as IUpdateInstructionCollection;
 			foreach (Dictionary<TableRef, IUpdateInstruction> tableInstructions in inserted.Values)
 			{
 				foreach (KeyValuePair<TableRef, IUpdateInstruction> entry in tableInstructions)

@@ -650,7 +650,7 @@ namespace RALROZA.Presenters.Default
                 {
                     bm = (rs.Publisher as SubscribedPublisherInfo)!;
                 }
-                else if (rs.Status != StatusCode.OK && (int)rs.Status != 0)
+                else if (rs.Status != StatusCode.OK && rs.Status != StatusCode.DEFAULT)
                 {
                     Service.Log.Error("Could not sync available titles for publisher ref " + pubRef.ToString() + ". Status was " + status.ToString());
                 }

@@ -61,7 +61,7 @@ namespace RALROZA.Controllers.ViewHandlers
             LicensePresenter = new LicensePresenter(sync, Configuration);
             
             string purchaseManagerUrl = ActiveBrand.StripeStoreUrl;
-            if (ReaderApplication.Current.BuildConfiguration != 0)
+            if (ReaderApplication.Current.BuildConfiguration != SettingsTarget.Live)
             {
                 purchaseManagerUrl = ActiveBrand.StripeStoreUrlTest;
             }
@@ -87,7 +87,7 @@ namespace RALROZA.Controllers.ViewHandlers
             LibraryUpdate data = request.Data;
             
             StatusCode statusCode = StatusCode.EmptyCode;
-            if (data.FullRefresh && (int)App.Reachability.InternetConnectionStatus() > 0)
+            if (data.FullRefresh && App.Reachability.InternetConnectionStatus() > NetworkStatus.NotReachable)
             {
                 if (!String.IsNullOrWhiteSpace(data.Token))
                 {

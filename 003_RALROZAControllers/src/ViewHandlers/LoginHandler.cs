@@ -93,7 +93,7 @@ namespace RALROZA.Controllers.ViewHandlers
                                                     out user);
                 }
 
-                if (status == StatusCode.OK || (int)status == 3019)
+                if (status == StatusCode.OK || status == StatusCode.OkOffline)
                 {
                     //Login was a success, the login Presenter cases user creation based on username and whether or not it's the anonymous login.
                     //Hence we will now receive the user to build our session
@@ -239,7 +239,7 @@ namespace RALROZA.Controllers.ViewHandlers
                                                             out ssoUser);
     
                 Guid newSession = Guid.Empty;
-                if(status == StatusCode.OK || (int)status == 3019)
+                if(status == StatusCode.OK || status == StatusCode.OkOffline)
                 {
                     //Login was a success, the login Presenter cases user creation based on username and whether or not it's the anonymous login.
                     //Hence we will now receive the user to build our session. We can ignore the naming as this is a create, not read.

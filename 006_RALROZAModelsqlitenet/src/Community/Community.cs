@@ -1387,7 +1387,7 @@ namespace RALROZA.Model.sqlitenet.Community
         /// </summary>
         private bool GlobalNoteIntegrityCheck(List<long> existingVersionsForTitle)
         {
-            var versionsPresent = db.Table<GlobalNote>().Where(x => x.State == 0 || x.State == 1).ToList().Select(x => x.VersionId).Distinct().ToList();
+            var versionsPresent = db.Table<GlobalNote>().Where(x => x.State == (short)GlobalNoteState.PUBLIC || x.State == (short)GlobalNoteState.IN_REVIEW).ToList().Select(x => x.VersionId).Distinct().ToList();
             if (versionsPresent.Count > 0 && versionsPresent.Any(x => !existingVersionsForTitle.Contains(x)))
             {
                 db.DeleteAll<GlobalNote>();
@@ -1404,7 +1404,7 @@ namespace RALROZA.Model.sqlitenet.Community
         public void GetLocalGlobalNotes(int versionId, out IEnumerable<IGlobalNote> globalNotes, out IEnumerable<IGlobalNoteRange> globalNoteRanges)
         {
             var toReturn = new List<GlobalNoteRange>();
-            globalNotes = db.Table<GlobalNote>().Where(x => (x.State == 0 || x.State == 1) && x.VersionId == versionId).ToList();
+            globalNotes = db.Table<GlobalNote>().Where(x => (x.State == (short)GlobalNoteState.PUBLIC || x.State == (short)GlobalNoteState.IN_REVIEW) && x.VersionId == versionId).ToList();
             if (!globalNotes.Any())
             {
                 globalNotes = new List<IGlobalNote>();

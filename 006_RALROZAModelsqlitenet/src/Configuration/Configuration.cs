@@ -2330,11 +2330,11 @@ namespace RALROZA.Model.sqlitenet.Configuration
                 respUploadedTitles = new List<IUserUploadedTitle>();
 
             var processedTitles = new List<UserUploadedTitle>();
-            foreach (var processingItem in db.Table<UserUploadedTitle>().Where(x => x.UploadState != 4))
+            foreach (var processingItem in db.Table<UserUploadedTitle>().Where(x => x.UploadState != EnumUserUploadedTitleState.Completed))
             {
                 var serverItem = respUploadedTitles.FirstOrDefault(x => x.TableGuid == processingItem.TableGuid);
                 if (serverItem == null)
-                    processingItem.UploadState = 4;
+                    processingItem.UploadState = EnumUserUploadedTitleState.Completed;
                 else
                 {
                     processingItem.UploadState = serverItem.UploadState;

@@ -83,11 +83,11 @@ namespace RALROZA.Model.sqlitenet.MetaUserContent
         }
 
         /// <summary>
-        /// Both flags widen the current entry's TableRef to long and compare it against a fixed
-        /// value; an id absent from the holder yields false instead of throwing.
+        /// Both flags compare the current entry's TableRef with their table; an id absent from the
+        /// holder yields false instead of throwing.
         /// </summary>
-        public bool IsCurrentAnnotation  => UniversalModelHolder.ContainsKey(CurrentGlobalId) ? (long)UniversalModelHolder[CurrentGlobalId].Key  == 2097152L : false;
-        public bool IsCurrentFavourite => UniversalModelHolder.ContainsKey(CurrentGlobalId) ? (long)UniversalModelHolder[CurrentGlobalId].Key == 134217728L : false;
+        public bool IsCurrentAnnotation  => UniversalModelHolder.ContainsKey(CurrentGlobalId) ? UniversalModelHolder[CurrentGlobalId].Key == TableRef.Annotation : false;
+        public bool IsCurrentFavourite => UniversalModelHolder.ContainsKey(CurrentGlobalId) ? UniversalModelHolder[CurrentGlobalId].Key == TableRef.Favourite : false;
 
         public void SetCurrent(int globalId)
         {

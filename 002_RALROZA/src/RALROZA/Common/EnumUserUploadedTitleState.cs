@@ -3,7 +3,7 @@ namespace RALROZA.Common
 	/// <summary>
 	/// Values of IUserUploadedTitle.UploadState (a short on the wire and in the table), held as short
 	/// constants so that the state compares with them directly. A title is still being processed by the
-	/// server until it reaches Completed; Configuration.HandleProcessingUserUploadedTitles writes 4 for it.
+	/// server until it reaches Completed; Configuration.HandleProcessingUserUploadedTitles writes it.
 	/// </summary>
 	public static class EnumUserUploadedTitleState
 	{

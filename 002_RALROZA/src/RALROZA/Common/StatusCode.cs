@@ -4,7 +4,7 @@ namespace RALROZA.Common
 	/// Result of a server request or of a local job built on one (login, download, update, purchase, sync).
 	/// Each response DTO carries one in its Status field. The code spells several results more than one way:
 	/// those spellings share one value. 0 is "no status yet" (also the value of a response field the
-	/// server left unset); 3019 is the offline login that LoginHandler accepts beside OK; the HTTP-like
+	/// server left unset); OkOffline is the offline login that LoginHandler accepts beside OK; the HTTP-like
 	/// names keep their HTTP numbers. A download stopped because the user paused it returns Paused on every
 	/// path, whichever spelling the path uses.
 	/// </summary>

@@ -5,9 +5,8 @@ namespace RALROZA.Common
 	/// <summary>
 	/// A table of a book file or of the user content, one bit each, so several tables combine into one
 	/// value (a chunk request, ComPipeline.SetRows and DeleteRows split the value with HasFlag). Stored as a
-	/// 64-bit value. The code keeps some numbers: Spine is 8192 (the update path skips it and refreshes it
-	/// whole), UpdateInstructionCollection 524288, Annotation 2097152 and Favourite 134217728 (the
-	/// migration compares them as literals); the meta action rows keep their table in 32 bits.
+	/// 64-bit value. The update path skips Spine and refreshes it whole; the meta action rows keep their
+	/// table in 32 bits.
 	/// Other spellings of one table share its value: the table shells blob is read as TableShells under
 	/// BookShell, VersionInfoTable, BOOK_SHELLS, BOOK and META; the update path calls the Spine TABLE and
 	/// BOOK_TABLE and the Header TITLE_TABLE; the per-user Document rows of a download are BookTable;

@@ -84,7 +84,7 @@ namespace RALROZA.Utility
         {
             get
             {
-                return "(?=^.{" + 8.ToString() + "," + 50.ToString()
+                return "(?=^.{" + MinPasswordLength.ToString() + "," + MaxPasswordLength.ToString()
                         + "}$)(?=^[0-9a-zA-z!@#^_\\.,:`~\"]*[0-9][0-9a-zA-z!@#^_\\.,:`~\"]*$)(?=^[0-9a-zA-z!@#^_\\.,:`~\"]*[a-z][0-9a-zA-z!@#^_\\.,:`~\"]*$)(?=^[0-9a-zA-z!@#^_\\.,:`~\"]*[A-Z][0-9a-zA-z!@#^_\\.,:`~\"]*$).+";
             }
         }
@@ -131,7 +131,7 @@ namespace RALROZA.Utility
         {
             get
             {
-                return "(?=^.{" + 8.ToString() + "," + MaxUserNameLength + "}$)^[0-9a-zA-z!\\-@#\\^_\\.,:`~']+$";
+                return "(?=^.{" + MinUserNameLength.ToString() + "," + MaxUserNameLength + "}$)^[0-9a-zA-z!\\-@#\\^_\\.,:`~']+$";
             }
         }
 
@@ -149,7 +149,7 @@ namespace RALROZA.Utility
         {
             get
             {
-                return "^[\\w ~!@#\\$%\\^\\*\\.\\-,:]{" + 2.ToString() + "," + 50.ToString() + "}$";
+                return "^[\\w ~!@#\\$%\\^\\*\\.\\-,:]{" + MinDisplayNameLength.ToString() + "," + MaxDisplayNameLength.ToString() + "}$";
             }
         }
         /// <summary>
@@ -178,7 +178,7 @@ namespace RALROZA.Utility
         {
             get
             {
-                return "^[0-9a-zA-Z!\\-@#^_\\.,:`~\" ]{" + 2.ToString() + "," + 50.ToString() + "}$";
+                return "^[0-9a-zA-Z!\\-@#^_\\.,:`~\" ]{" + MinSecurityQuestionAnswerLength.ToString() + "," + MaxSecurityQuestionAnswerLength.ToString() + "}$";
             }
         }
 
