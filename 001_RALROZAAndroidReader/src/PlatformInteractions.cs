@@ -700,7 +700,7 @@ namespace RALROZA.AndroidReader
 
                     }
                 })
-                .SetNeutralButton(Localization.Application.ALERT_DISCARD, (e, s) =>
+                .SetNeutralButton(Localization.Application.ALERT_DISCARD, (sender, args) =>
                 {
                     return;
                 })

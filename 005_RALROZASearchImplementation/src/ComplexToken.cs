@@ -61,7 +61,7 @@ namespace RALROZA.Search.Implementation
         public Dictionary<int, Dictionary<int, string>> RelatedTermsForRangeGrouping { get; set; }
         /// <summary>
         /// Range group id, then section header id, mapped to the hit ranges in that section; a null
-        /// list is kept as a value and is copied through by thingy.
+        /// list is kept as a value and is copied through by CopyHeaderRanges.
         /// </summary>
         public Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> RangesByRangeGroupingThenHeaders { get; set; }
         /// <summary>
@@ -117,7 +117,7 @@ namespace RALROZA.Search.Implementation
                     if (seenRange.Contains(otherContentSegment))
                     {
                         //識別データ追加
-                        BranchingThingy(newHitConnectors, other.RangesByRangeGroupingThenHeaders, otherRangeGroup, otherContentSegment, book);
+                        CopyHeaderRangesWithContinuations(newHitConnectors, other.RangesByRangeGroupingThenHeaders, otherRangeGroup, otherContentSegment, book);
                     }
                 }
 
@@ -129,7 +129,7 @@ namespace RALROZA.Search.Implementation
                     if (seenRange.Contains(seenContentSegment))
                     {
                         //識別データ追加
-                        BranchingThingy(newHitConnectors, RangesByRangeGroupingThenHeaders, seenRangeGroup, seenContentSegment, book);
+                        CopyHeaderRangesWithContinuations(newHitConnectors, RangesByRangeGroupingThenHeaders, seenRangeGroup, seenContentSegment, book);
                     }
                 }
             }
@@ -214,14 +214,14 @@ namespace RALROZA.Search.Implementation
             {
                 foreach (var otherContentSegment in other.RangesByRangeGroupingThenHeaders[otherRangeGroup].Keys)
                 {
-                    thingy(newHitConnectors, other.RangesByRangeGroupingThenHeaders, otherRangeGroup, otherContentSegment, book);
+                    CopyHeaderRanges(newHitConnectors, other.RangesByRangeGroupingThenHeaders, otherRangeGroup, otherContentSegment, book);
                 }
             }
             foreach (var seenRangeGroup in RangesByRangeGroupingThenHeaders.Keys)
             {
                 foreach (var seenContentSegment in RangesByRangeGroupingThenHeaders[seenRangeGroup].Keys)
                 {
-                    thingy(newHitConnectors, RangesByRangeGroupingThenHeaders, seenRangeGroup, seenContentSegment, book);
+                    CopyHeaderRanges(newHitConnectors, RangesByRangeGroupingThenHeaders, seenRangeGroup, seenContentSegment, book);
                 }
             }
             // Scores are folded into the existing dictionary rather than rebuilt. A header that is
@@ -260,7 +260,7 @@ namespace RALROZA.Search.Implementation
             var excludeHeaders = new HashSet<int>();
             foreach (var headers in other.RangesByRangeGroupingThenHeaders.Values) excludeHeaders.UnionWith(headers.Keys);
 
-            // First pass: for each excluded header that also has ranges here, BranchingThingy
+            // First pass: for each excluded header that also has ranges here, CopyHeaderRangesWithContinuations
             // collects it and any neighbours reached by ranges crossing a section boundary, and
             // their ids widen the exclusion set. For example, if header 8 is excluded and a range
             // here ends at its absolute end, the next header along the spine is excluded too.
@@ -273,7 +273,7 @@ namespace RALROZA.Search.Implementation
                     if (excludeHeaders.Contains(contentSegment))
                     {
                         //識別データ追加
-                        BranchingThingy(newHitConnectors, RangesByRangeGroupingThenHeaders, rangeGroup, contentSegment, book);
+                        CopyHeaderRangesWithContinuations(newHitConnectors, RangesByRangeGroupingThenHeaders, rangeGroup, contentSegment, book);
                     }
                 }
                 excludeHeaders.UnionWith(newHitConnectors[rangeGroup].Keys);
@@ -311,7 +311,7 @@ namespace RALROZA.Search.Implementation
         /// the same key with a non-null list replaces that null with a new list before appending.
         /// The book parameter is not read.
         /// </summary>
-        private void thingy(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
+        private void CopyHeaderRanges(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
                                        , Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> source, int rangeGroup, int contentSegment, IBookClass book)
         {
             if (!target.ContainsKey(rangeGroup))
@@ -334,13 +334,13 @@ namespace RALROZA.Search.Implementation
         /// Copies the header's ranges, then gathers the ItemIds of ranges that touch the header's
         /// boundaries and follows only those ids into the neighbouring sections.
         /// </summary>
-        private void BranchingThingy(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
+        private void CopyHeaderRangesWithContinuations(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
                                        , Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> source, int rangeGroup, int contentSegment, IBookClass book)
         {
-            thingy(target, source, rangeGroup, contentSegment, book);
+            CopyHeaderRanges(target, source, rangeGroup, contentSegment, book);
 
-            HashSet<int> outerConnetorPast = new();
-            HashSet<int> outerConnetorNext = new();
+            HashSet<int> continuedFromPrevious = new();
+            HashSet<int> continuedIntoNext = new();
             if (source[rangeGroup][contentSegment] is not null)
             {
                 foreach (var range in source[rangeGroup][contentSegment])
@@ -358,23 +358,23 @@ namespace RALROZA.Search.Implementation
                     {
                         //Rangeの終わりが、Headerの終わりに到達している場合、次の内容に継続しているとみなす。
                         //継続するRangeのヘッダーをメモに書いておく。
-                        outerConnetorNext.Add(range.ItemId);
+                        continuedIntoNext.Add(range.ItemId);
                     }
                     if (range.Start.TermCharacterIndex == Position.AbsoluteStart.TermCharacterIndex && range.Start.TermIndex == Position.AbsoluteStart.TermIndex)
                     {
                         //Rangeのスタートが、Headerの最初に到達している場合、前の内容になる
                         //継続するRangeのヘッダーをメモに書いておく。
-                        outerConnetorPast.Add(range.ItemId);
+                        continuedFromPrevious.Add(range.ItemId);
                     }
                 }
             }
 
             //RangeGroupは前後つながっていると想定して登録する。
-            if (outerConnetorPast.Count > 0) BranchingThingyPrevious(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] - 1)], book, outerConnetorPast);
+            if (continuedFromPrevious.Count > 0) CopyContinuedRangesBackward(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] - 1)], book, continuedFromPrevious);
             // A neighbour is found by mapping the header to its spine index and back: for a header
             // at spine index 7, the next header is SpineToHeader[8] and the previous one, on the
             // line above, is SpineToHeader[6].
-            if (outerConnetorNext.Count > 0) BranchingThingyNext(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] + 1)], book, outerConnetorNext);
+            if (continuedIntoNext.Count > 0) CopyContinuedRangesForward(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] + 1)], book, continuedIntoNext);
         }
 
         /// <summary>
@@ -383,10 +383,10 @@ namespace RALROZA.Search.Implementation
         /// further back, and the recursion stops when none does. Ranges are added one by one and
         /// are not merged with ranges other calls put there.
         /// </summary>
-        private void BranchingThingyPrevious(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
+        private void CopyContinuedRangesBackward(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
                                        , Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> source, int rangeGroup, int contentSegment, IBookClass book, HashSet<int> list)
         {
-            var outerConnetor = new HashSet<int>();
+            var continuingIds = new HashSet<int>();
 
             // If the neighbour has no entry in this range group, or holds a null list, the chain
             // ends here and nothing is added.
@@ -400,7 +400,7 @@ namespace RALROZA.Search.Implementation
                         {
                             //Rangeのスタートが、Headerの最初に到達している場合、前の内容になる
                             //継続するRangeのヘッダーをメモに書いておく。
-                            outerConnetor.Add(range.ItemId);
+                            continuingIds.Add(range.ItemId);
                         }
                         if (!target.ContainsKey(rangeGroup))
                         {
@@ -415,19 +415,19 @@ namespace RALROZA.Search.Implementation
                     }
                 }
 
-                if (outerConnetor.Count > 0) BranchingThingyPrevious(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] - 1)], book, outerConnetor);
+                if (continuingIds.Count > 0) CopyContinuedRangesBackward(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] - 1)], book, continuingIds);
             }
         }
 
         /// <summary>
-        /// Works like BranchingThingyPrevious but moves forward: ranges with a carried ItemId are
+        /// Works like CopyContinuedRangesBackward but moves forward: ranges with a carried ItemId are
         /// appended, and those ending at Position.AbsoluteEnd carry the chain on to the following
         /// section.
         /// </summary>
-        private void BranchingThingyNext(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
+        private void CopyContinuedRangesForward(Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> target
                                        , Dictionary<int, Dictionary<int, List<IHitConnectorRange>>> source, int rangeGroup, int contentSegment, IBookClass book, HashSet<int> list)
         {
-            var outerConnetor = new HashSet<int>();
+            var continuingIds = new HashSet<int>();
 
             if (source[rangeGroup].ContainsKey(contentSegment) && source[rangeGroup][contentSegment] is not null)
             {
@@ -439,7 +439,7 @@ namespace RALROZA.Search.Implementation
                         {
                             //Rangeの終わりが、Headerの終わりに到達している場合、次の内容に継続しているとみなす。
                             //継続するRangeのヘッダーをメモに書いておく。
-                            outerConnetor.Add(range.ItemId);
+                            continuingIds.Add(range.ItemId);
                         }
                         if (!target.ContainsKey(rangeGroup))
                         {
@@ -452,7 +452,7 @@ namespace RALROZA.Search.Implementation
                         target[rangeGroup][contentSegment].Add(range);
                     }
                 }
-                if (outerConnetor.Count > 0) BranchingThingyNext(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] + 1)], book, outerConnetor);
+                if (continuingIds.Count > 0) CopyContinuedRangesForward(target, source, rangeGroup, book.MetaContent.SpineToHeader[(book.MetaContent.HeaderToSpine[contentSegment] + 1)], book, continuingIds);
             }
         }
 

@@ -663,9 +663,9 @@ namespace RALROZA.Presenters.Default
 
             // otherwise we're dealing with multiple docIds.
             int startIdSpineId = book.MetaContent.GetHeader(startId).SpineId, endIdSpineId = book.MetaContent.GetHeader(endId).SpineId;
-            // backwards is true when the start document precedes the end document in the spine; it
+            // startPrecedesEnd is true when the start document precedes the end document in the spine; it
             // decides which spine ids the loop below walks.
-            bool backwards = startIdSpineId < endIdSpineId;
+            bool startPrecedesEnd = startIdSpineId < endIdSpineId;
 
             // The earlier document gets a range from its term to its absolute end, and the later
             // one gets a range from its absolute start to the end of its term's word, so the span
@@ -683,7 +683,7 @@ namespace RALROZA.Presenters.Default
 
             // The loop covers the spine ids strictly between the two ends; e.g. start spine 4 and
             // end spine 8 give begin 5 and end 8, which adds full ranges for spines 5, 6 and 7.
-            int begin = backwards ? startIdSpineId + 1 : endIdSpineId + 1, end = backwards ? endIdSpineId : startIdSpineId;
+            int begin = startPrecedesEnd ? startIdSpineId + 1 : endIdSpineId + 1, end = startPrecedesEnd ? endIdSpineId : startIdSpineId;
             for (int i = begin; i < end; i++)
             {
                 // Each intermediate spine id is turned into its head id through the content

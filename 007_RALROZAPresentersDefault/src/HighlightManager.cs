@@ -214,8 +214,8 @@ namespace RALROZA.Presenters.Default
                         settings.IgnoreComments = true;
                         settings.IgnoreProcessingInstructions = true;
 
-                        XmlReader xReadr = XmlReader.Create(xReader, settings);
-                        ExtractHighlightContent(xReadr, sw, highlightRange, maxTermCount, greedy);
+                        XmlReader filteredReader = XmlReader.Create(xReader, settings);
+                        ExtractHighlightContent(filteredReader, sw, highlightRange, maxTermCount, greedy);
 
                         xReader.Close();
                     }
@@ -467,9 +467,9 @@ namespace RALROZA.Presenters.Default
             settings.IgnoreComments = true;
             settings.IgnoreProcessingInstructions = true;
 
-            XmlReader xReadr = XmlReader.Create(xReader, settings);
+            XmlReader filteredReader = XmlReader.Create(xReader, settings);
 
-            ApplyHighlights(xReadr, sw, zones, navOrPopHit);
+            ApplyHighlights(filteredReader, sw, zones, navOrPopHit);
 
             xReader.Close();
             sw.Close();
@@ -588,7 +588,7 @@ namespace RALROZA.Presenters.Default
                     active = null;
 
                 IHighlightZone next = active;
-                IHighlightZone nextnext = active;
+                IHighlightZone unmergedLastZone = active;
 
                 while (queue.Count > 0 && (
                         totalWords > 0 && 
@@ -602,7 +602,7 @@ namespace RALROZA.Presenters.Default
                     active = queue.Dequeue();
                     if (next != null)
                     {
-                        nextnext = (IHighlightZone)active.Clone();
+                        unmergedLastZone = (IHighlightZone)active.Clone();
                         active.Merge(next);
                     }
                     next = active;
@@ -619,7 +619,7 @@ namespace RALROZA.Presenters.Default
                 if (active != null)
                 {
                     active.WriteEndFormatting(writer);
-                    active = nextnext;
+                    active = unmergedLastZone;
                     if (active != null)
                         if (active.End.TermIndex < currentWordCount && active.End.TermIndex != Position.AbsoluteEnd.TermIndex)
                             active = null;
@@ -915,24 +915,24 @@ namespace RALROZA.Presenters.Default
             }
 
             bool hitLink = IsHitLink(xReader, navOrPopHit);
-            bool classAdded = true;
+            bool hitClassPending = true;
             while (xReader.MoveToNextAttribute())
             {
                 if (!hitLink)
                     WriteAttribute(xReader, writer);
-                else if (classAdded && xReader.Name.ToUpper().Equals("CLASS"))
+                else if (hitClassPending && xReader.Name.ToUpper().Equals("CLASS"))
                 {
                     if (!string.IsNullOrEmpty(xReader.Prefix))
                         writer.Write(@" {0}:{1}={3}{2}{3}", xReader.Prefix, xReader.Name, xReader.Value + " HIT", xReader.QuoteChar);
                     else
                         writer.Write(@" {0}={2}{1}{2}", xReader.Name, xReader.Value + " HIT", xReader.QuoteChar);
-                    classAdded = false;
+                    hitClassPending = false;
                 } 
                 else 
                     WriteAttribute(xReader, writer);
             }
             xReader.MoveToElement();
-            if (hitLink && classAdded)
+            if (hitLink && hitClassPending)
             {
                 writer.Write(@" class=""HIT""");
             }

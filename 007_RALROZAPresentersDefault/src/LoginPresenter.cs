@@ -125,16 +125,16 @@ namespace RALROZA.Presenters.Default
 
                 foreach (var vi in configuration.VersionInfo.ToList())
                 {
-                    var gotpath = Path.Combine(extractPath, vi.Value.TitleRef.ToString());
-                    if (!Directory.Exists(gotpath))
-                        Directory.CreateDirectory(gotpath);
+                    var titleFolder = Path.Combine(extractPath, vi.Value.TitleRef.ToString());
+                    if (!Directory.Exists(titleFolder))
+                        Directory.CreateDirectory(titleFolder);
 
                     configuration.SetLocalDownloaded(vi.Value.Id);
                     package.Entries.ToList().Where(entry => entry.Name.ToLowerInvariant().StartsWith(vi.Value.VersionRef.ToString().ToLowerInvariant())).ToList().ForEach(entry =>
                     {
                         try
                         {
-                            entry.ExtractToFile(Path.Combine(gotpath, entry.Name), true);
+                            entry.ExtractToFile(Path.Combine(titleFolder, entry.Name), true);
                         }
                         catch (IOException)
                         {

@@ -517,25 +517,25 @@ namespace RALROZA.Presenters.Default
 
 
                 //start favourites
-                annotationInDelete = books[MigratingBook.OLD_BOOK].UserContent.GetFavouritesInHeads(currentMig.DeletedHeadIds);
-                annotationInModify = books[MigratingBook.OLD_BOOK].UserContent.GetFavouritesInHeads(currentMig.ModifiedHeadIds);
+                var favouriteInDelete = books[MigratingBook.OLD_BOOK].UserContent.GetFavouritesInHeads(currentMig.DeletedHeadIds);
+                var favouriteInModify = books[MigratingBook.OLD_BOOK].UserContent.GetFavouritesInHeads(currentMig.ModifiedHeadIds);
 
-                var inAllf = books[MigratingBook.OLD_BOOK].UserContent.Favourites.Where(x => !identifiers.Contains(x.Guid)).ToList();
+                var unmigratedFavourites = books[MigratingBook.OLD_BOOK].UserContent.Favourites.Where(x => !identifiers.Contains(x.Guid)).ToList();
 
-                if (annotationInDelete.Any() || annotationInModify.Any())
+                if (favouriteInDelete.Any() || favouriteInModify.Any())
                 {
                     //now do the intersection stuff
 
                     HashSet<int> conflict, deleted;
-                    IntersectFavouriteConflictZones(annotationInDelete, annotationInModify, out conflict, out deleted);
+                    IntersectFavouriteConflictZones(favouriteInDelete, favouriteInModify, out conflict, out deleted);
 
-                    for (var i = inAllf.Count - 1; i >= 0; i--)
+                    for (var i = unmigratedFavourites.Count - 1; i >= 0; i--)
                     {
 
-                        var type = FigureConflict(inAllf[i], conflict, deleted);
+                        var type = FigureConflict(unmigratedFavourites[i], conflict, deleted);
                         if (type != ConflictType.NONE)
                         {
-                            conflictCounter = MarkFavouriteConflictUserAssisted(conflictCounter, inAllf[i], type, inAllf);
+                            conflictCounter = MarkFavouriteConflictUserAssisted(conflictCounter, unmigratedFavourites[i], type, unmigratedFavourites);
                         }                        
                     }
                 }
@@ -551,7 +551,7 @@ namespace RALROZA.Presenters.Default
                     ResolveAnnotationTypeAutomatically(annoType);
                 }
                 inAll.ForEach(x => ResolveAnnotationAutomatically(x, books[MigratingBook.OLD_BOOK].UserContent.GetAnnotationRangesForAnnotation(x.Id)));
-                inAllf.ForEach(x => ResolveFavouriteAutomatically(x));
+                unmigratedFavourites.ForEach(x => ResolveFavouriteAutomatically(x));
                 return currentMig.UniversalConflictHolder.Count <= 0;
             }
             catch (Exception e)
@@ -612,8 +612,8 @@ namespace RALROZA.Presenters.Default
         private IDictionary<MigratingBook, Tuple<int, IEnumerable<IReaderStat>, IReaderStat>> GetComparableHighlightDocuments(IFavourite favourite)
         {
 
-            IReaderStat popdoc = null;
-            IReaderStat popdoc1 = null;
+            IReaderStat oldPopupDocument = null;
+            IReaderStat newPopupDocument = null;
 
             var fromSpineTop = currentMig.SpineIdLast[MigratingBook.OLD_BOOK];
             var fromSpineBottom = currentMig.SpineIdFirst[MigratingBook.OLD_BOOK];
@@ -649,7 +649,7 @@ namespace RALROZA.Presenters.Default
                 src1Id = books[MigratingBook.OLD_BOOK].MetaContent.GetHeader(fave.DocumentId).Parent;
 
 
-                popdoc = GetNewDocuments(MigratingBook.OLD_BOOK, new int[] { fave.DocumentId }).First();
+                oldPopupDocument = GetNewDocuments(MigratingBook.OLD_BOOK, new int[] { fave.DocumentId }).First();
 
 
                 var tmp = books[MigratingBook.OLD_BOOK].MetaContent.HeaderToSpine[src1Id];
@@ -697,7 +697,7 @@ namespace RALROZA.Presenters.Default
             {
                 if (!books[MigratingBook.NEW_BOOK].MetaContent.HeaderToSpine.ContainsKey(currentMig.UpdatedFavouriteOffset[favourite.Id][2]))
                 {
-                    popdoc1 = GetNewDocuments(MigratingBook.NEW_BOOK, new int[] { src2Id }).First();
+                    newPopupDocument = GetNewDocuments(MigratingBook.NEW_BOOK, new int[] { src2Id }).First();
 
                     src2Id = books[MigratingBook.NEW_BOOK].MetaContent.GetHeader(src2Id).Parent;
 
@@ -772,11 +772,11 @@ namespace RALROZA.Presenters.Default
             {
                 {
                     MigratingBook.OLD_BOOK,
-                    new Tuple<int, IEnumerable<IReaderStat>, IReaderStat>(src1Id, documents, popdoc)
+                    new Tuple<int, IEnumerable<IReaderStat>, IReaderStat>(src1Id, documents, oldPopupDocument)
                 },
                 {
                     MigratingBook.NEW_BOOK,
-                    new Tuple<int, IEnumerable<IReaderStat>, IReaderStat>(src2Id, documents1, popdoc1)
+                    new Tuple<int, IEnumerable<IReaderStat>, IReaderStat>(src2Id, documents1, newPopupDocument)
                 }
             };
         }
@@ -1330,38 +1330,38 @@ namespace RALROZA.Presenters.Default
 
         private void HandleSaveAnnotation(IAnnotation annotation)
         {
-            //this new_TOC_ we use here is updated with any changes users make.
+            //this newBook we use here is updated with any changes users make.
 
-            var new_TOC_ = books[MigratingBook.NEW_BOOK];
+            var newBook = books[MigratingBook.NEW_BOOK];
 
             if (!currentMig.UpdatedAnnotationRanges.ContainsKey(annotation.Id) || !currentMig.UpdatedAnnotationRanges[annotation.Id].Any())
             {
                 throw new ArgumentException("Save model requested on non-existent Annotation!");
             }
 
-            var type = new_TOC_.MetaUserContent.GetAnnotationTypeByGuid(annotation.AnnotationTypeGuid);
+            var type = newBook.MetaUserContent.GetAnnotationTypeByGuid(annotation.AnnotationTypeGuid);
 
             if (type == null)
             {
                 type = books[MigratingBook.OLD_BOOK].UserContent.AnnotationTypes.FirstOrDefault(x => x.Guid == annotation.AnnotationTypeGuid);
                 type.Id = 0;
-                new_TOC_.UserContent.AddAnnotationType(type, true);
+                newBook.UserContent.AddAnnotationType(type, true);
             }
             //always reset id
             //the annotation's primary key serves no value to us in the new database as they're non-reference dependent, modifiable, and could have changed since V1.
             //check the UC database for an existing annotation and update it if it exists
-            var oldAnnotation = new_TOC_.MetaUserContent.GetUCObjectByGuid(annotation) as IAnnotation;
+            var oldAnnotation = newBook.MetaUserContent.GetUCObjectByGuid(annotation) as IAnnotation;
             if (oldAnnotation != null)
             {
                 oldAnnotation.LastUpdate = DateTime.Now;
-                new_TOC_.UserContent.DeleteAnnotation(oldAnnotation, false);
-                new_TOC_.UserContent.AddAnnotation(oldAnnotation, currentMig.UpdatedAnnotationRanges[annotation.Id], true);
+                newBook.UserContent.DeleteAnnotation(oldAnnotation, false);
+                newBook.UserContent.AddAnnotation(oldAnnotation, currentMig.UpdatedAnnotationRanges[annotation.Id], true);
             }
             else
             {
                 oldAnnotation = books[MigratingBook.OLD_BOOK].MetaUserContent.GetUCObjectByGuid(annotation) as IAnnotation;
                 oldAnnotation.Id = 0;
-                new_TOC_.UserContent.AddAnnotation(oldAnnotation, currentMig.UpdatedAnnotationRanges[annotation.Id], true);
+                newBook.UserContent.AddAnnotation(oldAnnotation, currentMig.UpdatedAnnotationRanges[annotation.Id], true);
             }
 
 
@@ -1371,8 +1371,8 @@ namespace RALROZA.Presenters.Default
 
         private void HandleSaveFavourite(IFavourite favourite)
         {
-            //this new_TOC_ we use here is updated with any changes users make.
-            var new_TOC_ = books[MigratingBook.NEW_BOOK];
+            //this newBook we use here is updated with any changes users make.
+            var newBook = books[MigratingBook.NEW_BOOK];
 
             if (!currentMig.UpdatedFavouriteOffset.ContainsKey(favourite.Id) || currentMig.UpdatedFavouriteOffset[favourite.Id] == null)
             {
@@ -1392,16 +1392,16 @@ namespace RALROZA.Presenters.Default
             temp.DocumentId = response[2];
 
 
-            var oldFavourite = new_TOC_.MetaUserContent.GetUCObjectByGuid(favourite) as IFavourite;
+            var oldFavourite = newBook.MetaUserContent.GetUCObjectByGuid(favourite) as IFavourite;
             if (oldFavourite != null)
             {
                 temp.Id = oldFavourite.Id;
                 temp.LastUpdate = DateTime.Now;
-                new_TOC_.UserContent.UpdateFavourite(temp, true);
+                newBook.UserContent.UpdateFavourite(temp, true);
             }
             else
             {
-                new_TOC_.UserContent.AddFavourite(temp, true);
+                newBook.UserContent.AddFavourite(temp, true);
             }
 
             Log.Info("Committed migrate of favourite with ID " + favourite.Guid.ToString());
@@ -1448,19 +1448,19 @@ namespace RALROZA.Presenters.Default
         private bool IsSpineOrderChangedForAnnotation(IEnumerable<IAnnotationRange> ranges)
         {
             //need to first get the current spine positions of the annotation in the new toc
-            var tagboard = books[MigratingBook.NEW_BOOK].MetaContent.HeaderToSpine;
+            var headerToSpine = books[MigratingBook.NEW_BOOK].MetaContent.HeaderToSpine;
 
             //now store the heads of the range
             var headIds = ranges.Select(x => x.DocId).ToList();
 
             //next, we want to use the first one as a base to store a current offset
-            var currentOffset = tagboard[headIds[0]];
+            var currentOffset = headerToSpine[headIds[0]];
 
             //now we sort through the positions. If the offset fails to match the position, return true. Otherwise, keep going.
             //we iterate by 1 as we've already set the offset to the first one
             for (var i = 1; i < headIds.Count(); i++)
             {
-                if (currentOffset + i != tagboard[headIds[i]])
+                if (currentOffset + i != headerToSpine[headIds[i]])
                 {
                     return true;
                 }
@@ -1958,29 +1958,29 @@ namespace RALROZA.Presenters.Default
 
                     var preview = GetComparableHighlightDocuments(annotation);
 
-                    var chs1 = new List<IContentSegment>();
-                    var chs2 = new List<IContentSegment>();
-                    IContentSegment chs3 = null;
-                    IContentSegment chs4 = null;
+                    var fromPreviewSegments = new List<IContentSegment>();
+                    var toPreviewSegments = new List<IContentSegment>();
+                    IContentSegment fromPopupSegment = null;
+                    IContentSegment toPopupSegment = null;
 
                     foreach (var document in preview[MigratingBook.OLD_BOOK].Item2)
                     {
-                        chs1.Add(contentPresenter_fromVersion_.CreateContentSegment(document));
+                        fromPreviewSegments.Add(contentPresenter_fromVersion_.CreateContentSegment(document));
                     }
 
                     foreach (var document in preview[MigratingBook.NEW_BOOK].Item2)
                     {
-                        chs2.Add(contentPresenter_toVersion_.CreateMockContentSegment(document, annotation, currentMig.UpdatedAnnotationRanges[annotation.Id].ToList()));
+                        toPreviewSegments.Add(contentPresenter_toVersion_.CreateMockContentSegment(document, annotation, currentMig.UpdatedAnnotationRanges[annotation.Id].ToList()));
                     }
 
                     if (preview[MigratingBook.OLD_BOOK].Item4 != null)
                     {
-                        chs3 = contentPresenter_fromVersion_.CreateContentSegment(preview[MigratingBook.OLD_BOOK].Item4);
+                        fromPopupSegment = contentPresenter_fromVersion_.CreateContentSegment(preview[MigratingBook.OLD_BOOK].Item4);
                     }
 
                     if (preview[MigratingBook.NEW_BOOK].Item4 != null)
                     {
-                        chs4 = contentPresenter_toVersion_.CreateMockContentSegment(preview[MigratingBook.NEW_BOOK].Item4, annotation,
+                        toPopupSegment = contentPresenter_toVersion_.CreateMockContentSegment(preview[MigratingBook.NEW_BOOK].Item4, annotation,
                             currentMig.UpdatedAnnotationRanges[annotation.Id].ToList());
                     }
 
@@ -1999,14 +1999,14 @@ namespace RALROZA.Presenters.Default
                         ConflictState = currentMig.UniversalConflictHolder[globalId],
                         FavouriteModel = null,
                         FromAnchor = preview[MigratingBook.OLD_BOOK].Item1,
-                        FromPopup = chs3,
-                        FromPreview = chs1,
+                        FromPopup = fromPopupSegment,
+                        FromPreview = fromPreviewSegments,
                         FromTopDoc = preview[MigratingBook.OLD_BOOK].Item3,
                         GlobalId = globalId,
                         ModelName = GetAnnotationSectionTitle(annotation),
                         ToAnchor = preview[MigratingBook.NEW_BOOK].Item1,
-                        ToPopup = chs4,
-                        ToPreview = chs2,
+                        ToPopup = toPopupSegment,
+                        ToPreview = toPreviewSegments,
                         ToTopDoc = preview[MigratingBook.NEW_BOOK].Item3,
                         TotalConflicts = currentMig.UniversalConflictHolder.Keys.Count,
                         UnresolvedConflicts = GetUnresolvedConflicts(),
@@ -2024,29 +2024,29 @@ namespace RALROZA.Presenters.Default
 
                     var preview = GetComparableHighlightDocuments(favourite);
 
-                    var chs1 = new List<IContentSegment>();
-                    var chs2 = new List<IContentSegment>();
-                    IContentSegment chs3 = null;
-                    IContentSegment chs4 = null;
+                    var fromPreviewSegments = new List<IContentSegment>();
+                    var toPreviewSegments = new List<IContentSegment>();
+                    IContentSegment fromPopupSegment = null;
+                    IContentSegment toPopupSegment = null;
 
                     foreach (var document in preview[MigratingBook.OLD_BOOK].Item2)
                     {
-                        chs1.Add(contentPresenter_fromVersion_.CreateContentSegment(document));
+                        fromPreviewSegments.Add(contentPresenter_fromVersion_.CreateContentSegment(document));
                     }
 
                     foreach (var document in preview[MigratingBook.NEW_BOOK].Item2)
                     {
-                        chs2.Add(contentPresenter_toVersion_.CreateMockContentSegment(document, null, null, favourite, currentMig.UpdatedFavouriteOffset[favourite.Id]));
+                        toPreviewSegments.Add(contentPresenter_toVersion_.CreateMockContentSegment(document, null, null, favourite, currentMig.UpdatedFavouriteOffset[favourite.Id]));
                     }
 
                     if (preview[MigratingBook.OLD_BOOK].Item3 != null)
                     {
-                        chs3 = contentPresenter_fromVersion_.CreateContentSegment(preview[MigratingBook.OLD_BOOK].Item3);
+                        fromPopupSegment = contentPresenter_fromVersion_.CreateContentSegment(preview[MigratingBook.OLD_BOOK].Item3);
                     }
 
                     if (preview[MigratingBook.NEW_BOOK].Item3 != null)
                     {
-                        chs4 = contentPresenter_toVersion_.CreateMockContentSegment(preview[MigratingBook.NEW_BOOK].Item3, null, null, favourite, currentMig.UpdatedFavouriteOffset[favourite.Id]);
+                        toPopupSegment = contentPresenter_toVersion_.CreateMockContentSegment(preview[MigratingBook.NEW_BOOK].Item3, null, null, favourite, currentMig.UpdatedFavouriteOffset[favourite.Id]);
                     }
 
                     if (currentMig.UpdatedFavouriteOffset.ContainsKey(favourite.Id))
@@ -2067,14 +2067,14 @@ namespace RALROZA.Presenters.Default
                         ConflictState = currentMig.UniversalConflictHolder[globalId],
                         FavouriteModel = favourite,
                         FromAnchor = preview[MigratingBook.OLD_BOOK].Item1,
-                        FromPopup = chs3,
-                        FromPreview = chs1,
+                        FromPopup = fromPopupSegment,
+                        FromPreview = fromPreviewSegments,
                         FromTopDoc = preview[MigratingBook.OLD_BOOK].Item1,
                         GlobalId = globalId,
                         ModelName = GetFavouriteSectionTitle(favourite),
                         ToAnchor = preview[MigratingBook.NEW_BOOK].Item1,
-                        ToPopup = chs4,
-                        ToPreview = chs2,
+                        ToPopup = toPopupSegment,
+                        ToPreview = toPreviewSegments,
                         ToTopDoc = preview[MigratingBook.NEW_BOOK].Item1,
                         TotalConflicts = currentMig.UniversalConflictHolder.Keys.Count,
                         UnresolvedConflicts = GetUnresolvedConflicts(),

@@ -29,10 +29,10 @@ namespace RALROZA.Presenters.Default
                 try
                 {
                     StatCode status;
-                    UserSessionStatusValues pwdstatus;
+                    UserSessionStatusValues sessionStatus;
                     resp = channel.ChunkRequest(channel.ProtocolId, versionRef, Session, start + numberOfRows,
                         Convert.ToInt32(start == 0 ? 0 : start + 1), table,
-                        out status, out pwdstatus);
+                        out status, out sessionStatus);
                     if (resp == null)
                         throw new NullReferenceException("ChunkRequest failed.");
 
@@ -77,10 +77,10 @@ namespace RALROZA.Presenters.Default
                 try
                 {
                     StatCode status;
-                    UserSessionStatusValues pwdstatus;
+                    UserSessionStatusValues sessionStatus;
                     resp = channel.RequestRows(channel.ProtocolId, versionRef, Session, rowIds,
                         table,
-                        out status, out pwdstatus);
+                        out status, out sessionStatus);
                     if (resp == null)
                         throw new NullReferenceException("ChunkRequest failed.");
 
@@ -494,14 +494,14 @@ namespace RALROZA.Presenters.Default
                 Stopwatch DBWatch2 = new Stopwatch();
                 DBWatch2.Start();
 
-                var fn = mngr.NewContentStorage(config.IsA(download.VersionId).Value, config.TitleInfo[config.VersionInfo[download.VersionId].TitleId].TitleRef.ToString(),
+                var contentStorage = mngr.NewContentStorage(config.IsA(download.VersionId).Value, config.TitleInfo[config.VersionInfo[download.VersionId].TitleId].TitleRef.ToString(),
                     config.VersionInfo[download.VersionId].VersionRef.ToString());
                 try
                 {
                     //At each chunk sent from the server, we need to process into the FileManager.SaveChunk.
-                    if (!fn.CheckDatabaseIntegrity())
+                    if (!contentStorage.CheckDatabaseIntegrity())
                     {
-                        fn.DeleteDatabase();
+                        contentStorage.DeleteDatabase();
                         logger.Error("Database corrupted. Deleting....");
                         download.IsPaused = true;
                         return StatusCode.Error; //Critical connection failure. DB is corrupted, aborting.
@@ -527,12 +527,12 @@ namespace RALROZA.Presenters.Default
                         config.SetLocalDownloadState(download, progress, socket, false); //Save regardless of strategy
 
                         StatusCode sc;
-                        sub_download = HandleNextChunk(sub_download, fn, config.VersionInfo[download.VersionId].VersionRef, out sc);
+                        sub_download = HandleNextChunk(sub_download, contentStorage, config.VersionInfo[download.VersionId].VersionRef, out sc);
                         if (sc != StatusCode.OK)
                         {
                             if (sc == StatusCode.Error)
                             {
-                                fn.DeleteDatabase();
+                                contentStorage.DeleteDatabase();
                                 logger.Error("Database corrupted. Deleting....");
                                 download.IsPaused = true;
                                 return StatusCode.Error; //Critical connection failure. DB is corrupted, aborting.
@@ -554,20 +554,20 @@ namespace RALROZA.Presenters.Default
                 }
                 finally
                 {
-                    fn?.Dispose();
+                    contentStorage?.Dispose();
                 }
 
                 logger.Info("Customizing THE DB TOOK : " + DBWatch2.ElapsedMilliseconds + " MILLISECONDS");
                 DBWatch2.Stop();
 
                 //Check database operation.
-                using (var fn2 = mngr.NewContentStorage(config.IsA(download.VersionId).Value,
+                using (var checkedStorage = mngr.NewContentStorage(config.IsA(download.VersionId).Value,
                 config.TitleInfo[config.VersionInfo[download.VersionId].TitleId].TitleRef.ToString(),
                 config.VersionInfo[download.VersionId].VersionRef.ToString()))
                 {
-                    if (!fn2.CheckDatabaseIntegrity() || !fn2.CheckDatabaseData())
+                    if (!checkedStorage.CheckDatabaseIntegrity() || !checkedStorage.CheckDatabaseData())
                     {
-                        fn2.DeleteDatabase();
+                        checkedStorage.DeleteDatabase();
                         logger.Error("Database corrupted. Deleting....");
                         download.IsPaused = true;
                         return StatusCode.Error; //Critical connection failure. DB is corrupted, aborting.
@@ -629,7 +629,7 @@ namespace RALROZA.Presenters.Default
             Stopwatch sw = new Stopwatch();
             sw.Start();
             IRequestBookResponse bookresp = channel.BookRequest(channel.ProtocolId, versionRef, Session, out StatCode statusCode,
-                out UserSessionStatusValues pwdstatus);
+                out UserSessionStatusValues sessionStatus);
             sw.Stop(); logger.Info($"Call to command BookRequest took {sw.ElapsedMilliseconds}");
             if (bookresp.Status != StatusCode.OK)
                 return bookresp.Status;
@@ -652,7 +652,7 @@ namespace RALROZA.Presenters.Default
                 sw.Start();
                 var resp = channel.ProductsRequest(channel.ProtocolId, Session, publisherRef, language,
                 out statusCode,
-                out UserSessionStatusValues pwdstatus);
+                out UserSessionStatusValues sessionStatus);
                 sw.Stop(); logger.Info($"Call to command ProductsRequest took {sw.ElapsedMilliseconds}");
                 status = resp.Status;
                 LogResponse("ProductsRequest", status);
@@ -681,7 +681,7 @@ namespace RALROZA.Presenters.Default
                 sw.Start();
                 var resp = channel.SubscribedRequest(channel.ProtocolId, Session, publisherRef, language,
                          token, lastUpdate, out StatCode statusCode,
-                    out UserSessionStatusValues pwdstatus);
+                    out UserSessionStatusValues sessionStatus);
                 sw.Stop(); logger.Info($"Call to command SubscribedRequest took {sw.ElapsedMilliseconds}");
                 status = resp.Status;
 

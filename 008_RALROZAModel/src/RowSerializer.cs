@@ -97,7 +97,7 @@ namespace RALROZA.Model
                     case TableRef.TitleResource:
                         Serializer.Serialize(ms, model as PanCollection);
                         break;
-                    // TableShells writes its private TablShel list as field 1. Each entry carries
+                    // TableShells writes its private TableShell list as field 1. Each entry carries
                     // a table and its maximum.
                     case TableRef.TableShells:
                         Serializer.Serialize(ms, model as TableShells);

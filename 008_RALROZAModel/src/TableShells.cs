@@ -1,5 +1,5 @@
 /*
- * Keeps a list of per-table maximums as TablShel entries in a private list that protobuf stores as
+ * Keeps a list of per-table maximums as TableShell entries in a private list that protobuf stores as
  * field 1. Infos shows them as ITableShell, and Add appends new entries.
  */
 using System;
@@ -18,11 +18,11 @@ namespace RALROZA.Model
         /// The list is created here so that Add and the Infos getter work on a new instance.
         /// </summary>
         public TableShells() {
-            _Infos = new List<TablShel>();
+            _Infos = new List<TableShell>();
         }
 
         [ProtoMember(1)]
-        private List<TablShel> _Infos;
+        private List<TableShell> _Infos;
         /// <summary>
         /// The getter yields the live entries lazily, so changes to the list show up in later
         /// enumerations.
@@ -36,9 +36,9 @@ namespace RALROZA.Model
                     _Infos.Clear();
                     return;
                 }
-                // TablShel instances are kept as they are; other ITableShell implementations are
-                // copied into new TablShel entries.
-                _Infos = value.OfType<ITableShell>().Select(i => i as TablShel ?? new TablShel(i)).ToList();
+                // TableShell instances are kept as they are; other ITableShell implementations are
+                // copied into new TableShell entries.
+                _Infos = value.OfType<ITableShell>().Select(i => i as TableShell ?? new TableShell(i)).ToList();
             }
         }
 
@@ -47,7 +47,7 @@ namespace RALROZA.Model
         /// </summary>
         public void Add(TableRef table, int MaxValue)
         {
-            _Infos.Add(new TablShel(table, MaxValue));
+            _Infos.Add(new TableShell(table, MaxValue));
         }
 
         public void AppendToStringBuilder(StringBuilder sb)

@@ -175,7 +175,7 @@ public class MainActivity : Activity
 
         alertDialogBuilder.SetView(layout);
 
-        alertDialogBuilder.SetPositiveButton("Ok", async (see, ess) =>
+        alertDialogBuilder.SetPositiveButton("Ok", async (sender, e) =>
         {
             username = etUsername.Text;
             password = etPassword.Text;
@@ -196,7 +196,7 @@ public class MainActivity : Activity
             }
         });
 
-        alertDialogBuilder.SetNegativeButton("Cancel", (see, ess) =>
+        alertDialogBuilder.SetNegativeButton("Cancel", (sender, e) =>
         {
             FinishAffinity();
         });

@@ -120,7 +120,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
 
             var localUserId = this.InitializedUser.Id;
 
-            var atilt = new global::Model.Configuration.AvailableTitle()
+            var availableTitle = new global::Model.Configuration.AvailableTitle()
             {
                 MasterCode = title.MasterCode,
                 ProductCode = title.ProductCode,
@@ -134,8 +134,8 @@ namespace RALROZA.Model.sqlitenet.Configuration
                 titleRef = title.TitleRef.ToString()
             };
             foreach (var version in title.Versions)
-                atilt.AssociateVersion(version);
-            return atilt;
+                availableTitle.AssociateVersion(version);
+            return availableTitle;
         }
         private global::Model.Configuration.AvailableVersion ParseAvailableVersion(IVersionInfoLocal version)
         {
@@ -366,8 +366,8 @@ namespace RALROZA.Model.sqlitenet.Configuration
                 //Lets try and delete the version directory
                 try
                 {
-                    List<string> blop = new List<string>(Directory.EnumerateFileSystemEntries(this.FileManager.CreatePath(LIBRARY_CONSTANT, title.TitleRef.ToString())));
-                    if (!blop.Any() || (blop.Count == 1 && blop.First().EndsWith("_Community")))
+                    List<string> titleFolderEntries = new List<string>(Directory.EnumerateFileSystemEntries(this.FileManager.CreatePath(LIBRARY_CONSTANT, title.TitleRef.ToString())));
+                    if (!titleFolderEntries.Any() || (titleFolderEntries.Count == 1 && titleFolderEntries.First().EndsWith("_Community")))
                         Directory.Delete(this.FileManager.CreatePath(LIBRARY_CONSTANT, title.TitleRef.ToString()), true);
                 }
                 catch(System.Exception e)
@@ -530,8 +530,8 @@ namespace RALROZA.Model.sqlitenet.Configuration
         {
             if (db == null)
                 return null;
-            var staystill = string.Format(FIND_VERSION_FOR_TITLE, titleId, versionId);
-            return (db.Query<Versions>(staystill).FirstOrDefault()).Process();
+            var query = string.Format(FIND_VERSION_FOR_TITLE, titleId, versionId);
+            return (db.Query<Versions>(query).FirstOrDefault()).Process();
         }
         public Tuple<bool, bool> HandleOfflineMode(int currentTitleId)
         {
@@ -1148,24 +1148,24 @@ namespace RALROZA.Model.sqlitenet.Configuration
                 });
             }
 
-            var tit = titleInfoIdLookup[title.TitleRef] as Titles;
-            if ( tit == null)
+            var storedTitle = titleInfoIdLookup[title.TitleRef] as Titles;
+            if ( storedTitle == null)
                 return;
 
-            validTitles.Add(tit.Id);
+            validTitles.Add(storedTitle.Id);
 
             if(title.SplashpageLandscape != null && title.SplashpageLandscape.Length != 0)
-                tit.SplashpageLandscape = title.SplashpageLandscape;
+                storedTitle.SplashpageLandscape = title.SplashpageLandscape;
             if(title.SplashpagePortrait != null && title.SplashpagePortrait.Length != 0)
-                tit.SplashpagePortrait = title.SplashpagePortrait;
-            tit.TitleRef = title.TitleRef;
-            tit.ProductCode = title.ProductCode;
-            tit.MasterCode = title.MasterCode;
-            tit.TitleName = title.TitleName;
+                storedTitle.SplashpagePortrait = title.SplashpagePortrait;
+            storedTitle.TitleRef = title.TitleRef;
+            storedTitle.ProductCode = title.ProductCode;
+            storedTitle.MasterCode = title.MasterCode;
+            storedTitle.TitleName = title.TitleName;
 
             foreach (var version in title.Versions)
             {
-                HandleVersionAndLicense(user, version, updatedVersions, title, publisher, newVersions, newVersionLicenses, tit, validVersions);
+                HandleVersionAndLicense(user, version, updatedVersions, title, publisher, newVersions, newVersionLicenses, storedTitle, validVersions);
             }
         }
 
@@ -2460,7 +2460,7 @@ namespace RALROZA.Model.sqlitenet.Configuration
                     .ToList<IAnnouncementComment>();
 
                 var attachments = db.Table<AnnouncementAttachment>().ToList()
-                    .Join(db.Table<AnnouncementAttachmentPair>().ToList(), a => a.TableGuid, acp => acp.AttachmentRef, (a, acp) => new { Attachment = a, AnnouncementId = acp.AnnouncementRef })
+                    .Join(db.Table<AnnouncementAttachmentPair>().ToList(), a => a.TableGuid, aap => aap.AttachmentRef, (a, aap) => new { Attachment = a, AnnouncementId = aap.AnnouncementRef })
                     .Where(x => x.AnnouncementId == ann.TableGuid)
                     .Select(x => x.Attachment)
                     .ToList<IAnnouncementAttachment>();

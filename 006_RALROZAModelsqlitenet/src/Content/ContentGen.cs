@@ -280,7 +280,7 @@ namespace RALROZA.Model.sqlitenet.Content
                 issues.Add($"Bad Document IDs referenced in TermToDoc: {string.Join(",", fixIds)}");
             }
 
-            fixIds = db.Table<TermToTitle>().ToArray().Select(ttd => ttd.HeadId).Except(ids);
+            fixIds = db.Table<TermToTitle>().ToArray().Select(ttt => ttt.HeadId).Except(ids);
             if (fixIds.Count() > 0)
             {
                 issues.Add($"Bad Document IDs referenced in TermToTitle: {string.Join(",", fixIds)}");
@@ -294,13 +294,13 @@ namespace RALROZA.Model.sqlitenet.Content
 
             // Each AggTerm row stores a set of head ids; these are merged into one set before the
             // comparison.
-            HashSet<int>? ftdIds = new HashSet<int>();
-            foreach(var fa in db.Table<AggTerm>().ToArray().Select(at => at.HeadIds))
+            HashSet<int>? aggTermHeadIds = new HashSet<int>();
+            foreach(var headIds in db.Table<AggTerm>().ToArray().Select(at => at.HeadIds))
             {
-                ftdIds.UnionWith(fa);
+                aggTermHeadIds.UnionWith(headIds);
             }
 
-            fixIds = ftdIds.Except(ids);
+            fixIds = aggTermHeadIds.Except(ids);
             if (fixIds.Count() > 0)
             {
                 issues.Add($"Bad Document IDs referenced in AggTerms: {string.Join(",", fixIds)}");
@@ -316,7 +316,7 @@ namespace RALROZA.Model.sqlitenet.Content
                 issues.Add($"Bad Term IDs referenced in TermToDoc: {string.Join(",", fixIds)}");
             }
 
-            fixIds = db.Table<TermToTitle>().Select(ttd => ttd.TermId).Except(termIds);
+            fixIds = db.Table<TermToTitle>().Select(ttt => ttt.TermId).Except(termIds);
             if (fixIds.Count() > 0)
             {
                 issues.Add($"Bad Term IDs referenced in TermToTitle: {string.Join(",", fixIds)}");

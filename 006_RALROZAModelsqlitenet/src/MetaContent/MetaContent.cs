@@ -300,20 +300,20 @@ namespace RALROZA.Model.sqlitenet.MetaContent
 		/// closes it in finally even on failure. The instance is left without a connection or any
 		/// maps.
 		/// </summary>
-		public MetaContent(string MIGRATETEST, string MIGRATEKEY)
+		public MetaContent(string databasePath, string key)
 		{
-			SQLiteConnection testdb = null;
+			SQLiteConnection connection = null;
 
 			try
 			{
-				testdb = SqliteHelper.CreateConnection(MIGRATETEST, MIGRATEKEY);
+				connection = SqliteHelper.CreateConnection(databasePath, key);
 
-				testdb.CreateTable<Spine>();
+				connection.CreateTable<Spine>();
 			}
 			finally
 			{
-				if (testdb != null)
-					testdb.Close();
+				if (connection != null)
+					connection.Close();
 			}
 		}
 
@@ -462,13 +462,13 @@ namespace RALROZA.Model.sqlitenet.MetaContent
 		{
 			// Find returns null when the header is missing. The spine row is loaded only when
 			// HeaderToSpine knows the header.
-			var hrow = db.Find<Header>(key);
-			Spine srow = null;
+			var header = db.Find<Header>(key);
+			Spine spine = null;
 			if (HeaderToSpine.ContainsKey(key))
 			{
-				srow = db.Find<Spine>(HeaderToSpine[key]);
+				spine = db.Find<Spine>(HeaderToSpine[key]);
 			}
-			return new ExtendedHeader(hrow, srow);
+			return new ExtendedHeader(header, spine);
 		}
 
 		/// <summary>
@@ -563,9 +563,9 @@ namespace RALROZA.Model.sqlitenet.MetaContent
 			}
 
 			string rv;
-			// lowChecked stays true until the first titled ancestor has been handled, so neither
+			// nearestTitledAncestorPending stays true until the first titled ancestor has been handled, so neither
 			// the start title nor the nearest titled ancestor is truncated.
-			bool lowChecked = true;
+			bool nearestTitledAncestorPending = true;
 			while (head.Parent!=0)
 			{
 				head = GetHeader(head.Parent);			//db call...  
@@ -573,7 +573,7 @@ namespace RALROZA.Model.sqlitenet.MetaContent
 				{
 					rv = head.Value;
 					if ((maxTitleLength != 0) &&
-						(rv.Length > maxTitleLength) &&  ( ! lowChecked ))
+						(rv.Length > maxTitleLength) &&  ( ! nearestTitledAncestorPending ))
 					{
 						// With maxTitleLength 10 and suffix "...", a 17-character title keeps its
 						// first 7 characters plus "...", for 10 in total. A maxTitleLength of 0
@@ -588,7 +588,7 @@ namespace RALROZA.Model.sqlitenet.MetaContent
 							titlePath.Insert(0, pathSeparator);
 						titlePath.Insert(0, rv);
 					}
-					lowChecked = false;
+					nearestTitledAncestorPending = false;
 				}
 			}
 			return titlePath.ToString();

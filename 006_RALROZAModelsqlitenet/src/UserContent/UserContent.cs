@@ -626,9 +626,9 @@ namespace RALROZA.Model.sqlitenet.UserContent
         /// The Guid is compared as text with the PseudoAnnotationTypeGuid column, so a match needs
         /// the stored string in the same form Guid.ToString() writes: lowercase with hyphens.
         /// </summary>
-        public IEnumerable<IAnnotation> GetAnnotationsForAnnotationType(Guid annotationTypeId)
+        public IEnumerable<IAnnotation> GetAnnotationsForAnnotationType(Guid annotationTypeGuid)
         {
-            string strGuid = annotationTypeId.ToString();
+            string strGuid = annotationTypeGuid.ToString();
             return ModelProcessor.Process(db.Table<Annotation>().Where(type => type.PseudoAnnotationTypeGuid == strGuid)).OfType<IAnnotation>().ToList();
         }
 

@@ -24,7 +24,7 @@ namespace RALROZA.Utility
             }
         }
 
-        private static Regex ContainsNumber = new Regex(@"^[0-9]");
+        private static Regex StartsWithDigit = new Regex(@"^[0-9]");
 
         public virtual int Id { get; set; }
         public virtual string Value { get; set; }
@@ -50,10 +50,10 @@ namespace RALROZA.Utility
         {
             try
             {
-                bool xFirstCharacterIsNumber = ContainsNumber.IsMatch(x.Value);
-                bool yFirstCharacterIsNumber = ContainsNumber.IsMatch(y.Value);
-                return (!xFirstCharacterIsNumber && yFirstCharacterIsNumber) ? 1 :  //If x first character is not a number and y first character is a number
-                    (xFirstCharacterIsNumber && yFirstCharacterIsNumber || !xFirstCharacterIsNumber && !yFirstCharacterIsNumber) ? x.Value.CompareTo(y.Value) : //If first characters are the same compare normally
+                bool xStartsWithDigit = StartsWithDigit.IsMatch(x.Value);
+                bool yStartsWithDigit = StartsWithDigit.IsMatch(y.Value);
+                return (!xStartsWithDigit && yStartsWithDigit) ? 1 :  //If x first character is not a number and y first character is a number
+                    (xStartsWithDigit && yStartsWithDigit || !xStartsWithDigit && !yStartsWithDigit) ? x.Value.CompareTo(y.Value) : //If first characters are the same compare normally
                         -1; //If x first character is a number and y first character is not a number
             }
             catch (Exception)

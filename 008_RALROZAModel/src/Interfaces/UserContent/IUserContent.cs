@@ -25,7 +25,7 @@ namespace RALROZA.Model.Interfaces.UserContent
         IList<IAnnotation> Annotations { get; }
         IAnnotation GetAnnotation(int id);
         IAnnotation AddAnnotation(IAnnotation annotation, IEnumerable<AnnotationContentRange> ranges, bool saveAction = true);
-        IEnumerable<IAnnotation> GetAnnotationsForAnnotationType(Guid annotationTypeId);
+        IEnumerable<IAnnotation> GetAnnotationsForAnnotationType(Guid annotationTypeGuid);
         IAnnotation AddAnnotation(string note, int annotationTypeId, IEnumerable<IAnnotationRange> ranges, bool saveAction = true);
         IAnnotation AddAnnotation(IAnnotation annotationModel, IEnumerable<IAnnotationRange> ranges, bool saveAction = true);
         IAnnotationRange GetAnnotationRangeModel();

@@ -9,21 +9,21 @@ using RALROZA.Common;
 
 namespace RALROZA.Model;
 [ProtoContract]
-public class TablShel : ITableShell
+public class TableShell : ITableShell
 {
-    public TablShel()
+    public TableShell()
     {
 	    
     }
     /// <summary>
     /// A null argument throws when its TableId is read.
     /// </summary>
-    public TablShel(ITableShell tableShell)
+    public TableShell(ITableShell tableShell)
     {
         TableId = tableShell.TableId;
         TableMax = tableShell.TableMax;
     }
-	public TablShel(TableRef tableId, int tableMax)
+	public TableShell(TableRef tableId, int tableMax)
 	{
         TableId = tableId;
         TableMax = tableMax;
