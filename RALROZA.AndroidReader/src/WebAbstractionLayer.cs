@@ -37,9 +37,9 @@ namespace RALROZA.AndroidReader
             this.browser.SetWebChromeClient(new WebAbstractionLayerChromeClient(this.browser));
             this.browser.Settings.AllowFileAccess = true;
 
-            // not experienced in android, but wee need to enable scripting from file:/// to http:// and vice versa
-            this.browser.Settings.AllowUniversalAccessFromFileURLs = true;
-            this.browser.Settings.AllowFileAccessFromFileURLs = true;
+            // The page comes from https://build (ShouldInterceptRequest), so no file:/// page needs to script files or other origins.
+            this.browser.Settings.AllowUniversalAccessFromFileURLs = false;
+            this.browser.Settings.AllowFileAccessFromFileURLs = false;
 
             this.browser.Settings.AllowContentAccess = true;
 
