@@ -177,6 +177,8 @@ public class ProfessorTests(App app, ITestOutputHelper output)
             output.WriteLine(text);
             Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
             Assert.Equal("text/event-stream", reply.Content.Headers.ContentType?.MediaType);
+            // Only the app's own page may read the debug server's answers.
+            Assert.Equal("https://build", reply.Headers.GetValues("Access-Control-Allow-Origin").Single());
             Assert.StartsWith("data: ", text);
         }
         finally

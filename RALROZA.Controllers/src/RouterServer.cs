@@ -83,7 +83,7 @@ namespace RALROZA.Controllers
                 var reader = new StreamReader(context.Request.InputStream);
                 var json = reader.ReadToEnd();
 
-                context.Response.Headers.Add("Access-Control-Allow-Origin", "*");
+                context.Response.Headers.Add("Access-Control-Allow-Origin", "https://build");
                 context.Response.Headers.Add("Access-Control-Allow-Methods", "POST, GET, OPTIONS");
                 context.Response.Headers.Add("Access-Control-Allow-Headers", "Content-Type, Access-Control-Allow-Headers, Authorization, X-Requested-With");
 
