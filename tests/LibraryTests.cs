@@ -165,6 +165,17 @@ public class LibraryTests(App app)
         Assert.Equal(200, (int)app.Send("library/closeVersion", new { versionId = book }, alice)["Status"]);
         // Closing stops the book's access check, whose socket then ends.
         app.SocketToEnd((string)open["Data"]["CheckAccessId"], TimeSpan.FromSeconds(10));
+
+        // Open again: another session of alice's opening and closing it takes it out of the pool, so opening it here
+        // once more replaces this session's access check; the replaced one must not unlist the new one, which closing ends.
+        app.OpenBook(alice);
+        Guid other = app.Login("alice", "alice-pass");
+        app.OpenBook(other);
+        Assert.Equal(200, (int)app.Send("library/closeVersion", new { versionId = book }, other)["Status"]);
+        JObject reopened = app.Send("library/openVersion", new { versionId = book }, alice);
+        app.SocketToEnd((string)reopened["Data"]["DownloadId"], TimeSpan.FromMinutes(1));
+        Assert.Equal(200, (int)app.Send("library/closeVersion", new { versionId = book }, alice)["Status"]);
+        app.SocketToEnd((string)reopened["Data"]["CheckAccessId"], TimeSpan.FromSeconds(10));
     }
 
     [Fact]

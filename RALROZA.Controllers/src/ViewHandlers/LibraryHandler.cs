@@ -744,10 +744,12 @@ namespace RALROZA.Controllers.ViewHandlers
                         entry.Value.Item2.Cancel();
                     }
 
-                    while (AuthorizedSession.ActiveMultiSearches.Any())
+                    // A search cancelled before it started never runs, so it leaves its entry: it is done once its task is.
+                    while (AuthorizedSession.ActiveMultiSearches.Values.ToList().Any(search => !search.Item1.IsCompleted))
                     {
                         Thread.Sleep(10);
                     }
+                    AuthorizedSession.ActiveMultiSearches.Clear();
 
                     AuthorizedSession.ActiveMultiSearchSocket.Disconnect();
                 }
@@ -1186,11 +1188,8 @@ namespace RALROZA.Controllers.ViewHandlers
             CancellationTokenSource tokenSource = new CancellationTokenSource();
             CancellationToken token = tokenSource.Token;
             
-            if (AuthorizedSession.AccessSockets.ContainsKey(versionId))
-            {
-                AuthorizedSession.AccessSockets[versionId].Item3.Cancel();
-                AuthorizedSession.AccessSockets.Remove(versionId);
-            }
+            // A loop this one replaces is cancelled once this one is listed: it then finds itself replaced and leaves the book and the entry.
+            AuthorizedSession.AccessSockets.Remove(versionId, out var replaced);
 
             AuthorizedSession.AccessSockets.Add(versionId, new(socket, Task.Run(async () => 
             {
@@ -1255,7 +1254,8 @@ namespace RALROZA.Controllers.ViewHandlers
                 catch (Exception exception)
                 {
                     IConfiguration configuration = ReaderApplication.Current.CommonFactory.CreateConfiguration(AuthorizedSession.User);
-                    if (ReaderApplication.Current.BookPool.IsInBookPool(versionId, Configuration) >= BookLoadedStatus.OpenButNotLoaded)
+                    if (!(AuthorizedSession.AccessSockets.TryGetValue(versionId, out var current) && current.Item1 != socket)
+                        && ReaderApplication.Current.BookPool.IsInBookPool(versionId, Configuration) >= BookLoadedStatus.OpenButNotLoaded)
                     {
                         Interfaces.Service.Log.WarnFormat("Check access loop was cancelled while the book was still in the pool. Version {0} ({3}) will be removed. Name: {1} ID: {2}. Removing version from book pool.", configuration.VersionInfo?.ContainsKey(versionId) == true ? configuration.VersionInfo[versionId].VersionRef : Guid.Empty, socket.Name, socket.SocketId, versionId);
                         ReaderApplication.Current.BookPool.RemoveBook(versionId, configuration, true);
@@ -1270,10 +1270,12 @@ namespace RALROZA.Controllers.ViewHandlers
                         Interfaces.Service.Log.ErrorFormat("Access check socket for version {3} ({4}) failed with an error. Error was {2} Name: {0} ID: {1} Disconnecting...", socket.Name, socket.SocketId, exception.Message, configuration.VersionInfo?.ContainsKey(versionId) == true ? configuration.VersionInfo[versionId].VersionRef : Guid.Empty, versionId);
                     }
                 }
-                AuthorizedSession.AccessSockets.Remove(versionId);
+                if (AuthorizedSession.AccessSockets.TryGetValue(versionId, out var listed) && listed.Item1 == socket)
+                    AuthorizedSession.AccessSockets.Remove(versionId);
                 socket.Disconnect();
                 
             }, token), tokenSource));
+            replaced?.Item3.Cancel();
 
             return socket.SocketId;
         }
