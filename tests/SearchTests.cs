@@ -155,5 +155,12 @@ public class SearchTests(App app)
         Assert.Equal(3, counts[Lighthouse]);
         Assert.Equal(3, counts[Almanac]);
 
+        // A book that is not downloaded can't be searched: its count is -1 (the search hung before).
+        const int SecondEdition = 2;
+        app.Send("library/deleteVersion", new { versionId = SecondEdition }, session);
+        id = (string)app.Send("library/multiSearch", new { SelectedVersions = new[] { SecondEdition }, SearchQuery = "the" }, session)["Data"]["MultiSearchSocketId"];
+        JObject failed = app.Wait(x => (string)x["Url"] == "LibraryMultiSearch" && (string)x["Sequence"] == id && x["Data"]?.Type == JTokenType.Object, TimeSpan.FromSeconds(30));
+        Assert.Equal(-1, (int)failed["Data"]["ResultCount"]);
+
     }
 }

@@ -77,7 +77,7 @@ namespace RALROZA.Presenters.Default
                             && userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId)
                         )
                             return userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId].Book;
-                        continue; // skip to test again
+                        throw new InvalidOperationException("Version " + versionId + " is not downloaded."); // counted below: tested again
                     }
 
                     // Possible to have meta content loaded, but not downloaded yet. 
@@ -90,7 +90,7 @@ namespace RALROZA.Presenters.Default
                             && userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId)
                         )
                             return userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId].Book;
-                        continue; // skip to test again
+                        throw new InvalidOperationException("Version " + versionId + " is not downloaded."); // counted below: tested again
                     }
 
                     if (!userContents.ContainsKey(Guid.Parse(configuration.InitializedUser.UserUID)))
@@ -654,7 +654,8 @@ namespace RALROZA.Presenters.Default
                 throw new InvalidVersionIdException();
             }
 
-            if (books.ContainsKey(GuidToId(versionId, configuration)))
+            if (books.ContainsKey(GuidToId(versionId, configuration)) && userContents.ContainsKey(Guid.Parse(configuration.InitializedUser.UserUID))
+                && userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(GuidToId(versionId, configuration)))
                 return userContents[Guid.Parse(configuration.InitializedUser.UserUID)][GuidToId(versionId, configuration)].Book;
 
             return AddBook(GuidToId(versionId, configuration), configuration);
