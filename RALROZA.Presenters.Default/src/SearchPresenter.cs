@@ -76,7 +76,7 @@ namespace RALROZA.Presenters.Default
 		/// <returns></returns>
 		public IEnumerable<IExtendedHeader> EngineDoSearch(IEnumerable<int> filter, string query, CancellationToken token)
 		{			
-			var persistantFilter = new HashSet<int>(filter.ToList());
+			var persistantFilter = new HashSet<int>(filter?.ToList() ?? new List<int>());
 			
 			if (!persistantFilter.Any())
 			{
@@ -107,7 +107,7 @@ namespace RALROZA.Presenters.Default
 		/// <returns></returns>
 		public int EngineGetHits(IEnumerable<int> filter, string query, CancellationToken token)
 		{
-			var persistantFilter = new HashSet<int>(filter.ToList());
+			var persistantFilter = new HashSet<int>(filter?.ToList() ?? new List<int>());
 
 			if (!persistantFilter.Any())
 			{
@@ -301,7 +301,7 @@ namespace RALROZA.Presenters.Default
 					{
 						case (short)FormType.AnnotationTip: type = SearchHeaderType.Tip; break;
 						case (short)FormType.PublisherBulletin: type = SearchHeaderType.Publisher; break;
-						default: continue;
+						default: index += next ? 1 : -1; continue;
 					}
 
 					searchHeaderViewModels.Add(new SearchHeader(index, Convert.ToInt32(sub.Submission.TableId), 0, 0, 0, GetUserSubmissionTitle(sub.Submission), type == SearchHeaderType.Tip ? "Community Tip" : "Publisher Bulletin", new ContentExcerpt[] { new ContentExcerpt() { Content = "", IsHighlight = false } },
@@ -311,7 +311,7 @@ namespace RALROZA.Presenters.Default
 				}
 			}
 
-			while (index >= 0 && index < forms.Count+ headers.Count && count > 0)
+			while (index >= forms.Count && index < forms.Count+ headers.Count && count > 0)
 			{				
 				var header = headers[index - forms.Count >= 0 ? index - forms.Count : index];
 				var totalExcerptHits = book.SearchResultsManager.GetHeaderHitTermCount(header.Id);
