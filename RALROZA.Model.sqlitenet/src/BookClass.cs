@@ -442,9 +442,9 @@ namespace RALROZA.Model.sqlitenet
                     userContentSqLiteConnection?.Close();
                     userContentSqLiteConnection?.Dispose();
 
-                    // There is no retry limit: the loop ends only when File.Delete succeeds, and
-                    // control then falls through to return null.
-                    while (true)
+                    // The delete is retried for a few seconds (a closing connection may still hold the
+                    // file); control then falls through to return null either way.
+                    for (int attempt = 0; attempt < 50; attempt++)
                     {   // keep deleting till it works, real simple
                         try
                         {    // delete the file until it works
@@ -458,8 +458,8 @@ namespace RALROZA.Model.sqlitenet
                     }
                  }
             }
-            // Null always means the user file was deleted; the constructor and the Load methods
-            // turn it into DatabaseCorruptedException.
+            // Null means the user file could not be opened and was deleted (or could not be); the
+            // constructor and the Load methods turn it into DatabaseCorruptedException.
             return null;
         }
     }
