@@ -272,6 +272,7 @@ namespace RALROZA.Presenters.Default
                     var spine = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, spineTable.TableMax, 1, spineTable.TableId, out errCode, out status);
                     chunkSpineStopwatch.Stop();
                     logger.Info($"Call to command ChunkRequest took {chunkSpineStopwatch.ElapsedMilliseconds}");
+                    if (errCode != StatCode.SUCCESS) throw new WebException("Fail to get data.");
                     com.ClearTable(TableRef.TABLE);
                     com.SetRows(TableRef.TABLE, spine.Rows);
                     RC += spineTable.TableMax;
@@ -325,6 +326,7 @@ namespace RALROZA.Presenters.Default
                     var header = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, headerTable.TableMax, 1, headerTable.TableId, out errCode, out status);
                     chunkHeaderStopwatch.Stop();
                     logger.Info($"Call to command ChunkRequest took {chunkHeaderStopwatch.ElapsedMilliseconds}");
+                    if (errCode != StatCode.SUCCESS) throw new WebException("Fail to get data.");
                     com.ClearTable(TableRef.HEADER);
 
                     com.SetRows(TableRef.HEADER, header.Rows);

@@ -56,7 +56,7 @@ namespace RALROZA.Presenters.Default
                 logger.Info("Getting update instructions from server.");
                 if (RequestKey(config.VersionInfo[download.VersionId].VersionRef, out string newKey, out string expectedChecksum) != StatusCode.OK)
                 {
-                    throw new Exception("Could not fetch key for update.");
+                    throw new WebException("Could not fetch key for update.");
                 }
                 // Get the update collection for the book.
                 var updateCollection = GetUpdateDataAndSetHashes(localId, serverId, out HashSet<int> OldTitleMappingRefs, out HashSet<int> OldMapRefs, out HashSet<int> oldCategories);
@@ -388,6 +388,7 @@ namespace RALROZA.Presenters.Default
                     var spineResponse = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, bookShell.TableMax, 1, bookShell.TableId, out statusCode, out sc);
                     chReqHeaderSw.Stop();
                     logger.Info($"Call to command ChunkRequest took {chReqHeaderSw.ElapsedMilliseconds}");
+                    if (statusCode != StatCode.SUCCESS) throw new WebException("Fail to get data.");
                     com.ClearTable(TableRef.TITLE_TABLE);
                     com.SetRows(TableRef.TITLE_TABLE, spineResponse.Rows);
 
