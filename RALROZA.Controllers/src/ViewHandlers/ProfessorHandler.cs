@@ -110,7 +110,7 @@ namespace RALROZA.Controllers.ViewHandlers
                         }
                     });
                 }
-                );
+                ).ContinueWith(task => Log.Error(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -139,7 +139,7 @@ namespace RALROZA.Controllers.ViewHandlers
                         }
                     });
                 }
-                );
+                ).ContinueWith(task => Log.Error(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -177,7 +177,7 @@ namespace RALROZA.Controllers.ViewHandlers
                         }
                     });
                 }
-                );
+                ).ContinueWith(task => Log.Error(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -206,7 +206,7 @@ namespace RALROZA.Controllers.ViewHandlers
                         }
                     });
                 }
-                );
+                ).ContinueWith(task => Log.Error(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
