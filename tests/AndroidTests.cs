@@ -157,8 +157,8 @@ public class AndroidTests(App app, ITestOutputHelper output)
         Android.StandIn.Device.PageLoaded += loaded;
         try
         {
-            // Resource 3 of the book is a PNG picture, 6 its WOFF2 type face.
-            foreach (int id in new[] { 3, 6 })
+            // Resource 3 of the book is a PNG picture, 6 its WOFF2 type face, 9 an SVG chart.
+            foreach (int id in new[] { 3, 6, 9 })
                 main.LoadUrl($"https://build/book_resource_{versionRef}_{id}");
         }
         finally
@@ -171,6 +171,7 @@ public class AndroidTests(App app, ITestOutputHelper output)
         Assert.Equal("PNG", System.Text.Encoding.ASCII.GetString(picture.Content, 1, 3));
         var font = served[$"https://build/book_resource_{versionRef}_6"];
         Assert.Equal(("font/woff2", "wOF2"), (font.Mime, System.Text.Encoding.ASCII.GetString(font.Content, 0, 4)));
+        Assert.Equal("image/svg+xml", served[$"https://build/book_resource_{versionRef}_9"].Mime);
     }
 
     /// <summary>Every tenth library/openVersion answer asks the store for a review, once (each open waits for its loading's end, as the page does).</summary>

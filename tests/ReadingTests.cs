@@ -134,6 +134,11 @@ public class ReadingTests(App app)
         // Opening the picture in the native viewer builds its page from Utility.dll.
         Assert.Equal(200, (int)app.Send("resource/nativeResourceRequest", new { StringData = "3", IsRawUrl = false }, session, Book)["Status"]);
 
+        // A page given arguments gets them in its head; one without the reader's scripts is otherwise left as it is.
+        JObject page = app.Send("resource/getResource", new { Id = 10, Args = "bay" }, session, Book);
+        Assert.Equal("<html><head><script> var readerArgumentString='bay';</script><title>The bay</title></head><body><p>The chart of the bay.</p></body></html>",
+            System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)page["Data"]["RawResource"])));
+
         JObject missing = app.Send("resource/getResource", new { Id = 99 }, session, Book);
         Assert.Equal("Could not fetch resource. The ID may be invalid or the resource corrupt.", (string)missing["Error"]["Message"]);
     }

@@ -188,6 +188,9 @@ namespace PublisherServer
                     gen.AddResource(new Resource(0, pdf), new ResourceMeta(0, "logbook", "The keeper's logbook", ResourceType.PDF));
                     var mp4 = Encoding.Latin1.GetBytes("\0\0\0\u0014ftypisom\0\0\u0002\0isom\0\0\0\bmdat");
                     gen.AddResource(new Resource(0, mp4), new ResourceMeta(0, "storm", "The storm at night", ResourceType.MP4));
+                    // A chart of the bay (SVG), and a page that shows it (XHTML, with no scripts of its own).
+                    gen.AddResource(new Resource(0, Encoding.UTF8.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"1\" height=\"1\"/>")), new ResourceMeta(0, "bay.svg", "Chart of the bay", ResourceType.SVG));
+                    gen.AddResource(new Resource(0, Encoding.UTF8.GetBytes("<html><head><title>The bay</title></head><body><p>The chart of the bay.</p></body></html>")), new ResourceMeta(0, "bay.xhtml", "The bay", ResourceType.Xhtml));
                 }
             }
             if (File.Exists(target))

@@ -379,14 +379,18 @@ fileBytes = resource.Value;
 switch (metaResource.Type)
 {
 case ResourceType.SVG:
-case ResourceType.PNG:
+mimeType = "image/svg+xml";
+break;
 case ResourceType.JPG:
-// Uses the enum member name as written, so PNG yields image/PNG. MP3 and MP4 follow the same
-// pattern with audio and video.
+mimeType = "image/jpeg";
+break;
+case ResourceType.PNG:
+// Uses the enum member name as written, so PNG yields image/PNG (media types ignore case). MP4
+// follows the same pattern with video.
 mimeType = $"image/{metaResource.Type}";
 break;
 case ResourceType.MP3:
-mimeType = $"audio/{metaResource.Type}";
+mimeType = "audio/mpeg";
 break;
 case ResourceType.MP4:
 mimeType = $"video/{metaResource.Type}";
