@@ -164,6 +164,30 @@ public class CommunityTests(App app)
             Note = new { Note = "beyond the end" }
         }, alice, aliceBook);
         Assert.Equal(500, (int)outside["Status"]);
+
+        // A note the server refuses (alice's subscription has just ended) is not answered as saved.
+        PublisherServer.SubscriptionRec subscription;
+        DateTime end;
+        lock (app.Store.Sync)
+        {
+            subscription = app.Store.Subscription(app.Store.Users.Single(u => u.UserName == "alice"), app.Store.Titles.Single(t => t.Name == "The Lighthouse Keeper"));
+            end = subscription.End;
+            subscription.End = DateTime.UtcNow.AddDays(-1);
+        }
+        try
+        {
+            JObject refused = app.Send("globalNotes/putGlobalNote", new
+            {
+                FirstDocId = 1, FirstWordCount = 2, FirstOffset = 0, SecondDocId = 1, SecondWordCount = 6, SecondOffset = 0,
+                Note = new { Note = "refused" }
+            }, alice, aliceBook);
+            Assert.Equal(500, (int)refused["Status"]);
+        }
+        finally
+        {
+            lock (app.Store.Sync)
+                subscription.End = end;
+        }
     }
 
     [Fact]

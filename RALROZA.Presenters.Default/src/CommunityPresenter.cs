@@ -346,6 +346,7 @@ namespace RALROZA.Presenters.Default
         public void UpdateGlobalNote(RALROZA.Model.GlobalNote note, List<RALROZA.Model.GlobalNoteRange> ranges)
         {
             syncManager.PutGlobalNote(configuration.VersionInfo[book.VersionId].VersionRef, note, ranges, out StatusCode status);
+            if (status != StatusCode.STATUS_OK && status != StatusCode.STATUS_NOTCHANGED) throw new Exception($"Could not upload the global note. Comm status was {status}");
         }
 
         public List<RALROZA.Model.GlobalNoteRange> GenerateGlobalNoteRanges(int firstSegmentId,
