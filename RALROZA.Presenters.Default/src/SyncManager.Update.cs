@@ -326,6 +326,7 @@ namespace RALROZA.Presenters.Default
                     var spineResponse = channel.ChunkRequest(channel.ProtocolId, response.VersionRef, Session, bookShell.TableMax, 1, bookShell.TableId, out statusCode, out sc);
                     chReqSpineSw.Stop();
                     logger.Info($"Call to command ChunkRequest took {chReqSpineSw.ElapsedMilliseconds}");
+                    if (statusCode != StatCode.SUCCESS) throw new WebException("Fail to get data.");
                     com.ClearTable(TableRef.BOOK_TABLE);
                     com.SetRows(TableRef.BOOK_TABLE, spineResponse.Rows);
                     finalRowCTR += bookShell.TableMax;
