@@ -77,7 +77,7 @@ namespace RALROZA.Presenters.Default
                             && userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId)
                         )
                             return userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId].Book;
-                        throw new InvalidOperationException("Version " + versionId + " is not downloaded."); // counted below: tested again
+                        throw new InvalidOperationException("Version " + versionId + " is not downloaded."); // the catch counts it: tested again, ten times at most
                     }
 
                     // Possible to have meta content loaded, but not downloaded yet. 
@@ -90,7 +90,7 @@ namespace RALROZA.Presenters.Default
                             && userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId)
                         )
                             return userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId].Book;
-                        throw new InvalidOperationException("Version " + versionId + " is not downloaded."); // counted below: tested again
+                        throw new InvalidOperationException("Version " + versionId + " is not downloaded."); // the catch counts it: tested again, ten times at most
                     }
 
                     if (!userContents.ContainsKey(Guid.Parse(configuration.InitializedUser.UserUID)))
