@@ -123,16 +123,17 @@ namespace RALROZA.Presenters.Default
                         {
                             if (!userContents[Guid.Parse(configuration.InitializedUser.UserUID)].ContainsKey(versionId))
                             {
-                                userContents[Guid.Parse(configuration.InitializedUser.UserUID)]
-                                    .TryAdd(versionId, new BookInfos(bcf.LoadBookUserContent(
+                                var newUserContent = new BookInfos(bcf.LoadBookUserContent(
                                     GetKey(versionId, configuration),
                                     configuration.VersionInfo[versionId].VersionRef,
                                     configuration.VersionInfo[versionId].TitleRef,
                                     books[versionId].Book.Content,
                                     books[versionId].Book.MetaContent,
                                     versionId), configuration.TitleInfo[configuration.VersionInfo[versionId].TitleId],
-                                        configuration.VersionInfo[versionId])
-                                    );
+                                        configuration.VersionInfo[versionId]);
+                                // Another load of the book may have added the user's content meanwhile: this one is then not kept.
+                                if (!userContents[Guid.Parse(configuration.InitializedUser.UserUID)].TryAdd(versionId, newUserContent))
+                                    newUserContent.Book.DisposeUserContentOfBook();
                             }
 
                             Service.Log.InfoFormat("Version {0} did not have user content loaded. Adding it.", versionId);
@@ -165,28 +166,22 @@ namespace RALROZA.Presenters.Default
                         versionId), configuration.TitleInfo[configuration.VersionInfo[versionId].TitleId],
                             configuration.VersionInfo[versionId]);
 
-                    if (
-                        !userContents[Guid.Parse(configuration.InitializedUser.UserUID)].TryAdd(
-                        versionId, new BookInfos(bcf.LoadBookUserContent(
+                    var userContent = new BookInfos(bcf.LoadBookUserContent(
                             GetKey(versionId, configuration),
                             configuration.VersionInfo[versionId].VersionRef,
                             configuration.VersionInfo[versionId].TitleRef,
                             books[versionId].Book.Content,
                             books[versionId].Book.MetaContent,
                             versionId), configuration.TitleInfo[configuration.VersionInfo[versionId].TitleId],
-                            configuration.VersionInfo[versionId])
+                            configuration.VersionInfo[versionId]);
+                    if (
+                        !userContents[Guid.Parse(configuration.InitializedUser.UserUID)].TryAdd(
+                        versionId, userContent
                         )
                     )
                     {
-                        userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId] =
-                            new BookInfos(bcf.LoadBookUserContent(
-                            GetKey(versionId, configuration),
-                            configuration.VersionInfo[versionId].VersionRef,
-                            configuration.VersionInfo[versionId].TitleRef,
-                            books[versionId].Book.Content,
-                            books[versionId].Book.MetaContent,
-                            versionId), configuration.TitleInfo[configuration.VersionInfo[versionId].TitleId],
-                                configuration.VersionInfo[versionId]);
+                        userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId].Book.DisposeUserContentOfBook();
+                        userContents[Guid.Parse(configuration.InitializedUser.UserUID)][versionId] = userContent;
                     }
 
                     Service.Log.InfoFormat("Version {0} was added to the book pool.", versionId);
